@@ -1,0 +1,15 @@
+/*
+ * Severity labels whose names appear in brackets in PLogger line prefixes.
+ */
+namespace PluginLogger
+{
+    enum logType
+    {
+        // Тип информационное сообщение 
+        Info,
+        // Тип сообщение о предупреждени
+        Warning,
+        // Тип сообщение об ошибке
+        Error
+    };
+}

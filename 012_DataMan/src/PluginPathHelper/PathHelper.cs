@@ -1,0 +1,40 @@
+/*
+ * Builds plugin folder paths relative to the directory that holds the executing assembly, so the
+ * Settings, Logs, Transformations and Temp folders sit beside the plugin binary. Each call
+ * recomputes the path and creates nothing on disk.
+ */
+using System.IO;
+using System.Reflection;
+
+
+namespace PluginPathHelper
+{
+    public static class PathHelper
+    {
+        private const string SETTINGS_PATH      = "Settings";
+        private const string TRANSFOR_PATH      = "Transformations";
+        private const string PLUGIN_LOG_PATH    = "Logs";
+        private const string PLUGIN_OUTPUT_PATH = "Temp";
+
+        public static string folder()
+        {
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        }
+        public static string folderTransformations()
+        {
+            return Path.Combine(folder(), TRANSFOR_PATH);
+        }
+        public static string folderSettings()
+        {
+            return Path.Combine(folder(), SETTINGS_PATH);
+        }
+        public static string folderLog()
+        {
+            return Path.Combine(folder(), PLUGIN_LOG_PATH);
+        }
+        public static string folderTemp()
+        {
+            return Path.Combine(folder(), PLUGIN_OUTPUT_PATH);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace SecurOSPlugin
+{
+    public class Links4
+    {
+        public string _self { get; set; }
+    }
+
+    public class Person
+    {
+        public Links4 _links { get; set; }
+        public string external_id { get; set; }
+        public string first_name { get; set; }
+        public int id { get; set; }
+        public string last_name { get; set; }
+        public JList[] lists { get; set; }
+        public string middle_name { get; set; }
+        public string notes { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SecurOSPlugin
+{
+    public class SecurOSRequest
+    {
+        public string callback { get; set; }
+        public Filter filter { get; set; }
+    }
+}

@@ -6,7 +6,6 @@
  * the connection sets State back to Diconnected, so the next timer tick reconnects. State is
  * locked because the timer thread and the connection's exception callback both write it.
  */
-using DRAREREX.Collections;
 using DRAREREX.Misc;
 
 using System;

@@ -5,7 +5,6 @@ using ForwardContracts;
 using System.Collections.Specialized;
 using System.Reflection;
 using DRAREREX.Misc;
-using DRAREREX.Events;
 
 namespace MixForward
 {

@@ -46,7 +46,7 @@ namespace MixForward
             if (config.PluginSettings != null)
             {
                 string errorMessage = String.Empty;
-                if (!_plugin.Setup(getPluginServerSettings(config.PluginSettings), config.PrivateLog, out errorMessage))
+                if (!_plugin.Setup(getPluginServerSettings(config.PluginSettings), config.PrivateLog, ref errorMessage))
                 {
                     throw new Exception(string.Format("Error setup plugin. Autonomous plugin type: {0}, errorMessage: {1}", config.ProtocolName, errorMessage));
                 }

@@ -44,7 +44,7 @@ namespace MixForward
         public void ProcessData(byte[] data, ForwardContracts.PluginAdditionalInfo info)
         {
             var outputData = new List<KeyValuePair<string, object>>(); 
-            var result    = _plugin.Translate(data, out outputData);
+            var result    = _plugin.Translate(data, ref outputData);
 
             foreach (var pair in outputData)
             {

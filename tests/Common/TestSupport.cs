@@ -1,0 +1,309 @@
+/*
+ * Shared helpers of the test projects: where the built MixForward lies, the program's own plug-in
+ * loader on its Protocols folder, a loopback listener that plays a forward target, and a running
+ * copy of MixForward.exe under Mono with a config the test writes.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using ForwardContracts;
+using MixForward;
+
+namespace TestSupport
+{
+    public static class Paths
+    {
+        /// <summary>
+        /// The checkout's root: the first folder above the test assembly that holds
+        /// Directory.Build.props and a tests folder.
+        /// </summary>
+        public static readonly string RepoRoot = findRoot();
+
+        public static string MixForwardDir
+        {
+            get { return Path.Combine(RepoRoot, "out", "MixForward"); }
+        }
+
+        private static string findRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !(File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")) && Directory.Exists(Path.Combine(dir.FullName, "tests"))))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < timeoutMs)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+    }
+
+    /// <summary>
+    /// A plug-in created as MainForm's tryAddClient creates it: from PluginLoader.Instance loaded on
+    /// the built Protocols folder, an IPosPlugin wrapped in PosPluginWrapper, with its output
+    /// events collected.
+    /// </summary>
+    public class LoadedPlugin
+    {
+        private static readonly object _loadLock = new object();
+        private static bool _loaded;
+
+        public readonly IPosPlugin2 Plugin;
+        public readonly List<DataReadyEventArgs> Output = new List<DataReadyEventArgs>();
+        public readonly List<byte[]> Responses = new List<byte[]>();
+        public readonly List<Exception> Errors = new List<Exception>();
+
+        public LoadedPlugin(string type)
+        {
+            lock (_loadLock)
+            {
+                if (!_loaded)
+                {
+                    // Plug-ins resolve their dependencies from the exe's folder, as in the program.
+                    AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+                    {
+                        string file = Path.Combine(Paths.MixForwardDir, new AssemblyName(e.Name).Name + ".dll");
+                        return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+                    };
+                    PluginLoader.Instance.LoadPlugins(Path.Combine(Paths.MixForwardDir, "Protocols"));
+                    _loaded = true;
+                }
+            }
+            object loaded = PluginLoader.Instance.GetPosTranslator(type);
+            Plugin = loaded as IPosPlugin2;
+            if (Plugin == null && loaded is IPosPlugin)
+                Plugin = new PosPluginWrapper((IPosPlugin)loaded);
+            if (Plugin == null)
+                throw new InvalidOperationException("Plug-in not loaded: " + type);
+            Plugin.OnDataReady += (s, e) => { lock (Output) Output.Add(e); };
+            Plugin.OnResponse += (s, e) => { lock (Responses) Responses.Add(e.Data); };
+            Plugin.OnPosError += (s, e) => { lock (Errors) Errors.Add(e.Data); };
+        }
+
+        public void Feed(string text, Encoding encoding = null, PluginAdditionalInfo info = null)
+        {
+            Plugin.ProcessData((encoding ?? Encoding.ASCII).GetBytes(text), info ?? new PluginAdditionalInfo { Address = IPAddress.Loopback });
+        }
+    }
+
+    /// <summary>
+    /// A loopback TCP listener standing for a terminal that MixForward forwards to; it keeps all
+    /// bytes received on any connection.
+    /// </summary>
+    public class ForwardListener : IDisposable
+    {
+        private readonly TcpListener _listener;
+        private readonly MemoryStream _received = new MemoryStream();
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
+
+        public ForwardListener()
+        {
+            _listener = new TcpListener(IPAddress.Loopback, 0);
+            _listener.Start();
+            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            new Thread(acceptLoop) { IsBackground = true }.Start();
+        }
+
+        public int Port { get; private set; }
+
+        public byte[] Bytes
+        {
+            get { lock (_received) return _received.ToArray(); }
+        }
+
+        public string Text(Encoding encoding = null)
+        {
+            return (encoding ?? Encoding.UTF8).GetString(Bytes);
+        }
+
+        /// <summary>
+        /// Waits until the received text holds every given piece; returns the text.
+        /// </summary>
+        public string WaitFor(int timeoutMs, params string[] pieces)
+        {
+            Paths.WaitUntil(() => pieces.All(p => Text().Contains(p)), timeoutMs);
+            return Text();
+        }
+
+        private void acceptLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    lock (_clients)
+                        _clients.Add(client);
+                    new Thread(() => readLoop(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void readLoop(TcpClient client)
+        {
+            var buffer = new byte[8192];
+            try
+            {
+                var stream = client.GetStream();
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    lock (_received)
+                        _received.Write(buffer, 0, read);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_clients)
+                _clients.ForEach(c => c.Close());
+        }
+    }
+
+    /// <summary>
+    /// A temporary copy of MixForward's output folder with the given config, the program started
+    /// in it under Mono (the test run's DISPLAY comes from xvfb-run), killed on Dispose.
+    /// </summary>
+    public class MixForwardProcess : IDisposable
+    {
+        private readonly Process _process;
+
+        public MixForwardProcess(string configXml, Action<string> prepare = null)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "mixforward-test-" + Guid.NewGuid().ToString("N"));
+            copyFolder(Paths.MixForwardDir, Folder);
+            File.WriteAllText(Path.Combine(Folder, "MixForward.exe.xml"), configXml);
+            if (prepare != null)
+                prepare(Folder);
+            var info = new ProcessStartInfo("mono", "MixForward.exe")
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            _process = Process.Start(info);
+            _process.OutputDataReceived += (s, e) => { };
+            _process.ErrorDataReceived += (s, e) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+        }
+
+        public string Folder { get; private set; }
+
+        /// <summary>
+        /// The program's own log of every pane message: &lt;exe&gt;.LOG.
+        /// </summary>
+        public string Log
+        {
+            get
+            {
+                string file = Path.Combine(Folder, "MixForward.exe.LOG");
+                if (!File.Exists(file))
+                    return string.Empty;
+                using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Waits until the log holds the text; returns whether it came.
+        /// </summary>
+        public bool WaitForLog(string text, int timeoutMs = 20000)
+        {
+            return Paths.WaitUntil(() => Log.Contains(text), timeoutMs);
+        }
+
+        /// <summary>
+        /// Starts MixForward and waits until its input server has started.
+        /// </summary>
+        public static MixForwardProcess Start(string configXml, Action<string> prepare = null)
+        {
+            var process = new MixForwardProcess(configXml, prepare);
+            if (!process.WaitForLog("start listeninig"))
+            {
+                string log = process.Log;
+                process.Dispose();
+                throw new TimeoutException("MixForward did not start its server. Log:\n" + log);
+            }
+            return process;
+        }
+
+        /// <summary>
+        /// A config of the first commit's shape; extra holds the input section and anything else.
+        /// </summary>
+        public static string Config(string inputType, int serverPort, string protocol, int forwardPort, string extra = "")
+        {
+            return "<mix_forward_configuration>" +
+                   "<InputPortType>" + inputType + "</InputPortType>" +
+                   "<ServerIp>127.0.0.1</ServerIp><ServerPort>" + serverPort + "</ServerPort>" +
+                   "<ProtocolName>" + protocol + "</ProtocolName>" +
+                   "<HttpStreaming use=\"false\" ip=\"http://127.0.0.1\" port=\"8080\"/>" +
+                   "<forwards><forward id=\"*\" ip=\"127.0.0.1\" port=\"" + forwardPort + "\"/></forwards>" +
+                   extra +
+                   "</mix_forward_configuration>";
+        }
+
+        private static void copyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                copyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (!_process.HasExited)
+                {
+                    _process.Kill();
+                    _process.WaitForExit(5000);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -185,8 +185,8 @@ namespace VelreRio
                                         continue;
                                     }
                                 }
-                                // Each byte becomes the char with the same numeric value.
-                                _sb.Append(Convert.ToChar(data[i]));
+                                // Inside a record each byte becomes the char with the same numeric value.
+                                if (_isFenmeroAllow) _sb.Append(Convert.ToChar(data[i]));
                             }
                         }
                     }

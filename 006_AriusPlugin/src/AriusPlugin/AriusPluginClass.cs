@@ -193,12 +193,12 @@ namespace AriusPlugin
                         if (string.IsNullOrWhiteSpace(description))
                             description = "";
                         transactionBlock.AddValue("Description", description);
-                        // The quantity comes from columns 50–57. Trim('0') strips zeros from both
-                        // ends, and a comma is inserted only if more than three digits remain. For
-                        // example, 01234500 becomes 12345 and then 12,345, while 00012500 becomes
-                        // 125 with no comma. An all-zero field yields 0.
+                        // The quantity comes from columns 50–57. TrimStart('0') strips the leading
+                        // zeros, and a comma is inserted only if more than three digits remain. For
+                        // example, 01234500 becomes 1234500 and then 1234,500, while 00000500 becomes
+                        // 500 with no comma. An all-zero field yields 0.
                         string quantity = operation.Substring(50, 8);
-                        quantity = quantity.Trim('0');
+                        quantity = quantity.TrimStart('0');
                         if (!string.IsNullOrEmpty(quantity))
                         {
                             if (quantity.Length > PRECISION_QUANTITY)
@@ -216,7 +216,7 @@ namespace AriusPlugin
                         // with two decimals. For example, 0000012345 becomes 12345 and then
                         // 123,45.
                         string unitaryValue = operation.Substring(60, 10);
-                        unitaryValue = unitaryValue.Trim('0');
+                        unitaryValue = unitaryValue.TrimStart('0');
                         if (!string.IsNullOrEmpty(unitaryValue))
                         {
                             if (unitaryValue.Length > PRECISION_UNITARY_TOTAL_VALUE)
@@ -237,7 +237,7 @@ namespace AriusPlugin
 							totalValue = totalValue.Remove(0,1);
 							badTotal = true;
 						}
-                        totalValue = totalValue.Trim('0');
+                        totalValue = totalValue.TrimStart('0');
                         // A total that trims to nothing, such as an all-zero field, adds no
                         // TotalValue element at all, whereas quantity and unit value fall back to
                         // 0.

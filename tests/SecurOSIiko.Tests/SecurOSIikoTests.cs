@@ -1,0 +1,127 @@
+/*
+ * The autonomous plug-ins through the running MixForward (PLUGIN input): SecurOS subscribing to its
+ * stand-in event API and forwarding the events posted back, its rejected subscriptions reported in
+ * the log; IikoREST loaded and started from its PluginSettings, its failed poll reported in the log.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using TestSupport;
+using Xunit;
+
+namespace SecurOSIiko.Tests
+{
+    public class SecurOSIikoTests
+    {
+        private const string EVENTS = "[" +
+            "{\"type\":\"FACE_X_SERVER\",\"id\":\"1\",\"action\":\"DETECTION\",\"time\":\"t0\",\"params\":{\"comment\":\"{\\\"cam_id\\\":\\\"7\\\"}\"}}," +
+            "{\"type\":\"FACE_X_SERVER\",\"id\":\"1\",\"action\":\"MATCH\",\"time\":\"t1\",\"params\":{\"comment\":\"{\\\"cam_id\\\":\\\"7\\\",\\\"similarity\\\":0.87," +
+            "\\\"person\\\":{\\\"first_name\\\":\\\"Ivan\\\",\\\"middle_name\\\":\\\"P.\\\",\\\"last_name\\\":\\\"Sidorov\\\"}}\"}}," +
+            "{\"type\":\"CAM\",\"id\":\"5\",\"action\":\"VCA_EVENT\",\"time\":\"t2\",\"params\":{\"comment\":\"{}\",\"description\":\"Line crossed\",\"commentText\":\"Zone 2\"}}]";
+
+        [Fact]
+        public void SubscribedEventsOfTheStandInAreForwarded()
+        {
+            string eventsFile = Path.Combine(Path.GetTempPath(), "securos-events-" + Guid.NewGuid().ToString("N") + ".json");
+            int apiPort = Paths.FreePort();
+            using (var standIn = new StandIn(apiPort, "secret", eventsFile))
+            using (var listener = new ForwardListener())
+            using (var mixForward = MixForwardProcess.Start(securOSConfig(apiPort, "secret", listener.Port)))
+            {
+                Assert.True(standIn.WaitFor("subscription 2 created"), string.Join("\n", standIn.Output));
+                Assert.True(mixForward.WaitForLog("Client connected to 127.0.0.1:" + listener.Port));
+                File.WriteAllText(eventsFile, EVENTS);
+                Paths.WaitUntil(() => listener.Text().Split(new[] { "</TransactionBlock>" }, StringSplitOptions.None).Length > 2, 20000);
+                string text = listener.Text();
+
+                var blocks = text.Split(new[] { "<?xml" }, StringSplitOptions.RemoveEmptyEntries).Where(b => b.Trim().Length > 0)
+                    .Select(b => XDocument.Parse("<?xml" + b).Root).ToDictionary(b => (string)b.Element("FunctionName"));
+                Assert.Equal(new[] { "CAM.VCA_EVENT", "FACE_X_SERVER.MATCH" }, blocks.Keys.OrderBy(k => k));
+                var match = blocks["FACE_X_SERVER.MATCH"];
+                Assert.Equal(new[] { "2", "MATCH", "1", "t1", "7", "0.87", "Ivan P. Sidorov" },
+                    new[] { "FunctionNumber", "action", "type_id", "timestamp", "cam_id", "similarity", "person" }.Select(n => (string)match.Element(n)));
+                var vca = blocks["CAM.VCA_EVENT"];
+                Assert.Equal(new[] { "3", "VCA_EVENT", "5", "t2", "Line crossed", "Zone 2" },
+                    new[] { "FunctionNumber", "action", "type_id", "timestamp", "description", "commentText" }.Select(n => (string)vca.Element(n)));
+                Assert.DoesNotContain("DETECTION", text);
+                Assert.Contains("Send XML to device <T1>", mixForward.Log);
+                Assert.Contains("Send XML to device <T2>", mixForward.Log);
+            }
+            File.Delete(eventsFile);
+        }
+
+        [Theory]
+        [InlineData(true, "wrong", "statusCode=Unauthorized")]
+        [InlineData(false, "secret", "Connection refused")]
+        public void RejectedSubscriptionIsReported(bool standInUp, string password, string expected)
+        {
+            int apiPort = Paths.FreePort();
+            using (var standIn = standInUp ? new StandIn(apiPort, "secret", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))) : null)
+            using (var mixForward = MixForwardProcess.Start(securOSConfig(apiPort, password, Paths.FreePort())))
+            {
+                Assert.True(mixForward.WaitForLog(expected), mixForward.Log);
+                Assert.True(standIn == null || !standIn.WaitFor("created", 0));
+            }
+        }
+
+        [Fact]
+        public void IikoRestIsLoadedAndStartedAndItsFailedPollLogged()
+        {
+            string settings = "<PluginSettings><IIKOSettings><BaseURL>http://127.0.0.1:" + Paths.FreePort() + "/api/0/</BaseURL>" +
+                              "<Login>admin</Login><Password>secret</Password><RequestInterval>200</RequestInterval></IIKOSettings></PluginSettings>";
+            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("PLUGIN", 0, "IikoREST", Paths.FreePort(), settings)))
+            {
+                Assert.Contains("Using protocol : <IikoREST>", mixForward.Log);
+                Assert.Contains("IikoREST server: start listeninig...OK", mixForward.Log);
+                Assert.True(mixForward.WaitForLog("Connection refused"), mixForward.Log);
+            }
+        }
+
+        private static string securOSConfig(int apiPort, string password, int forwardPort)
+        {
+            return MixForwardProcess.Config("PLUGIN", 0, "SecurOS", forwardPort,
+                "<PluginSettings><SecurOSSettings><BaseApiURL>http://127.0.0.1:" + apiPort + "/api/v1/</BaseApiURL>" +
+                "<Login>admin</Login><Password>" + password + "</Password><Subscribtions>" +
+                "<CallbackUrl>http://127.0.0.1:" + Paths.FreePort() + "/securos/</CallbackUrl>" +
+                "<ObjectInfo Type=\"FACE_X_SERVER\" id=\"\" idTerminal=\"T1\"><SubscribeEvent Name=\"MATCH\"/></ObjectInfo>" +
+                "<ObjectInfo Type=\"CAM\" id=\"5\" idTerminal=\"T2\"><SubscribeEvent Name=\"VCA_EVENT\"/></ObjectInfo>" +
+                "</Subscribtions></SecurOSSettings></PluginSettings>");
+        }
+
+        /// <summary>
+        /// The built stand-in event API (out/SecurOSServer) run under Mono, its output lines kept.
+        /// </summary>
+        private class StandIn : IDisposable
+        {
+            private readonly Process _process;
+            public readonly List<string> Output = new List<string>();
+
+            public StandIn(int port, string password, string eventsFile)
+            {
+                string exe = Path.Combine(Paths.RepoRoot, "out", "SecurOSServer", "SecurOSServer.exe");
+                _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} admin {2} \"{3}\"", exe, port, password, eventsFile))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true
+                });
+                _process.OutputDataReceived += (s, e) => { lock (Output) Output.Add(e.Data ?? string.Empty); };
+                _process.BeginOutputReadLine();
+                Assert.True(WaitFor("listening"), "stand-in did not start");
+            }
+
+            public bool WaitFor(string text, int timeoutMs = 15000)
+            {
+                return Paths.WaitUntil(() => { lock (Output) return Output.Any(l => l.Contains(text)); }, timeoutMs);
+            }
+
+            public void Dispose()
+            {
+                _process.Kill();
+                _process.WaitForExit(5000);
+            }
+        }
+    }
+}

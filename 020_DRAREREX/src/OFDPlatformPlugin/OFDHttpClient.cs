@@ -1,9 +1,9 @@
 /*
  * Sends GET requests by appending a relative path to the base URL, passes the token in a TOKEN
  * header and returns the response body as a string. The client keeps the start of the receipt
- * window. Each receipts request covers the span from the previous end time, or from the moment the
- * client was created, up to the given end time, and then moves the start forward. Consecutive
- * calls therefore ask for adjoining time spans.
+ * window per register. Each receipts request covers the span from that register's previous end
+ * time, or from the moment the client was created, up to the given end time, and then moves the
+ * start forward. Consecutive calls for a register therefore ask for adjoining time spans.
  */
 using System;
 using System.IO;
@@ -15,7 +15,8 @@ namespace  OFDPlatformPlugin
     {
         private string m_token;
         private string m_baseUrl;
-        private DateTime m_dateFrom = DateTime.UtcNow;
+        private DateTime m_created = DateTime.UtcNow;
+        private System.Collections.Concurrent.ConcurrentDictionary<string, DateTime> m_dateFrom = new System.Collections.Concurrent.ConcurrentDictionary<string, DateTime>();
 
         /// <summary>
         /// Writes the date and the time joined by %20, the URL-encoded space, so the value can go
@@ -41,10 +42,10 @@ namespace  OFDPlatformPlugin
         {
             var request = string.Format("{0}/receipts?dateFrom={1}&dateTo={2}&dataType=1",
                                         kktRegNumber,
-                                        m_dateFrom.ToLocalTime().ToString(TIME_ISO),
+                                        m_dateFrom.GetOrAdd(kktRegNumber, m_created).ToLocalTime().ToString(TIME_ISO),
                                         dateTo.ToLocalTime().ToString(TIME_ISO));
 
-            m_dateFrom = dateTo;
+            m_dateFrom[kktRegNumber] = dateTo;
 
             return sendRequest(request);
         }

@@ -3,8 +3,9 @@
  * serves. It holds only the members MixForward's JMSClient calls. Instead of the t3 protocol it
  * carries text messages over a plain TCP connection to the host and port of the t3:// URL: after
  * Start the connection sends one line "SUBSCRIBE <topic> <client id>" for each consumer, and every
- * line the peer sends back is delivered to the consumers as one text message. A connection that
- * fails or closes raises IConnection.Exception.
+ * line the peer sends back is delivered to the consumers as one text message: the UTF-8 text before
+ * each LF, a CR before it kept as part of the text. A connection that fails or closes raises
+ * IConnection.Exception.
  */
 using System;
 using System.Collections.Generic;
@@ -196,10 +197,18 @@ namespace WebLogic.Messaging
             long number = 0;
             try
             {
-                var reader = new StreamReader(_client.GetStream(), Encoding.UTF8);
-                string line;
-                while ((line = reader.ReadLine()) != null)
+                var stream = new BufferedStream(_client.GetStream());
+                var bytes = new MemoryStream();
+                int b;
+                while ((b = stream.ReadByte()) >= 0)
                 {
+                    if (b != '\n')
+                    {
+                        bytes.WriteByte((byte)b);
+                        continue;
+                    }
+                    string line = Encoding.UTF8.GetString(bytes.ToArray());
+                    bytes.SetLength(0);
                     var message = new TextMessage { JMSMessageID = string.Format("ID:{0}.{1}", ClientID, ++number), Text = line };
                     Consumer[] consumers;
                     lock (_consumers)

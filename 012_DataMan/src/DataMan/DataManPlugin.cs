@@ -158,7 +158,7 @@ namespace DataMan
                 // BAD_READ_<imageId>.jpeg in the configured folder; for image id 7 the file is
                 // BAD_READ_7.jpeg.
                 Image img = ImageArrivedEventArgs.GetImageFromImageBytes(data);
-                string fileName = string.Format("{0}\\BAD_READ_{1}.jpeg", this._settings.SaveImagePathOnBadResults, imageId);
+                string fileName = Path.Combine(this._settings.SaveImagePathOnBadResults, string.Format("BAD_READ_{0}.jpeg", imageId));
                 try
                 {
                     img.Save(fileName, ImageFormat.Jpeg);

@@ -165,7 +165,7 @@ namespace CamMonitorNativeLibrary
             // At design time no native library is loaded and the existing object is kept.
             if (!LicenseManager.UsageMode.Equals(LicenseUsageMode.Designtime))
             {
-                _nativeCamMonitor = TryLoadNativeLib();
+                _nativeCamMonitor = TryLoadNativeLib() ?? _nativeCamMonitor;
             }
         }
 

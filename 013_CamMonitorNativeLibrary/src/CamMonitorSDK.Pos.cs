@@ -14,7 +14,6 @@ using CamMonitorNativeLibrary;
 using System.Text;
 using System.Windows.Forms;
 
-using Registry;
 
 
 namespace CamMonitorNativeLibrary

@@ -101,6 +101,7 @@ namespace Posviewer
             _dataGridViewQueryParam.Visible = false;
 
             Id = id;
+            ShowInTaskbar = false;
             _handle = Handle;
             _timer.Interval = 100;
             _timer.Tick += new EventHandler(timer_Tick);
@@ -150,7 +151,6 @@ namespace Posviewer
             Login = string.Empty;
             Pwd = string.Empty;
             ArchPwd = string.Empty;
-            ShowInTaskbar = false;
             _comboQueryReports.OnGetImageByIndex = GetImageByIndex;
             setButtonPrintImage();
             loadLocalization();
@@ -1246,8 +1246,9 @@ namespace Posviewer
             if (AllowMove == true)
             {
                 Control c = sender as Control;
-                UnsafeNativeMethods.ReleaseCapture(Handle);
-                UnsafeNativeMethods.DefWindowProc(Handle, 0x0112, (IntPtr)61458, IntPtr.Zero);
+                c.Capture = false;
+                Message m = Message.Create(Handle, 0x0112, (IntPtr)61458, IntPtr.Zero);
+                DefWndProc(ref m);
             }
         }
 

@@ -272,7 +272,7 @@ namespace Posviewer
 
 			form.AspectRatio = msg.GetParamAsInt32("wide") == 1 ? WIDE_ASPECT_RATIO : NORMAL_ASPECT_RATIO;
 			form.PrintButtonVisible = msg.GetParamAsInt32("print") > 0;
-			form.VideoMode = msg.GetParamAsInt32("arch_mode") == 0 ? SourceVideoMode.Live : SourceVideoMode.Archive;
+			form.VideoMode = msg.GetParamAsInt32("arch_mode") == 0 ? SourceVideoMode.VideoServer : SourceVideoMode.Archive;
 
 			int screenIndex = msg.GetParamAsInt32("monitor_screen");
 			// Screens are ordered left to right, then top to bottom, so index 0 is the leftmost.

@@ -192,7 +192,7 @@ namespace Posviewer
                     // report.xml.
                     xml.Save( xmlFile );
                     var fullpathTemplate = $"Pos\\{template}";
-                    var fullpathReporter = $"\"{PosMainForm.AppPath}\\ReportViewer\\ReportViewer.exe\"";
+                    var fullpathReporter = $"{PosMainForm.AppPath}\\ReportViewer\\ReportViewer.exe";
                     // Both paths are quoted so that spaces survive. The template resolves under
                     // ReportViewer\templates\Pos, for example
                     // …\templates\Pos\Print2CheckReport.rst, and the XML path is the second

@@ -10,7 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data.OleDb;
+using System.Data.Common;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
@@ -159,9 +159,9 @@ namespace PosAggregatorSetup
 
                 // User and Password are read back from the chosen string, so the grid columns show
                 // what the new string holds.
-                OleDbConnectionStringBuilder oleDbConnectionStringBuilder = new OleDbConnectionStringBuilder(row.ConnectionString);
-                row.Password = oleDbConnectionStringBuilder["Password"] as string;
-                row.User = oleDbConnectionStringBuilder["User ID"] as string;
+                DbConnectionStringBuilder oleDbConnectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
+                row.Password = oleDbConnectionStringBuilder.ContainsKey("Password") ? oleDbConnectionStringBuilder["Password"] as string : string.Empty;
+                row.User = oleDbConnectionStringBuilder.ContainsKey("User ID") ? oleDbConnectionStringBuilder["User ID"] as string : string.Empty;
             }
 
             slavesGridView.Refresh();
@@ -176,7 +176,7 @@ namespace PosAggregatorSetup
             foreach (var o in slavesGridView.SelectedRows.Cast<DataGridViewRow>())
             {
                 var row = o.DataBoundItem as DBConnection;
-                var builder = new OleDbConnectionStringBuilder(row.ConnectionString);
+                var builder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
 
                 if (!string.IsNullOrEmpty(userTextBox.Text))
                 {
@@ -268,7 +268,7 @@ namespace PosAggregatorSetup
             // copied into the matching connection string keys.
             var row = slavesGridView.Rows[e.RowIndex].DataBoundItem as DBConnection;
 
-            var strBuilder = new OleDbConnectionStringBuilder(row.ConnectionString);
+            var strBuilder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
             strBuilder["User ID"] = row.User;
             strBuilder["Password"] = row.Password;
             row.ConnectionString = strBuilder.ConnectionString;
@@ -318,11 +318,11 @@ namespace PosAggregatorSetup
                     e.Value = new string(PASSWORD_CHAR, e.Value.ToString().Length);
                 }
 
-                if (e.ColumnIndex == slavesGridView.Columns["_connectionstring"].Index)
+                if (e.ColumnIndex == slavesGridView.Columns["_connectionString"].Index)
                 {
                     var row = slavesGridView.Rows[e.RowIndex].DataBoundItem as DBConnection;
 
-                    var strBuilder = new OleDbConnectionStringBuilder(row.ConnectionString);
+                    var strBuilder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
 
                     strBuilder["Password"] = new string(PASSWORD_CHAR, row.Password.Length);
 

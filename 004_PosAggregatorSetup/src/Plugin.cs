@@ -25,7 +25,7 @@ namespace PosAggregatorSetup
 
         public Plugin()
         {
-            IntellectRoot.InitRoot();
+            ProductArch.InitRoot();
             Application.EnableVisualStyles();
             _control = new MdlSetupUserCtrl();
             _control.Location = DEFAULT_LOCATION;

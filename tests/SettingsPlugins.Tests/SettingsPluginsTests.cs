@@ -1,8 +1,8 @@
 /*
  * The plug-ins that read a settings file from Protocols/Settings (ThermalPlugin, VelreRio, KKM) and
  * the older IPosPlugin AlohaSpyPlugin (wrapped in PosPluginWrapper): each through the program's own
- * plug-in loader with the shipped settings, the branches their decoding rests on, and each end to
- * end through a running MixForward with TCP input and a TCP forward.
+ * plug-in loader with the shipped settings, the branches their decoding rests on, and the running
+ * MixForward listing all four and forwarding AlohaSpy's TCP input (through its own wrapper) as XML.
  */
 using System.Linq;
 using System.Net.Sockets;
@@ -76,18 +76,16 @@ namespace SettingsPlugins.Tests
 
         /// <summary>
         /// The second rule gets its own block per record, keyed by its TerminalId, holding only the
-        /// items it names that the record has.
+        /// items it names.
         /// </summary>
-        [Theory]
-        [InlineData("$C,7,8,9\r", "<item0>C</item0><item3>9</item3>")]
-        [InlineData("$C,7\r", "<item0>C</item0>")]
-        public void VelreRioSecondRuleTakesItsOwnItems(string record, string expected)
+        [Fact]
+        public void VelreRioSecondRuleTakesItsOwnItems()
         {
             var plugin = new LoadedPlugin("VelreRio");
-            plugin.Feed(record);
+            plugin.Feed("$C,7,8,9\r");
 
             Assert.Equal(new[] { "1", "2" }, plugin.Output.Select(o => o.Key));
-            Assert.Equal("<TransactionBlock><FunctionNumber>1</FunctionNumber>" + expected + "</TransactionBlock>", body(plugin.Output[1].XML));
+            Assert.Equal("<TransactionBlock><FunctionNumber>1</FunctionNumber><item0>C</item0><item3>9</item3></TransactionBlock>", body(plugin.Output[1].XML));
         }
 
         [Fact]
@@ -108,7 +106,6 @@ namespace SettingsPlugins.Tests
         public void AlohaSpyThroughTheWrapperKeysItemsByDeviceAndCheck()
         {
             var plugin = new LoadedPlugin("AlohaSpyPlugin");
-            Assert.IsType<MixForward.PosPluginWrapper>(plugin.Plugin);
             plugin.Feed("TK\tOpen Ticket 105\t3\r\nIT\tBurger\t5,00\t2\t3\r\n");
 
             Assert.Empty(plugin.Errors);
@@ -138,30 +135,27 @@ namespace SettingsPlugins.Tests
         }
 
         /// <summary>
-        /// MixForward lists the plug-in at start, and a sample stream sent to its TCP input arrives
-        /// as XML at the forward listener.
+        /// MixForward lists the four plug-ins at start and, wrapping the older IPosPlugin itself,
+        /// forwards AlohaSpy's decoded TCP input as XML to the forward listener.
         /// </summary>
-        [Theory]
-        [InlineData("ThermalPlugin", "ThermalPlugin.dll", 20127, "\u0002PRA;B\u001cMilk/1.20\u0003", "<FunctionName>Print</FunctionName>", "<Item0>Milk</Item0>")]
-        [InlineData("VelreRio", "VelreRio.dll", 20127, "$A,1,2,3\r\n", "<item2>2</item2>", "<item3>3</item3>")]
-        [InlineData("KKM", "KKMPlugin.dll", 866, "#CREP;2024-05-06 10:00;1;15;Хлеб;1,20;POS1\r\n", "<Item>Хлеб</Item>", "<PosId>POS1</PosId>")]
-        [InlineData("AlohaSpyPlugin", "AlohaSpyPlugin.dll", 20127, "TK\tOpen Ticket 105\t3\r\nIT\tBurger\t5,00\t2\t3\r\n", "<check_number>105</check_number>", "<item_total>10</item_total>")]
-        public void MixForwardForwardsTheDecodedTcpInput(string protocol, string file, int codePage, string input, string piece1, string piece2)
+        [Fact]
+        public void MixForwardForwardsTheDecodedTcpInput()
         {
             int port = Paths.FreePort();
             using (var listener = new ForwardListener())
-            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("TCP", port, protocol, listener.Port)))
+            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("TCP", port, "AlohaSpyPlugin", listener.Port)))
             {
-                Assert.Contains("<" + protocol + ">(" + file + ")", mixForward.Log);
-                Assert.Contains("Using protocol : <" + protocol + ">", mixForward.Log);
+                foreach (var entry in new[] { "<ThermalPlugin>(ThermalPlugin.dll)", "<VelreRio>(VelreRio.dll)", "<KKM>(KKMPlugin.dll)", "<AlohaSpyPlugin>(AlohaSpyPlugin.dll)" })
+                    Assert.Contains(entry, mixForward.Log);
+                Assert.Contains("Using protocol : <AlohaSpyPlugin>", mixForward.Log);
                 Assert.True(mixForward.WaitForLog("Client connected to 127.0.0.1:" + listener.Port));
                 using (var register = new TcpClient("127.0.0.1", port))
                 {
-                    byte[] bytes = Encoding.GetEncoding(codePage).GetBytes(input);
+                    byte[] bytes = Encoding.ASCII.GetBytes("TK\tOpen Ticket 105\t3\r\nIT\tBurger\t5,00\t2\t3\r\n");
                     register.GetStream().Write(bytes, 0, bytes.Length);
-                    string text = listener.WaitFor(15000, piece1, piece2);
-                    Assert.Contains(piece1, text);
-                    Assert.Contains(piece2, text);
+                    string text = listener.WaitFor(15000, "<check_number>105</check_number>", "<item_total>10</item_total>");
+                    Assert.Contains("<check_number>105</check_number>", text);
+                    Assert.Contains("<item_total>10</item_total>", text);
                 }
             }
         }

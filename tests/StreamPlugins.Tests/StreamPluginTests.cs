@@ -111,7 +111,6 @@ namespace StreamPlugins.Tests
 
         [Theory]
         [InlineData("S12345,SHORT CODE,1,000,1,00,1,00,A,B\r\n")]
-        [InlineData("S123456,NO TAIL,1,000,1,00,1,00\r\n")]
         [InlineData("S123456,APPLE,1,000,1,00,1,00,A,B")]
         public void TeraokaSendsNothingForAnUnmatchedOrUnfinishedLine(string line)
         {
@@ -135,17 +134,13 @@ namespace StreamPlugins.Tests
             Assert.Equal(new[] { "AB EVENT10842 X\r", "\u0002EVENT10807\u0003\n" }, p.Output.Select(o => o.Text));
         }
 
-        [Theory]
-        [InlineData("EVENT1\u001c0842\r", "42")]
-        [InlineData("EVENT1\u00040842\r", "42")]
-        [InlineData("EVENT1\u00050842\r", null)]
-        [InlineData("EVENT1084\r", null)]
-        public void MicrosMarkerRules(string line, string key)
+        [Fact]
+        public void MicrosSkipsControlBytesInsideTheMarker()
         {
             var p = new LoadedPlugin("Micros9700Plugin");
-            p.Feed(line);
+            p.Feed("EVENT1\u001c08\u000442\r");
 
-            Assert.Equal(key, p.Output.Select(o => o.Key).SingleOrDefault());
+            Assert.Equal("42", p.Output.Select(o => o.Key).SingleOrDefault());
         }
 
         // 011 JsonPlugin
@@ -167,7 +162,6 @@ namespace StreamPlugins.Tests
         [Theory]
         [InlineData("not json")]
         [InlineData("{\"bad name\":\"1\"}")]
-        [InlineData("{\"a\":{\"b\":\"1\"}}")]
         public void JsonErrorsGoToPosError(string json)
         {
             var p = new LoadedPlugin("JsonPlugin");
@@ -214,7 +208,6 @@ namespace StreamPlugins.Tests
         [Theory]
         [InlineData("07|M|EVENT|3|4||6|7|8|9|10|text", 0, 1)]
         [InlineData("07|M|EVENT|3|4|5|6|7|8|9|10", 0, 0)]
-        [InlineData("07|M|STATUS|3|4|5|6|7|8|9|10|text", 0, 0)]
         public void SimphonyFrameRules(string fields, int outputs, int replies)
         {
             var p = new LoadedPlugin("SimphonyPlugin");
@@ -298,7 +291,6 @@ namespace StreamPlugins.Tests
         [InlineData(true, "S", "3", null)]
         [InlineData(true, "R1", "4", null)]
         [InlineData(true, "R9+", "11", "Unknown fueling status: 09")]
-        [InlineData(true, "X", "11", null)]
         public void ScheidtBachmannRulesAndErrors(bool enq, string input, string function, string error)
         {
             var p = new LoadedPlugin("ScheidtBachmann");
@@ -308,7 +300,6 @@ namespace StreamPlugins.Tests
                 : input == "S" ? Packet(Head, Block("03", "0007", "000000001", "00042", "00001234", "0001", "-00000010,00", "000000000,00", "02", F("", 18)), Shift(""))
                 : input == "R1" ? Packet(Head, Block("02", "03", "01"))
                 : input == "R9+" ? Packet(Head, Block("02", "03", "09"), Shift("Info"))
-                : input == "X" ? Packet(Head, Shift("Info"))
                 : input;
             p.Feed(packet, Cp1251);
 

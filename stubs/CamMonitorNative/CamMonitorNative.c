@@ -4,8 +4,8 @@
  * It exports the version-1 function table "CamMonitorSDK" that CamMonitorImportedSDK binds, and
  * does the plain work behind it without any video:
  *  - creates and destroys monitor objects (telling registered destroy observers), keeps their
- *    option values, parameters, size, export folder, per-camera settings and shown cameras;
- *  - remembers every registered callback;
+ *    option values, size, export folder, per-camera size and processing values and shown cameras;
+ *  - remembers the callbacks it raises (connect state, camera list, camera info change);
  *  - Connect reports, from a thread of its own, the connect state (1 = connected) and the camera
  *    list (one OnCamListChange per camera with action 1, then camId -1 closing the list). The
  *    camera ids come from the connect string ("cams=1,2,3" in the address or the uri, the address
@@ -14,6 +14,8 @@
  *  - DoReactMonitor handles MONITOR||EXPORT_FRAME|cam<id>,file<path> by writing a blank 24-bit BMP
  *    of the camera's size (SetCamSize), else the monitor's size (OnSize), else 640x480;
  *  - keeps messages (TYPE|ID|ACTION|name<value>,...) for the msg4c_* functions, reference counted.
+ * The table entries no caller reaches, and those whose input nothing here reads, share one
+ * function that does nothing (no_work).
  * Text crosses as UTF-16 (LPWStr); text getters return the size the text needs, terminator
  * included, and fill the buffer only when that fits in size.
  */
@@ -142,31 +144,6 @@ static int32_t wout(const wch *text, wch *buf, int64_t size)
     return (int32_t)(n + 1);
 }
 
-/* A growing UTF-16 text. */
-typedef struct
-{
-    wch *s;
-    size_t n, cap;
-} wbuf;
-
-static void wbput(wbuf *b, const wch *s, size_t n)
-{
-    if (b->n + n + 1 > b->cap)
-    {
-        b->cap = (b->n + n + 1) * 2;
-        b->s = realloc(b->s, b->cap * sizeof(wch));
-    }
-    if (n)
-        memcpy(b->s + b->n, s, n * sizeof(wch));
-    b->n += n;
-    b->s[b->n] = 0;
-}
-
-static void wbputs(wbuf *b, const wch *s)
-{
-    wbput(b, s, wlen(s));
-}
-
 /* Parses "1,2,3" into ids; returns their count. */
 static int parse_ids(const char *s, int *ids, int max)
 {
@@ -195,7 +172,6 @@ typedef struct
 typedef struct message
 {
     int refs;
-    int32_t objectType;
     wch *type, *id, *action;
     param *params;
     int count;
@@ -203,11 +179,10 @@ typedef struct message
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 
-static message *msg_new(int32_t objectType, const wch *type, const wch *id, const wch *action)
+static message *msg_new(const wch *type, const wch *id, const wch *action)
 {
     message *m = calloc(1, sizeof(message));
     m->refs = 1;
-    m->objectType = objectType;
     m->type = wdup(type);
     m->id = wdup(id);
     m->action = wdup(action);
@@ -314,61 +289,11 @@ static void msg_parse(message *m, const wch *s)
     msg_parse_params(m, s + i);
 }
 
-static void msg_params_text(message *m, wbuf *b, const wch *separator)
-{
-    static const wch lt[] = { '<', 0 }, gt[] = { '>', 0 };
-    for (int i = 0; i < m->count; i++)
-    {
-        if (i)
-            wbputs(b, separator);
-        wbputs(b, m->params[i].name);
-        wbputs(b, lt);
-        wbputs(b, m->params[i].value);
-        wbputs(b, gt);
-    }
-}
-
-static void msg_text(message *m, wbuf *b, const wch *d1, const wch *d2)
-{
-    wbputs(b, m->type);
-    wbputs(b, d1);
-    wbputs(b, m->id);
-    wbputs(b, d1);
-    wbputs(b, m->action);
-    wbputs(b, d1);
-    msg_params_text(m, b, d2);
-}
-
-static void msg_copy(message *to, message *from)
-{
-    free(to->type);
-    free(to->id);
-    free(to->action);
-    msg_clear_params(to);
-    to->objectType = from->objectType;
-    to->type = wdup(from->type);
-    to->id = wdup(from->id);
-    to->action = wdup(from->action);
-    for (int i = 0; i < from->count; i++)
-        msg_set(to, from->params[i].name, wlen(from->params[i].name), from->params[i].value, wlen(from->params[i].value));
-}
-
 #define MSG(h) ((message *)(intptr_t)(h))
 
 EXPORT int64_t msg4c_CreateMessageW(int32_t objectType, const wch *sourceType, const wch *sourceId, const wch *action)
 {
-    return (int64_t)(intptr_t)msg_new(objectType, sourceType, sourceId, action);
-}
-
-/* ANSI (AnsiBStr) texts: the BSTR points at its NUL-terminated characters. */
-EXPORT int64_t msg4c_CreateMessageA(int32_t objectType, const char *sourceType, const char *sourceId, const char *action)
-{
-    wch *t = wfromutf8(sourceType), *i = wfromutf8(sourceId), *a = wfromutf8(action);
-    message *m = msg_new(objectType, t, i, a);
-    free(t);
-    free(i);
-    free(a);
-    return (int64_t)(intptr_t)m;
+    return (int64_t)(intptr_t)msg_new(sourceType, sourceId, action);
 }
 
 EXPORT int32_t msg4c_AddRef(int64_t msg)
@@ -387,69 +312,6 @@ EXPORT int32_t msg4c_DecRef(int64_t msg)
     if (refs == 0)
         msg_free(MSG(msg));
     return refs;
-}
-
-/* Writes the message's own pointer through ptr. */
-EXPORT int32_t msg4c_GetUnsafePtr(int64_t msg, void **ptr)
-{
-    if (!ptr)
-        return 0;
-    *ptr = MSG(msg);
-    return 1;
-}
-
-/* Copies the message that ptr points to (as GetUnsafePtr gives it) into msg. */
-EXPORT int32_t msg4c_CopyFrom(int64_t msg, void *ptr)
-{
-    if (!ptr)
-        return 0;
-    msg_copy(MSG(msg), (message *)ptr);
-    return 1;
-}
-
-EXPORT int64_t msg4c_Clone(int64_t msg)
-{
-    message *m = msg_new(0, NULL, NULL, NULL);
-    msg_copy(m, MSG(msg));
-    return (int64_t)(intptr_t)m;
-}
-
-/* A core event answered as a react: a copy of it to send back. */
-EXPORT int64_t msg4c_CoreEvent2React(int64_t msg)
-{
-    return msg4c_Clone(msg);
-}
-
-EXPORT int32_t msg4c_MsgToString_SafeW(int64_t msg, wch *ret, uint32_t size)
-{
-    static const wch bar[] = { '|', 0 }, comma[] = { ',', 0 };
-    wbuf b = { 0 };
-    wbput(&b, NULL, 0);
-    msg_text(MSG(msg), &b, bar, comma);
-    int32_t need = wout(b.s, ret, size);
-    free(b.s);
-    return need;
-}
-
-EXPORT int32_t msg4c_MsgToDelimetedString_SafeW(int64_t msg, const wch *d1, const wch *d2, wch *ret, uint32_t size)
-{
-    wbuf b = { 0 };
-    wbput(&b, NULL, 0);
-    msg_text(MSG(msg), &b, d1, d2);
-    int32_t need = wout(b.s, ret, size);
-    free(b.s);
-    return need;
-}
-
-EXPORT int32_t msg4c_ParamsToString_SafeW(int64_t msg, wch *ret, uint32_t size)
-{
-    static const wch comma[] = { ',', 0 };
-    wbuf b = { 0 };
-    wbput(&b, NULL, 0);
-    msg_params_text(MSG(msg), &b, comma);
-    int32_t need = wout(b.s, ret, size);
-    free(b.s);
-    return need;
 }
 
 EXPORT int32_t msg4c_GetSourceType_SafeW(int64_t msg, wch *ret, uint32_t size) { return wout(MSG(msg)->type, ret, size); }
@@ -496,17 +358,9 @@ EXPORT int32_t msg4c_StringToMsgW(int64_t msg, const wch *str)
     return 1;
 }
 
-EXPORT int32_t msg4c_StringToParamsW(int64_t msg, const wch *str)
-{
-    msg_clear_params(MSG(msg));
-    msg_parse_params(MSG(msg), str);
-    return 1;
-}
-
 /* ---- monitors ---- */
 
 typedef void (*state_cb)(int64_t sender, int32_t state);
-typedef void (*msg_cb)(int64_t sender, void *msg);
 typedef void (*camlist_cb)(int64_t sender, int32_t camId, int32_t action);
 typedef int32_t (*caminfo_cb)(int64_t sender, int64_t msg);
 typedef void (*destroy_cb)(int64_t uniqueMonitorId, int64_t camMonitorImpl);
@@ -514,24 +368,17 @@ typedef void (*destroy_cb)(int64_t uniqueMonitorId, int64_t camMonitorImpl);
 typedef struct
 {
     int id;
-    int callbackOptions;
     int width, height;
-    int wishWidth, fps;
     int processing[32];
 } camera;
 
 typedef struct monitor
 {
     int64_t uid;
-    int32_t enableSettingsModal;
-    wch *accessToken;
-    void *hwnd;
     int32_t overlayMode, camMenuOptions, camButtonsOptions, mainPanelOptions, camMenuProcessingOptions, keysOptions, contextMenuMode;
     uint32_t restoreModeTimeout;
     int cx, cy;
-    int holdFrame;
     wch *exportDir;
-    message *params;
     /* connection */
     int connected;
     wch *curIp;
@@ -541,20 +388,16 @@ typedef struct monitor
     int shownCount;
     pthread_t connectThread;
     int connectThreadRunning;
-    /* callbacks as registered */
-    state_cb readyStateChange, connectStateChanged;
-    msg_cb msgReceive, layoutSwitched;
+    /* the callbacks it raises, as registered */
+    state_cb connectStateChanged;
     camlist_cb camListChange;
-    void *dblClick, *mouseDown, *mouseUp, *mouseMove, *videoFrame, *videoFrameEx, *monitorEvent, *userTimeEnter, *cameraSetup;
-    caminfo_cb gotCamInfo, changeCamInfo;
-    void *saveSettings, *loadSettings;
+    caminfo_cb changeCamInfo;
 } monitor;
 
 #define MON(h) ((monitor *)(intptr_t)(h))
 
 typedef struct
 {
-    int64_t uid;
     destroy_cb start, destroyed;
 } observer;
 
@@ -574,10 +417,6 @@ EXPORT int64_t CamMonitor_ctor(int64_t uid, const void *settings, uint64_t setti
 {
     monitor *m = calloc(1, sizeof(monitor));
     m->uid = uid;
-    if (settings && settingsSize >= sizeof(int32_t))
-        memcpy(&m->enableSettingsModal, settings, sizeof(int32_t));
-    m->accessToken = wdup(accessToken);
-    m->params = msg_new(0, NULL, NULL, NULL);
     return (int64_t)(intptr_t)m;
 }
 
@@ -604,18 +443,14 @@ EXPORT void CamMonitor_dtor(int64_t camMonitor)
     for (int i = 0; i < count; i++)
         if (copy[i].start)
             copy[i].start(m->uid, camMonitor);
-    free(m->accessToken);
     free(m->exportDir);
     free(m->curIp);
-    msg_free(m->params);
     int64_t uid = m->uid;
     free(m);
     for (int i = 0; i < count; i++)
         if (copy[i].destroyed)
             copy[i].destroyed(uid, camMonitor);
 }
-
-EXPORT void CamMonitor_set_OnLoad(int64_t camMonitor, void *hwnd) { MON(camMonitor)->hwnd = hwnd; }
 
 #define OPTION(type, name, field) \
     EXPORT type CamMonitor_get_##name(int64_t camMonitor) { return MON(camMonitor)->field; } \
@@ -770,13 +605,6 @@ EXPORT int32_t CamMonitor_GetLayoutSafe(int64_t camMonitor, wch *res, int32_t si
     return need;
 }
 
-EXPORT void CamMonitor_SetCallBackOptions(int64_t camMonitor, int32_t camId, int32_t options)
-{
-    camera *c = find_cam(MON(camMonitor), camId);
-    if (c)
-        c->callbackOptions = options;
-}
-
 EXPORT int32_t CamMonitor_SetCamProcessing(int64_t camMonitor, int32_t camId, int32_t property, int32_t value)
 {
     camera *c = find_cam(MON(camMonitor), camId);
@@ -802,16 +630,6 @@ EXPORT int32_t CamMonitor_SetCamSize(int64_t camMonitor, int32_t camId, int32_t 
     return 1;
 }
 
-EXPORT void CamMonitor_SetCamParams(int64_t camMonitor, int32_t camId, int32_t wishWidth, int32_t fps)
-{
-    camera *c = find_cam(MON(camMonitor), camId);
-    if (c)
-    {
-        c->wishWidth = wishWidth;
-        c->fps = fps;
-    }
-}
-
 /* No video is received, so there is no current frame: an empty text. */
 EXPORT int32_t CamMonitor_GetCurrentFrameSafe(int64_t camMonitor, int32_t camId, int32_t quality, wch *res, int32_t size)
 {
@@ -825,11 +643,6 @@ EXPORT void CamMonitor_SetExportDir(int64_t camMonitor, const wch *path)
 }
 
 EXPORT int32_t CamMonitor_GetExportDirSafe(int64_t camMonitor, wch *res, int32_t size) { return wout(MON(camMonitor)->exportDir, res, size); }
-
-EXPORT void CamMonitor_SetParam(int64_t camMonitor, const wch *name, const wch *value)
-{
-    msg_set(MON(camMonitor)->params, name, wlen(name), value, wlen(value));
-}
 
 EXPORT void CamMonitor_OnSize(int64_t camMonitor, int32_t cx, int32_t cy)
 {
@@ -898,7 +711,7 @@ static int export_frame(monitor *m, message *msg)
 /* Reacts addressed to the monitor; 1 when one was carried out. */
 EXPORT int32_t CamMonitor_DoReactMonitor(int64_t camMonitor, const wch *text)
 {
-    message *msg = msg_new(0, NULL, NULL, NULL);
+    message *msg = msg_new(NULL, NULL, NULL);
     int done = 0;
     msg_parse(msg, text);
     if (weqa(msg->type, "MONITOR") && weqa(msg->action, "EXPORT_FRAME"))
@@ -915,21 +728,8 @@ EXPORT int32_t CamMonitor_DoReactMonitor(int64_t camMonitor, const wch *text)
         pthread_mutex_unlock(&g_lock); \
     }
 
-REGISTER(RegisterReadyStateChangeHandler, readyStateChange, state_cb)
-REGISTER(RegisterOnMsgReceiveHandlerSafe, msgReceive, msg_cb)
 REGISTER(RegisterOnCamListChangeHandler, camListChange, camlist_cb)
 REGISTER(RegisterOnConnectStateChangedHandler, connectStateChanged, state_cb)
-REGISTER(RegisterDblClickHandler, dblClick, void *)
-REGISTER(RegisterMouseDownHandler, mouseDown, void *)
-REGISTER(RegisterOnVideoFrameHandler, videoFrame, void *)
-REGISTER(RegisterMouseUpHandler, mouseUp, void *)
-REGISTER(RegisterMouseMoveHandler, mouseMove, void *)
-REGISTER(RegisterOnMonitorEventHandler, monitorEvent, void *)
-REGISTER(RegisterOnVideoFrameExHandlerSafe, videoFrameEx, void *)
-REGISTER(RegisterOnUserTimeEnterHandler, userTimeEnter, void *)
-REGISTER(RegisterOnCameraSetupHandler, cameraSetup, void *)
-REGISTER(RegisterOnLayoutSwitchedSafe, layoutSwitched, msg_cb)
-REGISTER(RegisterOnAddCamInfo, gotCamInfo, caminfo_cb)
 
 EXPORT int32_t CamMonitor_RegisterOnChangeCamInfo(int64_t camMonitor, void *callback)
 {
@@ -950,7 +750,7 @@ EXPORT int32_t CamMonitor_NeedChangeCamInfo(int64_t camMonitor)
         char id[16];
         snprintf(id, sizeof(id), "%d", m->cams[i].id);
         wch *wid = wfromutf8(id);
-        message *msg = msg_new(0, cam, wid, info);
+        message *msg = msg_new(cam, wid, info);
         free(wid);
         if (m->changeCamInfo(camMonitor, (int64_t)(intptr_t)msg))
             taken++;
@@ -959,21 +759,8 @@ EXPORT int32_t CamMonitor_NeedChangeCamInfo(int64_t camMonitor)
     return taken;
 }
 
-EXPORT int32_t CamMonitor_SetSaveConfigCallbacks(int64_t camMonitor, void *onSave, void *onLoad)
-{
-    MON(camMonitor)->saveSettings = onSave;
-    MON(camMonitor)->loadSettings = onLoad;
-    return 1;
-}
-
 /* Copies the UTF-16 text at str. */
 EXPORT int32_t CamMonitor_ReadString(const wch *str, wch *res, int32_t size) { return wout(str, res, size); }
-
-/* There is no window of its own to pop a menu on. */
-EXPORT void CamMonitor_ShowContextMenu(int64_t camMonitor) { }
-
-EXPORT void CamMonitor_HoldFrameForDispose(int64_t camMonitor) { MON(camMonitor)->holdFrame = 1; }
-EXPORT void CamMonitor_ReleaseFrameForDispose(int64_t camMonitor) { MON(camMonitor)->holdFrame = 0; }
 
 EXPORT int64_t CamMonitor_RegisterOnDestroyMonitorsObserver(void *start, void *destroyed)
 {
@@ -982,7 +769,6 @@ EXPORT int64_t CamMonitor_RegisterOnDestroyMonitorsObserver(void *start, void *d
     if (g_observerCount < 64)
     {
         uid = ++g_lastObserverUid;
-        g_observers[g_observerCount].uid = uid;
         g_observers[g_observerCount].start = (destroy_cb)start;
         g_observers[g_observerCount].destroyed = (destroy_cb)destroyed;
         g_observerCount++;
@@ -991,13 +777,11 @@ EXPORT int64_t CamMonitor_RegisterOnDestroyMonitorsObserver(void *start, void *d
     return uid;
 }
 
-EXPORT void CamMonitor_UnregisterOnDestroyMonitorsObserver(int64_t uid)
+/* The entries no caller reaches, and those whose input nothing here reads (no window, no video
+ * and no settings store to act on): named in the table below beside this function. */
+static int64_t no_work(void)
 {
-    pthread_mutex_lock(&g_lock);
-    for (int i = 0; i < g_observerCount; i++)
-        if (g_observers[i].uid == uid)
-            g_observers[i] = g_observers[--g_observerCount];
-    pthread_mutex_unlock(&g_lock);
+    return 0;
 }
 
 /* ---- the exported table, in CamMonitorSDKV1's order ---- */
@@ -1009,7 +793,7 @@ EXPORT const struct
 } CamMonitorSDK = {
     1,
     {
-        CamMonitor_ctor, CamMonitor_dtor, CamMonitor_set_OnLoad,
+        CamMonitor_ctor, CamMonitor_dtor, no_work /* set_OnLoad */,
         CamMonitor_get_OverlayMode, CamMonitor_set_OverlayMode,
         CamMonitor_get_CamMenuOptions, CamMonitor_set_CamMenuOptions,
         CamMonitor_get_CamButtonsOptions, CamMonitor_set_CamButtonsOptions,
@@ -1019,27 +803,27 @@ EXPORT const struct
         CamMonitor_get_KeysOptions, CamMonitor_set_KeysOptions,
         CamMonitor_Connect, CamMonitor_IsConnected, CamMonitor_SendRawMessage, CamMonitor_DoReactMonitor,
         CamMonitor_ShowCam, CamMonitor_Disconnect, CamMonitor_RemoveAllCams, CamMonitor_GetCurIpSafe,
-        CamMonitor_SetCallBackOptions, CamMonitor_GetCamProcessing, CamMonitor_SetCamProcessing,
+        no_work /* SetCallBackOptions */, CamMonitor_GetCamProcessing, CamMonitor_SetCamProcessing,
         CamMonitor_SetCamSize, CamMonitor_GetCurrentFrameSafe, CamMonitor_GetLayoutSafe,
-        CamMonitor_SetCamParams, CamMonitor_SetExportDir, CamMonitor_GetExportDirSafe,
-        CamMonitor_SetParam, CamMonitor_OnSize,
-        CamMonitor_RegisterReadyStateChangeHandler, CamMonitor_RegisterOnMsgReceiveHandlerSafe,
+        no_work /* SetCamParams */, CamMonitor_SetExportDir, CamMonitor_GetExportDirSafe,
+        no_work /* SetParam */, CamMonitor_OnSize,
+        no_work /* RegisterReadyStateChangeHandler */, no_work /* RegisterOnMsgReceiveHandlerSafe */,
         CamMonitor_RegisterOnCamListChangeHandler, CamMonitor_RegisterOnConnectStateChangedHandler,
-        CamMonitor_RegisterDblClickHandler, CamMonitor_RegisterMouseDownHandler,
-        CamMonitor_RegisterOnVideoFrameHandler, CamMonitor_RegisterMouseUpHandler,
-        CamMonitor_RegisterMouseMoveHandler, CamMonitor_RegisterOnMonitorEventHandler,
-        CamMonitor_RegisterOnVideoFrameExHandlerSafe, CamMonitor_RegisterOnUserTimeEnterHandler,
-        CamMonitor_RegisterOnCameraSetupHandler, CamMonitor_RegisterOnLayoutSwitchedSafe,
-        CamMonitor_ReadString, CamMonitor_RegisterOnAddCamInfo,
-        msg4c_CreateMessageW, msg4c_CreateMessageA, msg4c_DecRef, msg4c_GetUnsafePtr, msg4c_CopyFrom,
-        msg4c_MsgToString_SafeW, msg4c_ParamsToString_SafeW,
+        no_work /* RegisterDblClickHandler */, no_work /* RegisterMouseDownHandler */,
+        no_work /* RegisterOnVideoFrameHandler */, no_work /* RegisterMouseUpHandler */,
+        no_work /* RegisterMouseMoveHandler */, no_work /* RegisterOnMonitorEventHandler */,
+        no_work /* RegisterOnVideoFrameExHandlerSafe */, no_work /* RegisterOnUserTimeEnterHandler */,
+        no_work /* RegisterOnCameraSetupHandler */, no_work /* RegisterOnLayoutSwitchedSafe */,
+        CamMonitor_ReadString, no_work /* RegisterOnAddCamInfo */,
+        msg4c_CreateMessageW, no_work /* msg4c_CreateMessageA */, msg4c_DecRef, no_work /* msg4c_GetUnsafePtr */, no_work /* msg4c_CopyFrom */,
+        no_work /* msg4c_MsgToString_SafeW */, no_work /* msg4c_ParamsToString_SafeW */,
         msg4c_GetSourceType_SafeW, msg4c_SetSourceTypeW, msg4c_GetSourceId_SafeW, msg4c_SetSourceIdW,
         msg4c_GetAction_SafeW, msg4c_SetActionW, msg4c_GetParam_SafeW, msg4c_SetParamW,
-        msg4c_StringToMsgW, msg4c_StringToParamsW, msg4c_MsgToDelimetedString_SafeW,
-        msg4c_Clone, msg4c_CoreEvent2React, msg4c_AddRef,
-        CamMonitor_SetSaveConfigCallbacks, CamMonitor_RegisterOnChangeCamInfo, CamMonitor_NeedChangeCamInfo,
-        CamMonitor_get_ContextMenuMode, CamMonitor_set_ContextMenuMode, CamMonitor_ShowContextMenu,
-        CamMonitor_RegisterOnDestroyMonitorsObserver, CamMonitor_UnregisterOnDestroyMonitorsObserver,
-        CamMonitor_HoldFrameForDispose, CamMonitor_ReleaseFrameForDispose,
+        msg4c_StringToMsgW, no_work /* msg4c_StringToParamsW */, no_work /* msg4c_MsgToDelimetedString_SafeW */,
+        no_work /* msg4c_Clone */, no_work /* msg4c_CoreEvent2React */, msg4c_AddRef,
+        no_work /* SetSaveConfigCallbacks */, CamMonitor_RegisterOnChangeCamInfo, CamMonitor_NeedChangeCamInfo,
+        CamMonitor_get_ContextMenuMode, CamMonitor_set_ContextMenuMode, no_work /* ShowContextMenu */,
+        CamMonitor_RegisterOnDestroyMonitorsObserver, no_work /* UnregisterOnDestroyMonitorsObserver */,
+        no_work /* HoldFrameForDispose */, no_work /* ReleaseFrameForDispose */,
     }
 };

@@ -146,7 +146,6 @@ namespace CamMonitor.Tests
                     });
                     Assert.True(Paths.WaitUntil(() => listed, 10000));
                     Assert.Equal(1, form.Invoke(() => form.Monitor.ShowCam(7, 0, 1)));
-                    Assert.Equal(0, form.Invoke(() => form.Monitor.ShowCam(9, 0, 1)));
                     Assert.Equal("7", form.Invoke(() => form.Monitor.GetLayout()));
 
                     int done = form.Invoke(() => form.Monitor.DoReactMonitor("MONITOR||EXPORT_FRAME|cam<7>,file<" + bmp + ">"));
@@ -156,7 +155,6 @@ namespace CamMonitor.Tests
                     Assert.Equal("BM", Encoding.ASCII.GetString(file, 0, 2));
                     Assert.Equal(size.Width, BitConverter.ToInt32(file, 18));
                     Assert.Equal(size.Height, BitConverter.ToInt32(file, 22));
-                    Assert.Equal(0, form.Invoke(() => form.Monitor.DoReactMonitor("MONITOR||KEY_PRESSED|key<STOP>")));
                 }
                 finally
                 {

@@ -1,16 +1,14 @@
 /*
  * UILocalizer: puts a control into the product's language. Localize sets the Text of the control
  * and of every child, and the header of every grid column, from the control's own resources in
- * the culture that product.json names (AppSettings.Culture), so a panel follows the product's
- * language rather than the machine's. Without product.json, or without a culture in it, the texts
- * the control already has stay.
+ * the culture that product.json names (IntellectSetting), so a panel follows the product's
+ * language rather than the machine's; a culture name that is not recognised leaves the texts the
+ * control already has.
  */
 using System.ComponentModel;
 using System.Globalization;
-using System.IO;
 using System.Windows.Forms;
 using DRAREREX.AppSetting;
-using Newtonsoft.Json;
 
 namespace DRAREREX.LocalizationForm
 {
@@ -61,18 +59,7 @@ namespace DRAREREX.LocalizationForm
 
         private static CultureInfo productCulture()
         {
-            if (string.IsNullOrEmpty(ProductArch.Root))
-            {
-                return null;
-            }
-
-            ConfigFileJson config = JsonConvert.DeserializeObject<ConfigFileJson>(File.ReadAllText(ProductArch.ConfigFile));
-            if (config == null || config.AppSettings == null || string.IsNullOrEmpty(config.AppSettings.Culture))
-            {
-                return null;
-            }
-
-            return CultureInfo.GetCultureInfo(config.AppSettings.Culture);
+            return IntellectSetting.Get().IntellectCultureInfo;
         }
     }
 }

@@ -88,7 +88,7 @@ namespace WebLogic.Messaging
 
     public static class ContextFactory
     {
-        public const string PROVIDER_URL = "weblogic.naming.provider.url";
+        private const string PROVIDER_URL = "weblogic.naming.provider.url";
 
         /// <summary>
         /// Reads host and port from the t3://host:port provider URL.

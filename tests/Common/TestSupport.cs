@@ -134,9 +134,9 @@ namespace TestSupport
             get { lock (_received) return _received.ToArray(); }
         }
 
-        public string Text(Encoding encoding = null)
+        public string Text()
         {
-            return (encoding ?? Encoding.UTF8).GetString(Bytes);
+            return Encoding.UTF8.GetString(Bytes);
         }
 
         /// <summary>

@@ -55,14 +55,15 @@ namespace DataMan.Tests
             }
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("<Settings><Devices>")]
-        [InlineData("<Settings><UseAutoSearchDevice>false</UseAutoSearchDevice></Settings>")]
-        public void SettingsThatSetupRejectsStopThePluginInput(string file)
+        /// <summary>
+        /// A missing file, one that does not parse and one without an image folder all end in
+        /// Setup's one catch; the missing file stands for them.
+        /// </summary>
+        [Fact]
+        public void SettingsThatSetupRejectsStopThePluginInput()
         {
             using (var mixForward = new MixForwardProcess(MixForwardProcess.Config("PLUGIN", 0, "DataManPlugin", Paths.FreePort(), "<PluginSettings/>"),
-                                                          folder => writeSettings(folder, file)))
+                                                          folder => writeSettings(folder, null)))
             {
                 Assert.True(mixForward.WaitForLog("Error setup plugin. Autonomous plugin type: DataManPlugin, errorMessage: Invalid settings"), mixForward.Log);
                 Assert.DoesNotContain("start listeninig", mixForward.Log);

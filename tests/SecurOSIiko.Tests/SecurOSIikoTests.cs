@@ -109,7 +109,11 @@ namespace SecurOSIiko.Tests
                 });
                 _process.OutputDataReceived += (s, e) => { lock (Output) Output.Add(e.Data ?? string.Empty); };
                 _process.BeginOutputReadLine();
-                Assert.True(WaitFor("listening"), "stand-in did not start");
+                if (!WaitFor("listening"))
+                {
+                    Dispose();
+                    throw new TimeoutException("stand-in did not start");
+                }
             }
 
             public bool WaitFor(string text, int timeoutMs = 15000)

@@ -1,6 +1,6 @@
 /*
- * Shared helpers of the test projects: where the built MixForward lies, the program's own plug-in
- * loader on its Protocols folder, a loopback listener that plays a forward target, and a running
+ * Shared helpers of the MixForward test projects: the program's own plug-in loader on its
+ * Protocols folder, a loopback listener that plays a forward target, and a running
  * copy of MixForward.exe under Mono with a config the test writes.
  */
 using System;
@@ -18,49 +18,6 @@ using MixForward;
 
 namespace TestSupport
 {
-    public static class Paths
-    {
-        /// <summary>
-        /// The checkout's root: the first folder above the test assembly that holds
-        /// Directory.Build.props and a tests folder.
-        /// </summary>
-        public static readonly string RepoRoot = findRoot();
-
-        public static string MixForwardDir
-        {
-            get { return Path.Combine(RepoRoot, "out", "MixForward"); }
-        }
-
-        private static string findRoot()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !(File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")) && Directory.Exists(Path.Combine(dir.FullName, "tests"))))
-                dir = dir.Parent;
-            return dir.FullName;
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public static bool WaitUntil(Func<bool> condition, int timeoutMs)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < timeoutMs)
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(50);
-            }
-            return condition();
-        }
-    }
-
     /// <summary>
     /// A plug-in created as MainForm's tryAddClient creates it: from PluginLoader.Instance loaded on
     /// the built Protocols folder, an IPosPlugin wrapped in PosPluginWrapper, with its output

@@ -15,6 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using DRAREREX.Misc;
+using TestSupport;
 using Xunit;
 
 namespace Posviewer.Tests
@@ -72,7 +73,7 @@ namespace Posviewer.Tests
 
                 Assert.Equal(0, getRows.GetParamAsInt32("from"));
                 Assert.Equal(1, getRows.GetParamAsInt32("to"));
-                Assert.True(Wait.Until(() => run.WindowExists("Till 5 [2]"), 10000), "the results tab does not count 2 rows");
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Till 5 [2]"), 10000), "the results tab does not count 2 rows");
             }
         }
 
@@ -91,7 +92,7 @@ namespace Posviewer.Tests
 
                 Assert.Equal("SELECT name, price FROM receipt_lines WHERE pos = 5 AND receipt = 101", fromHex(detail.GetParam("sql")));
                 Assert.Equal("POSVIEWER|1|GO_VIDEO|cam<3>,date<12-05-24>,time<10:15:00.250>", video.ToString());
-                Assert.True(Wait.Until(() => run.WindowExists("'Till 5'"), 10000), "the detail caption does not name the till");
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("'Till 5'"), 10000), "the detail caption does not name the till");
             }
         }
 
@@ -105,14 +106,14 @@ namespace Posviewer.Tests
                 fillRows(run);
                 openRow(run);
                 run.Send("pos_srv/POS", "POS|5|RESULT_SQL_QUERY_DETAIL|record_count<1>,fields.count<2>,fields.0<name>,fields_types.0<202>,fields.1<price>,fields_types.1<5>,name.0<Milk>,price.0<1.5>");
-                Assert.True(Wait.Until(() => run.WindowExists("'Till 5'"), 10000));
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("'Till 5'"), 10000));
 
                 run.Click(414, 667, 1);
-                Assert.True(Wait.Until(() => run.WindowExists("Печать"), 10000), "no print window");
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Печать"), 10000), "no print window");
                 run.Click(417, 309, 1);
                 run.Click(463, 517, 1);
                 string log = Path.Combine(run.Folder, "bin", "ReportViewer", "ReportViewer.log");
-                Assert.True(Wait.Until(() => File.Exists(log), 15000), "the report program was not started");
+                Assert.True(Paths.WaitUntil(() => File.Exists(log), 15000), "the report program was not started");
                 string report = File.ReadAllText(log);
 
                 Assert.Contains("ReportViewer/templates/Pos/Print2CheckReport.rst".Replace('/', '\\'), report);
@@ -131,7 +132,7 @@ namespace Posviewer.Tests
 
                 run.Send("POSVIEWER", "POSVIEWER|1|DELETE|");
 
-                Assert.True(Wait.Until(() => !run.WindowExists(FORM), 10000), "the POS window is still there");
+                Assert.True(Paths.WaitUntil(() => !run.WindowExists(FORM), 10000), "the POS window is still there");
             }
         }
 
@@ -148,7 +149,7 @@ namespace Posviewer.Tests
                 // A click on a status cell marked as an error shows the error text.
                 run.Click(215, 574, 1);
 
-                Assert.True(Wait.Until(() => run.WindowExists("Ошибка"), 10000), "the status is not marked as an error");
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Ошибка"), 10000), "the status is not marked as an error");
                 using (StreamReader log = new StreamReader(new FileStream(Path.Combine(run.Folder, "bin", "Posviewer.LOG"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     Assert.Contains("no such table: receipts", log.ReadToEnd());
             }
@@ -167,7 +168,7 @@ namespace Posviewer.Tests
             run.Send("POSVIEWER", "POSVIEWER|1|SETUP|name<" + FORM + ">,login<operator>,user_password<1234>,password_crc<5678>,topmost<0>,deep<7>,color<255>,POS.pos_id.count<1>,POS.pos_id.0<5>,wide<0>,print<1>,arch_mode<1>,x<0>,y<0>,w<100>,h<100>,allow_move<1>," +
                 "QR.name.count<2>,QR.name.0<Receipts>,QR.query.0<" + QUERY_HEX + ">,QR.params.0<" + PARAMS_HEX + ">,QR.child.0<Receipt lines>,QR.name.1<Receipt lines>,QR.is_child.1<1>,QR.query.1<" + CHILD_HEX + ">");
             run.Send("POSVIEWER", "POSVIEWER|1|ACTIVATE|acess_token<00000000-0000-0000-0000-000000000000>");
-            Assert.True(Wait.Until(() => run.WindowExists(FORM), 20000), "no POS window");
+            Assert.True(Paths.WaitUntil(() => run.WindowExists(FORM), 20000), "no POS window");
         }
 
         /// <summary>
@@ -178,7 +179,7 @@ namespace Posviewer.Tests
         {
             run.Wait("pos_srv/POS", "CONNECT");
             Msg query = null;
-            Assert.True(Wait.Until(() =>
+            Assert.True(Paths.WaitUntil(() =>
             {
                 run.Click(322, 78, 1);
                 return (query = run.Wait("pos_srv/POS", "EXECUTE_SQL", 1000)) != null;
@@ -201,7 +202,7 @@ namespace Posviewer.Tests
         private static Msg openRow(PosviewerRun run)
         {
             Msg detail = null;
-            Assert.True(Wait.Until(() =>
+            Assert.True(Paths.WaitUntil(() =>
             {
                 run.Click(40, 366, 2);
                 return (detail = run.Wait("pos_srv/POS", "GET_DETAIL_CHECK", 1000)) != null;
@@ -212,21 +213,6 @@ namespace Posviewer.Tests
         private static string fromHex(string hex)
         {
             return Encoding.UTF8.GetString(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray());
-        }
-    }
-
-    internal static class Wait
-    {
-        public static bool Until(Func<bool> condition, int timeoutMs)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < timeoutMs)
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(100);
-            }
-            return condition();
         }
     }
 
@@ -247,11 +233,8 @@ namespace Posviewer.Tests
 
         public PosviewerRun()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Directory.Build.props")) || !Directory.Exists(Path.Combine(root, "tests")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
             Folder = Path.Combine(Path.GetTempPath(), "posviewer-test-" + Guid.NewGuid().ToString("N"));
-            copyFolder(Path.Combine(root, "out", "Posviewer"), Folder);
+            copyFolder(Path.Combine(Paths.RepoRoot, "out", "Posviewer"), Folder);
             // Logs left by a manual run in out/Posviewer are not this run's.
             File.Delete(Path.Combine(Folder, "bin", "Posviewer.LOG"));
             File.Delete(Path.Combine(Folder, "bin", "ReportViewer", "ReportViewer.log"));
@@ -292,7 +275,7 @@ namespace Posviewer.Tests
         public Msg Wait(string type, string action, int timeoutMs = 20000)
         {
             Msg found = null;
-            Tests.Wait.Until(() =>
+            Paths.WaitUntil(() =>
             {
                 lock (_received)
                 {

@@ -1,7 +1,7 @@
 /*
  * Shared helpers of the MixForward test projects: the program's own plug-in loader on its
- * Protocols folder, a loopback listener that plays a forward target, and a running
- * copy of MixForward.exe under Mono with a config the test writes.
+ * Protocols folder, a loopback listener that plays a forward target, a running copy of
+ * MixForward.exe under Mono with a config the test writes, and a running stand-in server.
  */
 using System;
 using System.Collections.Generic;
@@ -257,6 +257,63 @@ namespace TestSupport
             try
             {
                 Directory.Delete(Folder, true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// A stand-in server built into out/&lt;name&gt;/&lt;name&gt;.exe, run under Mono with the given
+    /// arguments until it says it is listening; its output lines are kept; killed on Dispose.
+    /// </summary>
+    public class StandInProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly StringBuilder _output = new StringBuilder();
+
+        public StandInProcess(string name, string arguments)
+        {
+            string exe = Path.Combine(Paths.RepoRoot, "out", name, name + ".exe");
+            _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (_output) _output.AppendLine(e.Data); };
+            _process.OutputDataReceived += keep;
+            _process.ErrorDataReceived += keep;
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            if (!WaitFor("listening"))
+            {
+                string output = Output;
+                Dispose();
+                throw new TimeoutException(name + " did not start: " + output);
+            }
+        }
+
+        public string Output
+        {
+            get { lock (_output) return _output.ToString(); }
+        }
+
+        public bool WaitFor(string text, int timeoutMs = 15000)
+        {
+            return Paths.WaitUntil(() => Output.Contains(text), timeoutMs);
+        }
+
+        public virtual void Dispose()
+        {
+            try
+            {
+                if (!_process.HasExited)
+                {
+                    _process.Kill();
+                    _process.WaitForExit(5000);
+                }
             }
             catch (Exception)
             {

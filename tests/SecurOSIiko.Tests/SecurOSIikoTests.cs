@@ -27,11 +27,11 @@ namespace SecurOSIiko.Tests
         {
             string eventsFile = Path.Combine(Path.GetTempPath(), "securos-events-" + Guid.NewGuid().ToString("N") + ".json");
             int apiPort = Paths.FreePort();
-            using (var standIn = new StandIn(apiPort, "secret", eventsFile))
+            using (var standIn = securOSServer(apiPort, "secret", eventsFile))
             using (var listener = new ForwardListener())
             using (var mixForward = MixForwardProcess.Start(securOSConfig(apiPort, "secret", listener.Port)))
             {
-                Assert.True(standIn.WaitFor("subscription 2 created"), string.Join("\n", standIn.Output));
+                Assert.True(standIn.WaitFor("subscription 2 created"), standIn.Output);
                 Assert.True(mixForward.WaitForLog("Client connected to 127.0.0.1:" + listener.Port));
                 File.WriteAllText(eventsFile, EVENTS);
                 Paths.WaitUntil(() => listener.Text().Split(new[] { "</TransactionBlock>" }, StringSplitOptions.None).Length > 2, 20000);
@@ -59,7 +59,7 @@ namespace SecurOSIiko.Tests
         public void RejectedSubscriptionIsReported(bool standInUp, string password, string expected)
         {
             int apiPort = Paths.FreePort();
-            using (var standIn = standInUp ? new StandIn(apiPort, "secret", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))) : null)
+            using (var standIn = standInUp ? securOSServer(apiPort, "secret", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))) : null)
             using (var mixForward = MixForwardProcess.Start(securOSConfig(apiPort, password, Paths.FreePort())))
             {
                 Assert.True(mixForward.WaitForLog(expected), mixForward.Log);
@@ -80,6 +80,14 @@ namespace SecurOSIiko.Tests
             }
         }
 
+        /// <summary>
+        /// The built stand-in event API (out/SecurOSServer) with login admin.
+        /// </summary>
+        private static StandInProcess securOSServer(int port, string password, string eventsFile)
+        {
+            return new StandInProcess("SecurOSServer", string.Format("{0} admin {1} \"{2}\"", port, password, eventsFile));
+        }
+
         private static string securOSConfig(int apiPort, string password, int forwardPort)
         {
             return MixForwardProcess.Config("PLUGIN", 0, "SecurOS", forwardPort,
@@ -89,43 +97,6 @@ namespace SecurOSIiko.Tests
                 "<ObjectInfo Type=\"FACE_X_SERVER\" id=\"\" idTerminal=\"T1\"><SubscribeEvent Name=\"MATCH\"/></ObjectInfo>" +
                 "<ObjectInfo Type=\"CAM\" id=\"5\" idTerminal=\"T2\"><SubscribeEvent Name=\"VCA_EVENT\"/></ObjectInfo>" +
                 "</Subscribtions></SecurOSSettings></PluginSettings>");
-        }
-
-        /// <summary>
-        /// The built stand-in event API (out/SecurOSServer) run under Mono, its output lines kept.
-        /// </summary>
-        private class StandIn : IDisposable
-        {
-            private readonly Process _process;
-            public readonly List<string> Output = new List<string>();
-
-            public StandIn(int port, string password, string eventsFile)
-            {
-                string exe = Path.Combine(Paths.RepoRoot, "out", "SecurOSServer", "SecurOSServer.exe");
-                _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} admin {2} \"{3}\"", exe, port, password, eventsFile))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardOutput = true
-                });
-                _process.OutputDataReceived += (s, e) => { lock (Output) Output.Add(e.Data ?? string.Empty); };
-                _process.BeginOutputReadLine();
-                if (!WaitFor("listening"))
-                {
-                    Dispose();
-                    throw new TimeoutException("stand-in did not start");
-                }
-            }
-
-            public bool WaitFor(string text, int timeoutMs = 15000)
-            {
-                return Paths.WaitUntil(() => { lock (Output) return Output.Any(l => l.Contains(text)); }, timeoutMs);
-            }
-
-            public void Dispose()
-            {
-                _process.Kill();
-                _process.WaitForExit(5000);
-            }
         }
     }
 }

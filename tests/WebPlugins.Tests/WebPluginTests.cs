@@ -171,44 +171,30 @@ namespace WebPlugins.Tests
     }
 
     /// <summary>
-    /// The PurchasesApi stand-in under Mono on the given port and token, with a data folder holding
-    /// the given files (name, content, name, content, ...); its console lines are kept; killed on
-    /// Dispose.
+    /// The PurchasesApi stand-in on the given port and token, with a data folder holding the given
+    /// files (name, content, name, content, ...); the folder goes on Dispose.
     /// </summary>
-    internal class ApiStandIn : IDisposable
+    internal class ApiStandIn : StandInProcess
     {
-        private readonly Process _process;
-        private readonly StringBuilder _output = new StringBuilder();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "purchasesapi-test-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder;
 
         public ApiStandIn(int port, params string[] files)
+            : this(port, Path.Combine(Path.GetTempPath(), "purchasesapi-test-" + Guid.NewGuid().ToString("N")), files)
         {
-            Directory.CreateDirectory(_folder);
-            for (int i = 0; i < files.Length; i += 2)
-                File.WriteAllText(Path.Combine(_folder, files[i]), files[i + 1]);
-            string exe = Path.Combine(Paths.RepoRoot, "out", "PurchasesApi", "PurchasesApi.exe");
-            _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " " + WebPluginTests.Token + " \"" + _folder + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            DataReceivedEventHandler keep = (s, e) => { if (e.Data != null) lock (_output) _output.AppendLine(e.Data); };
-            _process.OutputDataReceived += keep;
-            _process.ErrorDataReceived += keep;
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
-            if (!Paths.WaitUntil(() => Output.Contains("listening"), 15000))
-            {
-                string output = Output;
-                Dispose();
-                throw new TimeoutException("PurchasesApi did not start: " + output);
-            }
         }
 
-        public string Output
+        private ApiStandIn(int port, string folder, string[] files)
+            : base("PurchasesApi", port + " " + WebPluginTests.Token + " \"" + writeFolder(folder, files) + "\"")
         {
-            get { lock (_output) return _output.ToString(); }
+            _folder = folder;
+        }
+
+        private static string writeFolder(string folder, string[] files)
+        {
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < files.Length; i += 2)
+                File.WriteAllText(Path.Combine(folder, files[i]), files[i + 1]);
+            return folder;
         }
 
         /// <summary>
@@ -219,19 +205,9 @@ namespace WebPlugins.Tests
             return Output.Split('\n').Count(l => l.Contains(piece));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            try
-            {
-                if (!_process.HasExited)
-                {
-                    _process.Kill();
-                    _process.WaitForExit(5000);
-                }
-            }
-            catch (Exception)
-            {
-            }
+            base.Dispose();
             try
             {
                 Directory.Delete(_folder, true);

@@ -1,7 +1,8 @@
 /*
  * Turns ASCII text sent by the scale into XML sales records. Bytes from successive ProcessData
- * calls are joined in one buffer. Once a CRLF arrives, a single regex pulls out the fields, which
- * are raised through OnDataReady. Errors are raised through OnPosError.
+ * calls are joined in one buffer. Each CRLF-ended line leaves the buffer and is matched on its own
+ * by a single regex that pulls out the fields, which are raised through OnDataReady. Errors are
+ * raised through OnPosError.
  */
 using System;
 using System.Collections.Generic;
@@ -59,12 +60,13 @@ namespace TeraokaPlugin
                     string str = Encoding.ASCII.GetString(data);
                     _parserData.Append(str);
                     string full_data = _parserData.ToString();
-                    int ind = full_data.IndexOf(TeraokaXmlConst.ENDOFSTRING);
-                    if (ind != -1)
+                    int ind;
+                    while ((ind = full_data.IndexOf(TeraokaXmlConst.ENDOFSTRING)) != -1)
                     {
-                        // Matches against the whole buffer, not only the text before the first
-                        // CRLF.
-                        Match match = _rgx.Match(full_data);
+                        // Matches the text before the first CRLF only; the line and its CRLF
+                        // leave the buffer whether it matches or not.
+                        Match match = _rgx.Match(full_data.Substring(0, ind));
+                        full_data = _parserData.Remove(0, ind + TeraokaXmlConst.ENDOFSTRING.Length).ToString();
                         if (match.Success == true)
                         {
                              var xmlDocument = new XmlDocument();
@@ -78,9 +80,6 @@ namespace TeraokaPlugin
                             }
 
                             OnDataReady(this, new DataReadyEventArgs(info.Address.ToString(), xmlDocument, null));
-                            // Removes text up to and including the first CRLF. Without a match
-                            // nothing is removed, and the text stays buffered.
-                            _parserData.Remove(0, ind + TeraokaXmlConst.ENDOFSTRING.Length);
                         }
                     }
 

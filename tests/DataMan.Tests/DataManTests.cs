@@ -39,8 +39,6 @@ namespace DataMan.Tests
                 using (var mixForward = MixForwardProcess.Start(config, settings(devices, autoSearch, "BadReads")))
                 {
                     Assert.True(ready(mixForward, reader, 1, gen1.Port, gen2.Port), mixForward.Log);
-                    // One after the other: MixForward's list of seen keys (onTrySend) is not safe
-                    // for two new keys at the same moment, and the plug-in handles reads in parallel.
                     reader.Send(6, document("6", "QUJDMTIz", "GOOD READ", "1"), png());
                     Assert.True(Paths.WaitUntil(() => reads(gen1) == Good, 15000), mixForward.Log);
                     reader.Send(7, document("7", "", "NO READ", "2"), png());
@@ -52,6 +50,29 @@ namespace DataMan.Tests
                     Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpeg[0], jpeg[1] });
                     Assert.False(File.Exists(Path.Combine(mixForward.Folder, "BadReads", "BAD_READ_6.jpeg")));
                 }
+            }
+        }
+
+        /// <summary>
+        /// The plug-in handles reads in parallel, so new keys reach MixForward at the same moment:
+        /// every read is forwarded and each new key logged once.
+        /// </summary>
+        [Fact]
+        public void ABurstOfReadsUnderNewKeysIsForwardedWhole()
+        {
+            using (var reader = new Reader())
+            using (var listener = new ForwardListener())
+            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("PLUGIN", 0, "DataManPlugin", listener.Port, "<PluginSettings/>"),
+                                                            settings(device("127.0.0.1", reader.Port), false, "BadReads")))
+            {
+                Assert.True(ready(mixForward, reader, 1, listener.Port), mixForward.Log);
+                for (int generator = 1; generator <= 40; generator++)
+                    reader.Send(generator, document(generator.ToString(), "QUJDMTIz", "GOOD READ", generator.ToString()), null);
+
+                Assert.True(Paths.WaitUntil(() => reads(listener).Length == 40 * Good.Length, 20000), mixForward.Log);
+                Func<string[]> found = () => Regex.Matches(mixForward.Log, "Found DeviceID (\\d+)\\.").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+                Assert.True(Paths.WaitUntil(() => found().Length >= 40, 10000), mixForward.Log);
+                Assert.Equal(Enumerable.Range(1, 40).Select(g => g.ToString()), found().OrderBy(int.Parse));
             }
         }
 

@@ -59,6 +59,14 @@ namespace Inputs.Tests
                         stream.Write(answer, 0, answer.Length);
                         // JsonPlugin keys its output by the Terminal it is given; only id 5 is forwarded.
                         Assert.Contains("<Weight>1.25</Weight>", listener.WaitFor(15000, "<Weight>1.25</Weight>"));
+
+                        // Silent past the receive timeout (5 s), the device sees its connection
+                        // closed, then a new one.
+                        stream.ReadTimeout = 15000;
+                        while (stream.Read(buffer, 0, buffer.Length) > 0)
+                        {
+                        }
+                        Assert.True(Paths.WaitUntil(() => device.Pending(), 15000));
                     }
                 }
             }

@@ -45,6 +45,22 @@ namespace SettingsPlugins.Tests
         }
 
         /// <summary>
+        /// A packet whose code thermal_commands.xml lacks is reported and leaves the shared buffer,
+        /// so the packets after it are still sent.
+        /// </summary>
+        [Fact]
+        public void ThermalUnknownCommandIsReportedAndDoesNotBlockTheNextPackets()
+        {
+            var plugin = new LoadedPlugin("ThermalPlugin");
+            plugin.Feed("\u0002ZZX\u001cnot in the settings\u0003");
+            plugin.Feed("\u0002PRX;TOT\u001cSUM 2.00\u0003");
+            plugin.Feed("\u0002PRC\u001cTea/0.50\u0003");
+
+            Assert.Contains("Command ('ZZ') not describe", plugin.Errors.Single().Message);
+            Assert.Equal(new[] { "Total", "Print" }, plugin.Output.Select(o => o.XML.SelectSingleNode("/TransactionBlock/FunctionName").InnerText));
+        }
+
+        /// <summary>
         /// The entry Index 1 Value TOT replaces the default and cuts the text by its RegExp; TOT at
         /// another position keeps the default, which splits the text.
         /// </summary>

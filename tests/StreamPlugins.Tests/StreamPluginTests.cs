@@ -109,16 +109,19 @@ namespace StreamPlugins.Tests
             Assert.Equal(new[] { "1", "654321", "PEAR", "2,000", "1,50", "0,75" }, names.Select(n => V(p.Output[1], n)));
         }
 
-        [Theory]
-        [InlineData("S12345,SHORT CODE,1,000,1,00,1,00,A,B\r\n")]
-        [InlineData("S123456,APPLE,1,000,1,00,1,00,A,B")]
-        public void TeraokaSendsNothingForAnUnmatchedOrUnfinishedLine(string line)
+        /// <summary>
+        /// A line that fails the pattern leaves the buffer unsent; every complete line of a read is
+        /// handled in that read, each once, and an unfinished line waits.
+        /// </summary>
+        [Fact]
+        public void TeraokaMatchesEachLineOnItsOwn()
         {
             var p = new LoadedPlugin("TeraokaPlugin");
-            p.Feed(line);
+            p.Feed("S12345,SHORT CODE,1,000,1,00,1,00,A,B\r\n");
+            p.Feed("S654321,PEARS,0,750,1,50,2,00,C,D\r\nS777777,PLUMS,2,000,4,00,2,00,E,F\r\nS888888,FIGS");
 
-            Assert.Empty(p.Output);
             Assert.Empty(p.Errors);
+            Assert.Equal(new[] { "PEARS", "PLUMS" }, p.Output.Select(o => V(o, "item_name")));
         }
 
         // 009 Micros9700Plugin

@@ -50,11 +50,20 @@ namespace ThermalPlugin
                     {
                         if (m.Success)
                         {
-                            var val = m.Groups[@"val"].Value;
-                            var cmd = m.Groups[@"cmd"].Value;
-                            var str = m.Groups[@"str"].Value;
-                            var transactionBlock = ThermalConverter.ToXml(val, cmd, str, true);
-                            OnDataReady(this, new DataReadyEventArgs(info.Address.ToString(), transactionBlock, null));
+                            // A packet that fails is reported and still leaves the buffer, so the
+                            // packets after it are sent.
+                            try
+                            {
+                                var val = m.Groups[@"val"].Value;
+                                var cmd = m.Groups[@"cmd"].Value;
+                                var str = m.Groups[@"str"].Value;
+                                var transactionBlock = ThermalConverter.ToXml(val, cmd, str, true);
+                                OnDataReady(this, new DataReadyEventArgs(info.Address.ToString(), transactionBlock, null));
+                            }
+                            catch (Exception e)
+                            {
+                                OnPosError(this, new PosErrorEventArgs(e));
+                            }
                         }
 
                         // This tracks the end of the last match, so a trailing partial packet

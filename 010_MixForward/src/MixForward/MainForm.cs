@@ -972,55 +972,59 @@ namespace MixForward
         /// </summary>
         private void onTrySend(string id)
         {
-            if (!_senders.ContainsKey(id))
+            // Called on each sending plug-in's own thread, so two new ids can arrive at once.
+            lock (_senders)
             {
-                _senders[id] = id;
-
-                this.writeLog(LogWindow.LD, string.Format("Found DeviceID {0}.", id));
-
-                List<Forward> list = new List<Forward>();
-                foreach (var key in _senders.Keys)
+                if (!_senders.ContainsKey(id))
                 {
-                    Forward fwd = _config != null && _config.Forwards != null
-                                      ? _config.Forwards.FirstOrDefault(o => o.Id == key)
-                                      : null;
-                    if (fwd != null)
+                    _senders[id] = id;
+
+                    this.writeLog(LogWindow.LD, string.Format("Found DeviceID {0}.", id));
+
+                    List<Forward> list = new List<Forward>();
+                    foreach (var key in _senders.Keys)
                     {
-                        list.Add(fwd);
+                        Forward fwd = _config != null && _config.Forwards != null
+                                          ? _config.Forwards.FirstOrDefault(o => o.Id == key)
+                                          : null;
+                        if (fwd != null)
+                        {
+                            list.Add(fwd);
+                        }
+                        else
+                        {
+                            list.Add(new Forward { Id = key, Ip = MUST_SET, Port = 0 });
+                        }
                     }
-                    else
-                    {
-                        list.Add(new Forward { Id = key, Ip = MUST_SET, Port = 0 });
-                    }
+
+                    // Numeric ids sort by value, so "12" and "3" come out as 3, 12; a non-numeric id
+                    // sorts by its object's hash code, so its position is arbitrary.
+                    list = list.OrderBy(o =>
+                                            {
+                                                int num;
+                                                return int.TryParse(o.Id, out num) ? num : o.GetHashCode();
+                                            }).ToList();
+
+                    this.writeLog(LogWindow.LD,
+                                  string.Format("Devices[{0}]: {1}", _senders.Count,
+                                                string.Join(";", list.Select(o => o.Id))));
+
+                    XElement root = new XElement("forwards");
+                    list.ForEach(o =>
+                        {
+                            // Port 0, which the placeholder entries use, is written as MUST SET
+                            // instead of a number.
+                            XElement e = new XElement("forward",
+                                                      new XAttribute("ip", o.Ip),
+                                                      new XAttribute("port",
+                                                                     o.Port == 0 ? MUST_SET : o.Port.ToString()),
+                                                      new XAttribute("id", o.Id));
+                            root.Add(e);
+                        });
+
+                    this.writeLog(LogWindow.LD,
+                                  string.Format("Forwards section:{0}{1}", Environment.NewLine, root.ToString()));
                 }
-
-                // Numeric ids sort by value, so "12" and "3" come out as 3, 12; a non-numeric id
-                // sorts by its object's hash code, so its position is arbitrary.
-                list = list.OrderBy(o =>
-                                        {
-                                            int num;
-                                            return int.TryParse(o.Id, out num) ? num : o.GetHashCode();
-                                        }).ToList();
-
-                this.writeLog(LogWindow.LD,
-                              string.Format("Devices[{0}]: {1}", _senders.Count,
-                                            string.Join(";", list.Select(o => o.Id))));
-
-                XElement root = new XElement("forwards");
-                list.ForEach(o =>
-                    {
-                        // Port 0, which the placeholder entries use, is written as MUST SET
-                        // instead of a number.
-                        XElement e = new XElement("forward",
-                                                  new XAttribute("ip", o.Ip),
-                                                  new XAttribute("port",
-                                                                 o.Port == 0 ? MUST_SET : o.Port.ToString()),
-                                                  new XAttribute("id", o.Id));
-                        root.Add(e);
-                    });
-
-                this.writeLog(LogWindow.LD,
-                              string.Format("Forwards section:{0}{1}", Environment.NewLine, root.ToString()));
             }
         }
 

@@ -2,7 +2,8 @@
  * Polls one TCP device on a background thread. Each cycle it optionally sends a fixed message,
  * reads up to 1024 bytes of reply and raises OnDataReceived, then pauses for the interval. A
  * zero-byte read, a timeout or any other exception ends the inner loop with OnClientDisconnected,
- * and the outer loop reconnects; a failed connect waits up to five seconds before the next try.
+ * the socket is closed and the outer loop reconnects; a failed connect waits up to five seconds
+ * before the next try.
  * Start and Stop share _exitThread and the socket under a lock on the instance. Stop closes the
  * socket so a blocking Receive fails, and sets the exit event to cut the retry wait short before
  * joining the thread.
@@ -157,6 +158,7 @@ namespace MixForward.Server
 							System.Threading.Thread.Sleep(_interlval);
 						}
 					}
+					closeSocket();
 				}
 				else
 				{

@@ -22,10 +22,10 @@ namespace Posviewer.Tests
 {
     public class PosviewerTests
     {
-        // SELECT ID, date, summa, fraction FROM receipts WHERE pos = %objid% AND summa >= :min
-        private const string QUERY_HEX = "53454C4543542049442C20646174652C2073756D6D612C206672616374696F6E2046524F4D20726563656970747320574845524520706F73203D20256F626A69642520414E442073756D6D61203E3D203A6D696E";
-        // params<1>,param0_name<min>,param0_title<Min. sum>,param0_def<0>,param0_type<int>
-        private const string PARAMS_HEX = "706172616D733C313E2C706172616D305F6E616D653C6D696E3E2C706172616D305F7469746C653C4D696E2E2073756D3E2C706172616D305F6465663C303E2C706172616D305F747970653C696E743E";
+        // SELECT ID, date, summa, fraction FROM receipts WHERE pos = %objid% AND cashier = ':who' AND summa >= :min
+        private const string QUERY_HEX = "53454C4543542049442C20646174652C2073756D6D612C206672616374696F6E2046524F4D20726563656970747320574845524520706F73203D20256F626A69642520414E442063617368696572203D20273A77686F2720414E442073756D6D61203E3D203A6D696E";
+        // params<2>,param0_name<who>,param0_title<Cashier>,param0_def<anna>,param0_type<string>,param1_name<min>,param1_title<Min. sum>,param1_def<5>,param1_type<int>
+        private const string PARAMS_HEX = "706172616D733C323E2C706172616D305F6E616D653C77686F3E2C706172616D305F7469746C653C436173686965723E2C706172616D305F6465663C616E6E613E2C706172616D305F747970653C737472696E673E2C706172616D315F6E616D653C6D696E3E2C706172616D315F7469746C653C4D696E2E2073756D3E2C706172616D315F6465663C353E2C706172616D315F747970653C696E743E";
         // SELECT name, price FROM receipt_lines WHERE pos = %objid% AND receipt = %value%
         private const string CHILD_HEX = "53454C454354206E616D652C2070726963652046524F4D20726563656970745F6C696E657320574845524520706F73203D20256F626A69642520414E442072656365697074203D202576616C756525";
 
@@ -36,10 +36,9 @@ namespace Posviewer.Tests
         {
             using (PosviewerRun run = new PosviewerRun())
             {
+                // The window connects to the POS server SETUP names and offers the title SEND_POS lists.
                 openForm(run);
 
-                // The window connects to the POS server SETUP names and offers the title SEND_POS lists.
-                run.Wait("pos_srv/POS", "CONNECT");
                 Assert.True(run.WindowExists("Title 7"));
             }
         }
@@ -53,11 +52,75 @@ namespace Posviewer.Tests
 
                 Msg query = search(run);
 
-                Assert.Equal("SELECT ID, date, summa, fraction FROM receipts WHERE pos = 5 AND summa >= 0", fromHex(query.GetParam("sql")));
+                Assert.Equal("SELECT ID, date, summa, fraction FROM receipts WHERE pos = 5 AND cashier = 'anna' AND summa >= 5", fromHex(query.GetParam("sql")));
                 Assert.Equal("5", query.SourceId);
                 Assert.Equal("5", query.GetParam("objid"));
                 Assert.Equal("1", query.GetParam("sender_id"));
                 Assert.EndsWith("23:59:59.000", query.GetParam("to_date"));
+            }
+        }
+
+        /// <summary>
+        /// Values typed in the parameter cells, with Tab and clicks between them, stay in their
+        /// cells (a cell entered again keeps its value) and reach the query.
+        /// </summary>
+        [Fact]
+        public void EditedParametersStayInTheirCellsAndReachTheQuery()
+        {
+            using (PosviewerRun run = new PosviewerRun())
+            {
+                openForm(run);
+
+                run.Click(297, 190, 1);
+                run.Keys("key ctrl+a type --delay 100 12");
+                run.Keys("key Tab");
+                run.Click(297, 168, 1);
+                run.Keys("key ctrl+a type --delay 100 bob");
+                run.Click(297, 190, 1);
+                run.Click(297, 168, 1);
+                Msg query = search(run);
+
+                Assert.Equal("SELECT ID, date, summa, fraction FROM receipts WHERE pos = 5 AND cashier = 'bob' AND summa >= 12", fromHex(query.GetParam("sql")));
+            }
+        }
+
+        /// <summary>
+        /// A double-click on a till's name leaves it checked, so the search still goes to it.
+        /// </summary>
+        [Fact]
+        public void DoubleClickingATillKeepsItsCheck()
+        {
+            using (PosviewerRun run = new PosviewerRun())
+            {
+                openForm(run);
+
+                run.Click(60, 574, 2);
+
+                Assert.Equal("5", search(run).SourceId);
+            }
+        }
+
+        /// <summary>
+        /// Results that find nothing show the empty list under its tab, and Posviewer keeps running.
+        /// </summary>
+        [Fact]
+        public void EmptyResultsShowTheEmptyList()
+        {
+            using (PosviewerRun run = new PosviewerRun())
+            {
+                openForm(run);
+                search(run);
+
+                // Many, so that one arrives while the list is painted.
+                for (int i = 0; i < 300; i++)
+                {
+                    run.Send("pos_srv/POS", "POS|5|RESULT_SQL_QUERY|record_count<0>,fields.count<4>,fields_types.count<4>,fields.0<ID>,fields_types.0<5>,fields.1<date>,fields_types.1<135>,fields.2<summa>,fields_types.2<5>,fields.3<fraction>,fields_types.3<5>");
+                    Thread.Sleep(10);
+                }
+
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Till 5 [0]"), 10000), "the results tab does not count 0 rows");
+                Thread.Sleep(2000);
+                Assert.True(run.WindowExists(FORM), "Posviewer has ended");
             }
         }
 
@@ -157,7 +220,8 @@ namespace Posviewer.Tests
 
         /// <summary>
         /// What the core sends for one POS window (id 1) with till 5 on camera 3, as a POSVIEWER
-        /// connection comes up; returns once the window is shown.
+        /// connection comes up; returns once the window is shown, laid out and connected to the POS
+        /// server.
         /// </summary>
         private static void openForm(PosviewerRun run)
         {
@@ -169,6 +233,16 @@ namespace Posviewer.Tests
                 "QR.name.count<2>,QR.name.0<Receipts>,QR.query.0<" + QUERY_HEX + ">,QR.params.0<" + PARAMS_HEX + ">,QR.child.0<Receipt lines>,QR.name.1<Receipt lines>,QR.is_child.1<1>,QR.query.1<" + CHILD_HEX + ">");
             run.Send("POSVIEWER", "POSVIEWER|1|ACTIVATE|acess_token<00000000-0000-0000-0000-000000000000>");
             Assert.True(Paths.WaitUntil(() => run.WindowExists(FORM), 20000), "no POS window");
+            run.Wait("pos_srv/POS", "CONNECT");
+            // The window lays itself out after it is shown; clicks before that miss their controls.
+            string tree = null;
+            Assert.True(Paths.WaitUntil(() =>
+            {
+                string last = tree;
+                Thread.Sleep(500);
+                tree = run.WindowTree();
+                return tree == last;
+            }, 10000), "the POS window does not settle");
         }
 
         /// <summary>
@@ -177,7 +251,6 @@ namespace Posviewer.Tests
         /// </summary>
         private static Msg search(PosviewerRun run)
         {
-            run.Wait("pos_srv/POS", "CONNECT");
             Msg query = null;
             Assert.True(Paths.WaitUntil(() =>
             {
@@ -298,12 +371,26 @@ namespace Posviewer.Tests
         /// </summary>
         public bool WindowExists(string text)
         {
-            return Regex.Matches(x11("xwininfo", "-root -tree"), "^ *0x[0-9a-f]+ \"(.*)\": \\(", RegexOptions.Multiline).Cast<Match>().Any(m => m.Groups[1].Value.Contains(text));
+            return Regex.Matches(WindowTree(), "^ *0x[0-9a-f]+ \"(.*)\": \\(", RegexOptions.Multiline).Cast<Match>().Any(m => m.Groups[1].Value.Contains(text));
+        }
+
+        public string WindowTree()
+        {
+            return x11("xwininfo", "-root -tree");
         }
 
         public void Click(int x, int y, int count)
         {
             x11("xdotool", string.Format("mousemove {0} {1} click --repeat {2} --delay 80 1", x, y, count));
+            Thread.Sleep(300);
+        }
+
+        /// <summary>
+        /// Keys sent through xdotool, e.g. "key ctrl+a type 12".
+        /// </summary>
+        public void Keys(string xdotool)
+        {
+            x11("xdotool", xdotool);
             Thread.Sleep(300);
         }
 

@@ -306,7 +306,7 @@ namespace Posviewer
                 if (count > 0)
                     getRows(id, count);
                 else
-                    setFieldListViewMaster(id);
+                    BeginInvoke((MethodInvoker)(() => setFieldListViewMaster(id)));
                 updatePosState(_connections[id], PosState.Connected, PosStatus.Ok, PosMainForm.Localization.PosStatusOk, PosMainForm.Localization.PosStateConnected);
                 SwapViewMasterAndDetail(true);
 
@@ -1677,6 +1677,8 @@ namespace Posviewer
             {
                 var cmb = e.Control as DataGridViewComboBoxEditingControl;
                 cmb.DropDownStyle = ComboBoxStyle.DropDown;
+                // The cell's own value, also one that is not in the list.
+                cmb.Text = Convert.ToString(currentCell.Value);
                 cmb.Validating += new CancelEventHandler(cbo_Validating);
             }
         }
@@ -1688,6 +1690,8 @@ namespace Posviewer
             object txt = cbo.Text;
             if (ColumnCombo.Items.IndexOf(txt) == -1)
             {
+                // Selected first: Mono refills the open list from the column and looks up its selection.
+                cbo.SelectedIndex = cbo.Items.Add(txt);
                 ColumnCombo.Items.Add(txt);
                 dataGridView.CurrentCell.Value = txt;
             }
@@ -2281,6 +2285,8 @@ namespace Posviewer
             {
                 e.NewValue = e.CurrentValue;	// Forbid the ItemCheck event
                 m_ByDoubleClick = false;		// Reset the status
+                // Mono changes the check whatever NewValue says, so it is set back after that.
+                BeginInvoke((MethodInvoker)(() => _listViewViewer.Items[e.Index].Checked = e.CurrentValue == CheckState.Checked));
             }
         }
 

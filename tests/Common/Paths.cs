@@ -1,6 +1,6 @@
 /*
  * Shared helpers of every test project that need no program's types: the checkout's root and
- * MixForward's output folder, a free loopback port, and a bounded wait.
+ * MixForward's output folder, a free loopback port, a bounded wait, and a copy of a folder.
  */
 using System;
 using System.Diagnostics;
@@ -39,6 +39,18 @@ namespace TestSupport
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// Copies a folder with everything under it (a program's output folder into a test's own).
+        /// </summary>
+        public static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
         public static bool WaitUntil(Func<bool> condition, int timeoutMs)

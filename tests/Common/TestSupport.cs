@@ -157,7 +157,7 @@ namespace TestSupport
         public MixForwardProcess(string configXml, Action<string> prepare = null)
         {
             Folder = Path.Combine(Path.GetTempPath(), "mixforward-test-" + Guid.NewGuid().ToString("N"));
-            copyFolder(Paths.MixForwardDir, Folder);
+            Paths.CopyFolder(Paths.MixForwardDir, Folder);
             File.WriteAllText(Path.Combine(Folder, "MixForward.exe.xml"), configXml);
             if (prepare != null)
                 prepare(Folder);
@@ -230,15 +230,6 @@ namespace TestSupport
                    "<forwards><forward id=\"*\" ip=\"127.0.0.1\" port=\"" + forwardPort + "\"/></forwards>" +
                    extra +
                    "</mix_forward_configuration>";
-        }
-
-        private static void copyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (var dir in Directory.GetDirectories(from))
-                copyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
         public void Dispose()

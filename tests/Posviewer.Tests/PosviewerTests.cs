@@ -307,7 +307,7 @@ namespace Posviewer.Tests
         public PosviewerRun()
         {
             Folder = Path.Combine(Path.GetTempPath(), "posviewer-test-" + Guid.NewGuid().ToString("N"));
-            copyFolder(Path.Combine(Paths.RepoRoot, "out", "Posviewer"), Folder);
+            Paths.CopyFolder(Path.Combine(Paths.RepoRoot, "out", "Posviewer"), Folder);
             // Logs left by a manual run in out/Posviewer are not this run's.
             File.Delete(Path.Combine(Folder, "bin", "Posviewer.LOG"));
             File.Delete(Path.Combine(Folder, "bin", "ReportViewer", "ReportViewer.log"));
@@ -441,15 +441,6 @@ namespace Posviewer.Tests
             catch (Exception)
             {
             }
-        }
-
-        private static void copyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                copyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 
         public void Dispose()

@@ -119,10 +119,12 @@ namespace CamMonitor.Tests
                     form.Monitor.Connect("127.0.0.1?cams=3,7", "", "", "", "/register/videoserver/SERVER/POSVIEWER");
                     return 0;
                 });
-                Assert.True(Paths.WaitUntil(() => { lock (events) return events.Contains("cam -1/0"); }, 10000), string.Join(";", events));
+                Assert.True(Paths.WaitUntil(() => { lock (events) return events.Count == 4; }, 10000), string.Join(";", events));
                 lock (events)
                 {
-                    Assert.Equal(new[] { "state 1", "cam 3/1", "cam 7/1", "cam -1/0" }, events);
+                    // Compared without order: Mono's X11 queue, when it grows while X events arrive,
+                    // may run BeginInvoke calls out of the order they were made.
+                    Assert.Equal(new[] { "cam -1/0", "cam 3/1", "cam 7/1", "state 1" }, events.OrderBy(e => e, StringComparer.Ordinal));
                     Assert.All(threads, id => Assert.Equal(form.UiThreadId, id));
                 }
                 Assert.Equal(1, form.Invoke(() => form.Monitor.IsConnected()));

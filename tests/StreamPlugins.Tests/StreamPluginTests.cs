@@ -45,6 +45,7 @@ namespace StreamPlugins.Tests
         [InlineData("<TransactionBlock><Termnal>3</Termnal></TransactionBlock>", "3", false)]
         [InlineData("<TransactionBlock><A></TransactionBlock>", null, true)]
         [InlineData("<TransactionBlock a=\"1\"><Termnal>3</Termnal></TransactionBlock>", null, false)]
+        [InlineData("<TransactionBlock><Termnal>1</Termnal></TransactionBlock><TransactionBlock a=\"1\"><Termnal>3</Termnal></TransactionBlock>", "1", false)]
         public void SplitterKeyRulesAndBadBlocks(string stream, string key, bool error)
         {
             var p = new LoadedPlugin("SplitterPlugin");

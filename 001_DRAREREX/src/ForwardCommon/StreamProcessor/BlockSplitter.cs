@@ -1,8 +1,8 @@
 /*
  * Cuts a byte stream into packets that run from a start marker through an end marker. Each byte is
  * first appended if a packet is open, then fed to both matchers. A completed start marker clears
- * the buffer and refills it with a fresh copy of the marker. A completed end marker closes the
- * packet and raises OnDataReady with a copy of the buffer. Because appending comes before
+ * the buffer and refills it with a fresh copy of the marker. A completed end marker closes an
+ * open packet and raises OnDataReady with a copy of the buffer. Because appending comes before
  * matching, the packet ends with the end marker's bytes.
  */
 using System;
@@ -97,7 +97,7 @@ namespace ForwardCommon.StreamProcessor
                 _buffer.AddRange(_startFinder.GetPattern());
             }
 
-            if (ended)
+            if (ended && _writing)
             {
                 _writing = false;
 

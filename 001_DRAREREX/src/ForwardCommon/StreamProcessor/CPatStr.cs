@@ -85,7 +85,7 @@ namespace ForwardCommon.StreamProcessor
                             // полное совпадение
                             if (i == _length - 1)
                             {
-                                _matches.Initialize();
+                                Array.Clear(_matches, 0, _matches.Length);
                                 return true;
                             }
                             // Only a partial match is recorded here; a complete one has already

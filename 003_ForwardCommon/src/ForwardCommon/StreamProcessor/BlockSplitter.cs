@@ -56,7 +56,7 @@ namespace ForwardCommon.StreamProcessor
                 _buffer.Clear();
                 _buffer.AddRange(_startFinder.GetPattern());
             }
-            if (en)
+            if (en && _writing)
             {
                 _writing = false;
                 if (OnDataReady != null)
@@ -101,7 +101,7 @@ namespace ForwardCommon.StreamProcessor
         {
             if (_length > 0)
             {
-                int top = _maxMatch + 1;
+                int top = Math.Min(_maxMatch + 1, _length - 1);
                 _maxMatch = 0;
                 // Walking i downward reads _matches[i - 1] before this byte overwrites it. Example
                 // with pattern "aab" fed "aaab": after the second 'a', _matches[0] and [1] are
@@ -115,7 +115,7 @@ namespace ForwardCommon.StreamProcessor
                         {
                             if (i == _length - 1)
                             {
-                                _matches.Initialize();
+                                Array.Clear(_matches, 0, _matches.Length);
                                 return true;
                             }
                             else

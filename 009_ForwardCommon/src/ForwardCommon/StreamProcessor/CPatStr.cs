@@ -40,7 +40,7 @@ namespace ForwardCommon.StreamProcessor
                 return false;
             }
 
-            int tmp = _maxMatch + 1;//for increase efficiency
+            int tmp = Math.Min(_maxMatch + 1, _length - 1);//for increase efficiency
             _maxMatch = 0;
 
             // Runs downward so _matches[j - 1] still holds the previous byte's state when read;

@@ -27,7 +27,7 @@ namespace ForwardCommon.StreamProcessor {
 
 		public bool Find(byte b) {
 			if (_length > 0) {
-				int lastMatch = _maxMatch + 1;
+				int lastMatch = Math.Min(_maxMatch + 1, _length - 1);
 				_maxMatch = 0;
 				// Walks downward so _matches[i - 1] still holds the previous byte's state when
 				// read; for example, with pattern "ab", feeding 'a' sets _matches[0], then 'b'

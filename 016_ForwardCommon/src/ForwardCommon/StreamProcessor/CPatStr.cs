@@ -47,7 +47,7 @@ namespace ForwardCommon.StreamProcessor
             if (_length > 0)
             {
                 int i;
-                int j = _maxMatch + 1;
+                int j = Math.Min(_maxMatch + 1, _length - 1);
                 _maxMatch = 0;
                 // Goes downward so that _matches[i - 1] still holds the state from the previous
                 // byte when index i reads it.

@@ -23,8 +23,7 @@ namespace TeraokaPlugin
     public class TeraokaPluginClass : IPosPlugin2
     {
         /// <summary>
-        /// Buffer size cap in characters. Past it, only one leading character is dropped per call,
-        /// so a 260-character buffer needs five calls to get back to 255.
+        /// Buffer size cap in characters. Past it, only the last 255 characters are kept.
         /// </summary>
         const int MAX_PACKET = 255;
         StringBuilder _parserData = new StringBuilder();
@@ -84,7 +83,7 @@ namespace TeraokaPlugin
                     }
 
                     if (_parserData.Length > MAX_PACKET)
-                        _parserData.Remove(0, 1);
+                        _parserData.Remove(0, _parserData.Length - MAX_PACKET);
                 }
                 catch (Exception ex)
                 {

@@ -70,6 +70,7 @@ namespace ScheidtBachmannPlugin
 			if(_packet["01"] != "true")
 			{
 				onError("01 data block is missing");
+				return;
 			}
 			if (_packet["02"] == "true")
 			{
@@ -170,6 +171,9 @@ namespace ScheidtBachmannPlugin
 				}
 				xmlData = string.Format(SBPackets.FunctionX, fNumber, fName, _packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], fNumber == 11 ? _packet[SBConsts.SPECIAL_TEXT] : string.Empty);
 			}
+			// A frame that yields no block (an unknown fuelling status, a header alone) sends nothing.
+			if (xmlData == string.Empty)
+				return;
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xmlData);
 			if (OnDataReady != null)

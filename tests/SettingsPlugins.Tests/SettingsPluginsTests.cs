@@ -2,12 +2,17 @@
  * The plug-ins that read a settings file from Protocols/Settings (ThermalPlugin, VelreRio, KKM) and
  * the older IPosPlugin AlohaSpyPlugin (wrapped in PosPluginWrapper): each through the program's own
  * plug-in loader with the shipped settings, the branches their decoding rests on, and the running
- * MixForward listing all four and forwarding AlohaSpy's TCP input (through its own wrapper) as XML.
+ * MixForward listing all four and forwarding AlohaSpy's TCP input (through its own wrapper) as XML,
+ * and KKM's under a kkm.xml of the run's own.
  */
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml;
+using ForwardContracts;
+using MixForward;
 using TestSupport;
 using Xunit;
 
@@ -45,8 +50,8 @@ namespace SettingsPlugins.Tests
         }
 
         /// <summary>
-        /// A packet whose code thermal_commands.xml lacks is reported and leaves the shared buffer,
-        /// so the packets after it are still sent.
+        /// A packet whose code thermal_commands.xml lacks is reported and leaves the buffer, so the
+        /// packets after it are still sent.
         /// </summary>
         [Fact]
         public void ThermalUnknownCommandIsReportedAndDoesNotBlockTheNextPackets()
@@ -58,6 +63,58 @@ namespace SettingsPlugins.Tests
 
             Assert.Contains("Command ('ZZ') not describe", plugin.Errors.Single().Message);
             Assert.Equal(new[] { "Total", "Print" }, plugin.Output.Select(o => o.XML.SelectSingleNode("/TransactionBlock/FunctionName").InnerText));
+        }
+
+        /// <summary>
+        /// Each device's plug-in keeps its own buffer: a packet split across reads is not joined
+        /// with another device's packet.
+        /// </summary>
+        [Fact]
+        public void ThermalInstancesKeepTheirOwnBuffers()
+        {
+            var first = new LoadedPlugin("ThermalPlugin");
+            var second = new LoadedPlugin("ThermalPlugin");
+            first.Feed("\u0002PRA\u001cMilk/1.20\r");
+            second.Feed("\u0002PRC\u001cTea/0.50\u0003");
+            first.Feed("Bread/0.80\u0003");
+
+            Assert.Equal(new[] { "Milk" }, first.Output.Select(o => o.XML.SelectSingleNode("/TransactionBlock/Item0").InnerText));
+            Assert.Equal(new[] { "Tea" }, second.Output.Select(o => o.XML.SelectSingleNode("/TransactionBlock/Item0").InnerText));
+        }
+
+        /// <summary>
+        /// Text that never matches is cut to its last 255 characters on each read, so a packet
+        /// whose ETX was lost is dropped and the next packet is sent on its own.
+        /// </summary>
+        [Fact]
+        public void ThermalKeepsOnlyTheLast255UnmatchedCharacters()
+        {
+            var plugin = new LoadedPlugin("ThermalPlugin");
+            string text = string.Concat(Enumerable.Repeat("Thank you for your visit\r", 12));
+            plugin.Feed(text);
+            plugin.Feed("\u0002PRA\u001cMilk/1.20\r");
+            plugin.Feed(text);
+            plugin.Feed("\u0002PRC\u001cTea/0.50\u0003");
+
+            Assert.Equal("<TransactionBlock><FunctionNumber>10</FunctionNumber><FunctionCode>PR</FunctionCode><FunctionName>Print</FunctionName>" +
+                         "<Command0>C</Command0><Item0>Tea</Item0><Item1>0.50</Item1></TransactionBlock>",
+                         body(plugin.Output.Single().XML));
+        }
+
+        /// <summary>
+        /// With no OnPosError subscriber a packet that fails is skipped without throwing.
+        /// </summary>
+        [Fact]
+        public void ThermalFailsQuietlyWithoutAnErrorSubscriber()
+        {
+            new LoadedPlugin("ThermalPlugin");
+            var plugin = (IPosPlugin2)PluginLoader.Instance.GetPosTranslator("ThermalPlugin");
+            int sent = 0;
+            plugin.OnDataReady += (s, e) => sent++;
+            plugin.ProcessData(Encoding.ASCII.GetBytes("\u0002ZZX\u001cnot in the settings\u0003\u0002PRC\u001cTea/0.50\u0003"),
+                               new PluginAdditionalInfo { Address = IPAddress.Loopback });
+
+            Assert.Equal(1, sent);
         }
 
         /// <summary>
@@ -140,6 +197,7 @@ namespace SettingsPlugins.Tests
         /// </summary>
         [Theory]
         [InlineData("KKM", "#CREP;2024-05-06 10:00;9;15;Milk;0,90;POS1\r\n", "function(EventID) 9 in file kkm.xml")]
+        [InlineData("KKM", "#CREP;2024-05-06 10:00;X;15;Milk;0,90;POS1\r\n", "function(EventID) X in file kkm.xml")]
         [InlineData("AlohaSpyPlugin", "ZZ\tHello\t3\r\n", "Unknown command 'ZZ'")]
         public void UnknownCodeIsReportedAndNotSent(string type, string input, string message)
         {
@@ -148,6 +206,33 @@ namespace SettingsPlugins.Tests
 
             Assert.Empty(plugin.Output);
             Assert.Contains(message, plugin.Errors.Single().Message);
+        }
+
+        /// <summary>
+        /// With pos_id_field 7 in the run's kkm.xml, a line without item 7 is dropped and the next
+        /// line is still forwarded.
+        /// </summary>
+        [Fact]
+        public void KkmLineWithoutThePosIdItemIsDropped()
+        {
+            int port = Paths.FreePort();
+            using (var listener = new ForwardListener())
+            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("TCP", port, "KKM", listener.Port), folder =>
+            {
+                string file = Path.Combine(folder, "Protocols", "Settings", "kkm.xml");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("pos_id_field=\"6\"", "pos_id_field=\"7\"").Replace(";PosId<", ";Till;PosId<"));
+            }))
+            {
+                Assert.True(mixForward.WaitForLog("Client connected to 127.0.0.1:" + listener.Port));
+                using (var register = new TcpClient("127.0.0.1", port))
+                {
+                    byte[] bytes = Encoding.ASCII.GetBytes("#CREP;2024-05-06 10:00;1;15;Milk;0,90;POS1\r\n#CREP;2024-05-06 10:01;1;16;Tea;0,50;2;POS2\r\n");
+                    register.GetStream().Write(bytes, 0, bytes.Length);
+                    string text = listener.WaitFor(15000, "<PosId>POS2</PosId>");
+                    Assert.Contains("<PosId>POS2</PosId>", text);
+                    Assert.DoesNotContain("Milk", text);
+                }
+            }
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using ForwardContracts;
+using MixForward;
 using TestSupport;
 using Xunit;
 
@@ -91,6 +92,39 @@ namespace StreamPlugins.Tests
             var fast = p.Output.Single();
             Assert.Equal("FAST", V(fast, "Code"));
             Assert.Null(V(fast, "TotalValue"));
+        }
+
+        /// <summary>
+        /// Line ends after the last NUL are no record: the records before them are sent, nothing
+        /// is reported.
+        /// </summary>
+        [Fact]
+        public void AriusSkipsLineEndsAfterTheLastRecord()
+        {
+            var p = new LoadedPlugin("AriusPlugin");
+            p.Feed(Arius("003004", "0000000012345", "Milk", "00001500", "KG", "0000012350", "0000018525") + "\0" +
+                   Arius("001006", "0000000000002", "", "00000000", "  ", "0000000000", "0000000000") + "\0\r\n", Encoding.UTF8);
+
+            Assert.Empty(p.Errors);
+            Assert.Equal(new[] { "3004", "1006" }, p.Output.Select(o => V(o, "FunctionNumber")));
+        }
+
+        [Fact]
+        public void AriusWritesValuesUnderOneWithALeadingZero()
+        {
+            var p = new LoadedPlugin("AriusPlugin");
+            p.Feed(Arius("003004", "0000000012346", "Tea", "00000500", "UN", "0000000050", "-000000025"), Encoding.UTF8);
+
+            Assert.Equal(new[] { "0,500", "0,50", "-0,25" }, new[] { "Quantity", "UnitaryValue", "TotalValue" }.Select(n => V(p.Output.Single(), n)));
+        }
+
+        [Fact]
+        public void AriusDecodesWithoutADataSubscriber()
+        {
+            new LoadedPlugin("AriusPlugin");
+            var plugin = (IPosPlugin2)PluginLoader.Instance.GetPosTranslator("AriusPlugin");
+
+            Assert.Null(Record.Exception(() => plugin.ProcessData(Encoding.UTF8.GetBytes(Arius("005001", "0000000000000", "", "00000000", "  ", "0000000000", "0000000000")), null)));
         }
 
         // 007 TeraokaPlugin
@@ -294,6 +328,7 @@ namespace StreamPlugins.Tests
         [InlineData(true, "S", "3", null)]
         [InlineData(true, "R1", "4", null)]
         [InlineData(true, "R9+", "11", "Unknown fueling status: 09")]
+        [InlineData(true, "R9", null, "Unknown fueling status: 09")]
         public void ScheidtBachmannRulesAndErrors(bool enq, string input, string function, string error)
         {
             var p = new LoadedPlugin("ScheidtBachmann");
@@ -303,6 +338,7 @@ namespace StreamPlugins.Tests
                 : input == "S" ? Packet(Head, Block("03", "0007", "000000001", "00042", "00001234", "0001", "-00000010,00", "000000000,00", "02", F("", 18)), Shift(""))
                 : input == "R1" ? Packet(Head, Block("02", "03", "01"))
                 : input == "R9+" ? Packet(Head, Block("02", "03", "09"), Shift("Info"))
+                : input == "R9" ? Packet(Head, Block("02", "03", "09"))
                 : input;
             p.Feed(packet, Cp1251);
 

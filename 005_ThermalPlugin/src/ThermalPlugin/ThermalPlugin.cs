@@ -3,7 +3,7 @@
  * with the master regular expression. Each match's named groups val, cmd and str become the
  * command, the function code and the text for ThermalConverter.ToXml. The resulting XML is raised
  * through OnDataReady, tagged with the sender's address. Any exception is reported through
- * OnPosError.
+ * OnPosError when it has a subscriber.
  */
 using System;
 using System.Text;
@@ -18,9 +18,9 @@ namespace ThermalPlugin
     public class ThermalPlugin : IPosPlugin2
     {
         /// <summary>
-        /// This buffer is static, so all plugin instances share it.
+        /// Each plugin instance (one per device) keeps its own buffer.
         /// </summary>
-        static StringBuilder _parserData = new StringBuilder();
+        StringBuilder _parserData = new StringBuilder();
         const int MAX_PACKET = 255;
 
         #region IPosPlugin
@@ -62,7 +62,7 @@ namespace ThermalPlugin
                             }
                             catch (Exception e)
                             {
-                                OnPosError(this, new PosErrorEventArgs(e));
+                                OnPosError?.Invoke(this, new PosErrorEventArgs(e));
                             }
                         }
 
@@ -71,14 +71,14 @@ namespace ThermalPlugin
                         index = m.Index + m.Length;
                     }
                     _parserData.Remove(0, index);
-                    // If the leftover is longer than 255 characters, one leading character is
-                    // dropped per call, so data that never matches is slowly discarded.
+                    // If the leftover is longer than 255 characters, only its last 255 are kept,
+                    // so data that never matches is discarded.
                     if (_parserData.Length > MAX_PACKET)
-                        _parserData.Remove(0, 1);
+                        _parserData.Remove(0, _parserData.Length - MAX_PACKET);
                 }
                 catch (Exception e)
                 {
-                    OnPosError(this, new PosErrorEventArgs(e));
+                    OnPosError?.Invoke(this, new PosErrorEventArgs(e));
                 }
             }
         }

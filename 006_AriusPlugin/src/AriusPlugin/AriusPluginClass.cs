@@ -4,8 +4,8 @@
  * register, function code, operation code, description, quantity, unit, unit value and total. The
  * function code selects a name and, for four functions, a table that turns the operation code into
  * text. Numeric fields lose their zero padding and get a comma before their implied decimals. A
- * record with an unknown code is reported through OnPosError and skipped, and the rest of the
- * buffer is still processed.
+ * record that is too short or has an unknown code is reported through OnPosError and skipped, and
+ * the rest of the buffer is still processed.
  */
 using ForwardContracts;
 using DRAREREX.Misc;
@@ -130,17 +130,17 @@ namespace AriusPlugin
         {
             if (data != null)
             {
-                // Records are split on NUL after UTF-8 decoding. Empty pieces, such as the one
-                // after a trailing NUL, are skipped below.
+                // Records are split on NUL after UTF-8 decoding. Empty or blank pieces, such as
+                // the one after a trailing NUL or line ends after it, are skipped below.
                 IList<string> blocksOperations = Encoding.UTF8.GetString(data).Split('\0').ToList() as IList<string>;
 
                 foreach (string operation in blocksOperations)
                 {
-                    if (!string.IsNullOrEmpty(operation))
+                    if (!string.IsNullOrWhiteSpace(operation))
                     {
-                        // Every field is read at a fixed offset up to column 80, so each record
-                        // must be at least 80 characters long. Columns 0–5 hold the register
-                        // number.
+                        // Every field is read at a fixed offset up to column 80, so a shorter
+                        // record is reported and skipped. Columns 0–5 hold the register number.
+                        if (operation.Length < 80) { onError(new Exception($"Short record - {operation}")); continue; }
                         string cashierNumber = operation.Substring(0, 6);
                         string functionNumber = operation.Substring(6, 6);
                         string functionName = string.Empty;
@@ -194,15 +194,18 @@ namespace AriusPlugin
                             description = "";
                         transactionBlock.AddValue("Description", description);
                         // The quantity comes from columns 50–57. TrimStart('0') strips the leading
-                        // zeros, and a comma is inserted only if more than three digits remain. For
-                        // example, 01234500 becomes 1234500 and then 1234,500, while 00000500 becomes
-                        // 500 with no comma. An all-zero field yields 0.
+                        // zeros, and a comma is inserted before the last three digits (padded to
+                        // 0,xxx when no more remain). For example, 01234500 becomes 1234500 and
+                        // then 1234,500, while 00000500 becomes 500 and then 0,500. An all-zero
+                        // field yields 0.
                         string quantity = operation.Substring(50, 8);
                         quantity = quantity.TrimStart('0');
                         if (!string.IsNullOrEmpty(quantity))
                         {
                             if (quantity.Length > PRECISION_QUANTITY)
                                 quantity = quantity.Insert(quantity.Length - PRECISION_QUANTITY, ",");
+                            else
+                                quantity = "0," + quantity.PadLeft(PRECISION_QUANTITY, '0');
                         }
                         else
                         {
@@ -214,13 +217,15 @@ namespace AriusPlugin
                         transactionBlock.AddValue("Unit", unit);
                         // The unit value comes from columns 60–69 and is formatted the same way
                         // with two decimals. For example, 0000012345 becomes 12345 and then
-                        // 123,45.
+                        // 123,45, and 0000000050 becomes 0,50.
                         string unitaryValue = operation.Substring(60, 10);
                         unitaryValue = unitaryValue.TrimStart('0');
                         if (!string.IsNullOrEmpty(unitaryValue))
                         {
                             if (unitaryValue.Length > PRECISION_UNITARY_TOTAL_VALUE)
                                 unitaryValue = unitaryValue.Insert(unitaryValue.Length - PRECISION_UNITARY_TOTAL_VALUE, ",");
+                            else
+                                unitaryValue = "0," + unitaryValue.PadLeft(PRECISION_UNITARY_TOTAL_VALUE, '0');
                         }
                         else
                         {
@@ -245,6 +250,8 @@ namespace AriusPlugin
                         {
                             if (totalValue.Length > PRECISION_UNITARY_TOTAL_VALUE)
                                 totalValue = totalValue.Insert(totalValue.Length - PRECISION_UNITARY_TOTAL_VALUE, ",");
+                            else
+                                totalValue = "0," + totalValue.PadLeft(PRECISION_UNITARY_TOTAL_VALUE, '0');
 							
 							if (badTotal)
 							 totalValue =totalValue.Insert(0, "-");	
@@ -253,7 +260,7 @@ namespace AriusPlugin
                         }
                         // Raised synchronously once for each accepted record, after all of its
                         // fields have been added.
-                        OnDataReady(this, new DataReadyEventArgs("*", transactionBlock.Xml, null));
+                        CSU.Call(this, OnDataReady, new DataReadyEventArgs("*", transactionBlock.Xml, null));
                     }
                 }
             }

@@ -117,9 +117,12 @@ namespace VelreRio
                         // Zero bytes are skipped entirely.
                         if (data[i] != 0)
                         {
+                            // A record longer than the cap is dropped.
                             if (_currentPosition > BUFF_LENGTH)
                             {
                                 _currentPosition = 0;
+                                _sb.Clear();
+                                _isFenmeroAllow = false;
                             }
 
                             // The '$' marks a record start and is not itself buffered.
@@ -186,7 +189,7 @@ namespace VelreRio
                                     }
                                 }
                                 // Inside a record each byte becomes the char with the same numeric value.
-                                if (_isFenmeroAllow) _sb.Append(Convert.ToChar(data[i]));
+                                if (_isFenmeroAllow) _currentPosition = _sb.Append(Convert.ToChar(data[i])).Length;
                             }
                         }
                     }

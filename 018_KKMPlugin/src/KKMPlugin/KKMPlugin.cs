@@ -2,10 +2,11 @@
  * Turns the register's byte stream into transaction events. Bytes are decoded one at a time with
  * code page 866 into a buffer that is kept across calls, and each carriage return or line feed
  * closes the buffered line as one packet. A packet split on semicolons is accepted when it has at
- * least seven items and starts with #CREP. Its function number selects a description loaded from
- * kkm.xml in the constructor, and that description's field names label the packet's items in a
- * TransactionBlock. The result goes out through OnDataReady, an unknown function number goes out
- * through OnPosError, and other lines are dropped.
+ * least seven items, as well as the function number and POS id items, and starts with #CREP. Its
+ * function number selects a description loaded from kkm.xml in the constructor, and that
+ * description's field names label the packet's items in a TransactionBlock. The result goes out
+ * through OnDataReady, an unknown or non-numeric function number goes out through OnPosError, and
+ * other lines are dropped.
  */
 using System;
 using System.IO;
@@ -50,8 +51,9 @@ namespace KKMPlugin
         public KKMPlugin()
         {
             XmlSerializer xmlFormatter = new XmlSerializer(typeof(PacketInfoCollection));
-            TextReader reader = new StreamReader(Path.Combine(PathHelper.folderSettings(), KKM_XML));
-            PacketInfoCollection list = (PacketInfoCollection)xmlFormatter.Deserialize(reader);
+            PacketInfoCollection list;
+            using (TextReader reader = new StreamReader(Path.Combine(PathHelper.folderSettings(), KKM_XML)))
+                list = (PacketInfoCollection)xmlFormatter.Deserialize(reader);
             if( !int.TryParse(list.FunctionNumber, out FunctionNumberFieldIndex) )
                 FunctionNumberFieldIndex = FUNCTION_NUMBER_FIELD_INDEX;
             if( !int.TryParse(list.PosId, out PosIdFieldIndex) )
@@ -82,11 +84,12 @@ namespace KKMPlugin
                     // checks below and only resets it.
                     var packetItems = _inputDataBuffer.ToString().Split(DELIM);
                     //пакет должен содержать больше 6 логических полей 
-                    if ( (packetItems.Length > KKM_MIN_PACKET_COUNT) &&(packetItems[0].Trim() == KKM_PREFIX))
+                    // It must also hold the function number and POS id items kkm.xml points at.
+                    if ( (packetItems.Length > Math.Max(KKM_MIN_PACKET_COUNT, Math.Max(FunctionNumberFieldIndex, PosIdFieldIndex))) &&(packetItems[0].Trim() == KKM_PREFIX))
                     {
-                        int functionNumber = Convert.ToInt32(packetItems[FunctionNumberFieldIndex]);
+                        int functionNumber;
                         PacketInternal packet;
-                        if (PACKETS.TryGetValue(functionNumber, out packet))
+                        if (int.TryParse(packetItems[FunctionNumberFieldIndex], out functionNumber) && PACKETS.TryGetValue(functionNumber, out packet))
                         {
                             TransactionBlock tbPacket = new TransactionBlock(functionNumber, packet.Name);
                             //minimum(packetItems.Length, PACKETS[functionNumber].Count)
@@ -100,13 +103,12 @@ namespace KKMPlugin
                                 tbPacket.AddValue(packet.Fields[i], value);
                             }
 
-                            // With the default index of 6, the length check above guarantees that
-                            // this item exists.
+                            // The length check above guarantees that this item exists.
                             CSU.Call(this, OnDataReady, new DataReadyEventArgs(packetItems[PosIdFieldIndex], tbPacket.Xml));
                         }
                         else
                         {
-                            string message = string.Format("Not found description for function(EventID) {0} in file {1}!", functionNumber, KKM_XML);
+                            string message = string.Format("Not found description for function(EventID) {0} in file {1}!", packetItems[FunctionNumberFieldIndex], KKM_XML);
                             CSU.Call(this, OnPosError, new PosErrorEventArgs(new Exception(message)));
                         }
                     }

@@ -1,6 +1,7 @@
 /*
  * MixForward's UDP, TCPCLIENT and WEBSERVICE inputs and its HTTP streaming output, each through the
- * running program with a config the test writes, a plug-in from Protocols and a forward listener.
+ * running program with a config the test writes, a plug-in from Protocols and a forward listener
+ * or HTTP streaming clients.
  */
 using System;
 using System.Net;
@@ -32,6 +33,22 @@ namespace Inputs.Tests
                 string text = listener.WaitFor(15000, "<Value>$SXHDM,one,end");
                 Assert.Contains("<Value>$SXHDM,one,end", text);
                 Assert.DoesNotContain("two", text);
+            }
+        }
+
+        [Fact]
+        public void UdpEmptyDatagramDoesNotStopReceiving()
+        {
+            int port = Paths.FreePort();
+            using (var listener = new ForwardListener())
+            using (StartForwarding(MixForwardProcess.Config("UDP", port, "LbvPlugin", listener.Port), listener))
+            using (var sender = new UdpClient("127.0.0.1", port))
+            {
+                // Mono sends no empty datagram through a connected socket's Send; SendTo does.
+                sender.Client.SendTo(new byte[0], new IPEndPoint(IPAddress.Loopback, port));
+                Thread.Sleep(300);
+                send(sender, "$SXHDM,after empty\r\n");
+                Assert.Contains("<Value>$SXHDM,after empty", listener.WaitFor(15000, "$SXHDM,after empty"));
             }
         }
 
@@ -113,36 +130,72 @@ namespace Inputs.Tests
         {
             int port = Paths.FreePort();
             int httpPort = Paths.FreePort();
-            string config = MixForwardProcess.Config("UDP", port, "LbvPlugin", Paths.FreePort())
-                .Replace("use=\"false\" ip=\"http://127.0.0.1\" port=\"8080\"", "use=\"true\" ip=\"http://127.0.0.1\" port=\"" + httpPort + "\"");
-            using (var mixForward = MixForwardProcess.Start(config))
+            using (var mixForward = MixForwardProcess.Start(httpConfig(port, "LbvPlugin", httpPort)))
             using (var client = new TcpClient("127.0.0.1", httpPort))
             using (var sender = new UdpClient("127.0.0.1", port))
             {
-                var stream = client.GetStream();
-                byte[] request = Encoding.ASCII.GetBytes("GET /transactions?terminalId=1 HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
-                stream.Write(request, 0, request.Length);
+                var stream = get(client, "/transactions?terminalId=1");
                 Assert.True(mixForward.WaitForLog("Http client connected: terminalId=1"));
                 send(sender, "$SXHDM,streamed\r\n");
 
-                var received = new StringBuilder();
-                var buffer = new byte[8192];
-                stream.ReadTimeout = 1000;
-                Paths.WaitUntil(() =>
-                {
-                    try
-                    {
-                        int read = stream.Read(buffer, 0, buffer.Length);
-                        received.Append(Encoding.UTF8.GetString(buffer, 0, read));
-                    }
-                    catch (System.IO.IOException)
-                    {
-                    }
-                    return received.ToString().Contains("</TransactionBlock>");
-                }, 15000);
-                string text = received.ToString();
+                string text = readUntil(stream, "</TransactionBlock>", 15000);
                 Assert.Contains("text/event-stream", text);
                 Assert.Matches(@"data: \s*<\?xml[^>]*>\s*<TransactionBlock>[\s\S]*<Value>\$SXHDM,streamed", text);
+            }
+        }
+
+        [Fact]
+        public void HttpStreamingTerminalConnectedAgainKeepsItsStreamWhenTheOldOneEnds()
+        {
+            int port = Paths.FreePort();
+            int httpPort = Paths.FreePort();
+            using (var mixForward = MixForwardProcess.Start(httpConfig(port, "LbvPlugin", httpPort)))
+            using (var first = new TcpClient("127.0.0.1", httpPort))
+            using (var second = new TcpClient("127.0.0.1", httpPort))
+            using (var sender = new UdpClient("127.0.0.1", port))
+            {
+                get(first, "/transactions?terminalId=1");
+                Assert.True(mixForward.WaitForLog("Http client connected: terminalId=1"));
+                var stream = get(second, "/transactions?terminalId=1");
+                Assert.True(Paths.WaitUntil(() => mixForward.Log.Split(new[] { "Http client connected: terminalId=1" }, StringSplitOptions.None).Length == 3, 15000));
+                // The old connection ends; MixForward sees it at a keep-alive write.
+                first.Close();
+                Assert.True(mixForward.WaitForLog("Client disconnected: terminalId=1", 30000));
+                send(sender, "$SXHDM,to the new stream\r\n");
+                Assert.Contains("$SXHDM,to the new stream", readUntil(stream, "$SXHDM,to the new stream", 15000));
+            }
+        }
+
+        [Fact]
+        public void HttpStreamingAnswersAPathThatIsNotTheStream()
+        {
+            int httpPort = Paths.FreePort();
+            using (MixForwardProcess.Start(httpConfig(Paths.FreePort(), "LbvPlugin", httpPort)))
+            {
+                var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + httpPort + "/transactions/other");
+                request.Timeout = 10000;
+                using (var response = request.GetResponse())
+                using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    Assert.Equal(string.Empty, reader.ReadToEnd());
+                }
+            }
+        }
+
+        [Fact]
+        public void HttpStreamingSendsAPluginsBinaryOutput()
+        {
+            int port = Paths.FreePort();
+            int httpPort = Paths.FreePort();
+            using (var mixForward = MixForwardProcess.Start(httpConfig(port, "BC4000Plugin", httpPort)))
+            using (var client = new TcpClient("127.0.0.1", httpPort))
+            using (var sender = new UdpClient("127.0.0.1", port))
+            {
+                var stream = get(client, "/transactions?terminalId=1");
+                Assert.True(mixForward.WaitForLog("Http client connected: terminalId=1"));
+                // BC4000Plugin hands on the bytes it gets as they are.
+                send(sender, "weight 1.25");
+                Assert.Contains("data: weight 1.25", readUntil(stream, "weight 1.25", 15000));
             }
         }
 
@@ -159,6 +212,46 @@ namespace Inputs.Tests
                 throw new TimeoutException("MixForward did not connect to the forward listener");
             }
             return mixForward;
+        }
+
+        /// <summary>
+        /// A UDP input config whose output goes to HTTP streaming clients on httpPort.
+        /// </summary>
+        private static string httpConfig(int port, string protocol, int httpPort)
+        {
+            return MixForwardProcess.Config("UDP", port, protocol, Paths.FreePort())
+                .Replace("use=\"false\" ip=\"http://127.0.0.1\" port=\"8080\"", "use=\"true\" ip=\"http://127.0.0.1\" port=\"" + httpPort + "\"");
+        }
+
+        private static NetworkStream get(TcpClient client, string path)
+        {
+            var stream = client.GetStream();
+            byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+            stream.Write(request, 0, request.Length);
+            return stream;
+        }
+
+        /// <summary>
+        /// Reads the stream until the text read holds the piece or the time is up; returns that text.
+        /// </summary>
+        private static string readUntil(NetworkStream stream, string piece, int timeoutMs)
+        {
+            var received = new StringBuilder();
+            var buffer = new byte[8192];
+            stream.ReadTimeout = 1000;
+            Paths.WaitUntil(() =>
+            {
+                try
+                {
+                    int read = stream.Read(buffer, 0, buffer.Length);
+                    received.Append(Encoding.UTF8.GetString(buffer, 0, read));
+                }
+                catch (System.IO.IOException)
+                {
+                }
+                return received.ToString().Contains(piece);
+            }, timeoutMs);
+            return received.ToString();
         }
 
         private static void send(UdpClient client, string text)

@@ -5,6 +5,7 @@
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using TestSupport;
 using Xunit;
 
@@ -30,6 +31,30 @@ namespace MixForward.Tests
                     Assert.Contains("<Value>junk $SXHDM,1,2", text);
                     Assert.Contains("<Value>$SXDBT,9", text);
                     Assert.DoesNotContain("no marker", text);
+                }
+            }
+        }
+
+        [Fact]
+        public void TcpClientResetWhileBeingAcceptedDoesNotStopTheServer()
+        {
+            int port = Paths.FreePort();
+            using (var listener = new ForwardListener())
+            using (var mixForward = MixForwardProcess.Start(MixForwardProcess.Config("TCP", port, "LbvPlugin", listener.Port)))
+            {
+                Assert.True(mixForward.WaitForLog("Client connected to 127.0.0.1:" + listener.Port));
+                // A register that gives up at once resets the connection before MixForward takes it.
+                using (var gone = new TcpClient())
+                {
+                    gone.LingerState = new LingerOption(true, 0);
+                    gone.Connect("127.0.0.1", port);
+                }
+                Thread.Sleep(500);
+                using (var register = new TcpClient("127.0.0.1", port))
+                {
+                    byte[] line = Encoding.ASCII.GetBytes("$SXHDM,next register\r\n");
+                    register.GetStream().Write(line, 0, line.Length);
+                    Assert.Contains("$SXHDM,next register", listener.WaitFor(15000, "$SXHDM,next register"));
                 }
             }
         }

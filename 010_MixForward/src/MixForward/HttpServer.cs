@@ -83,6 +83,7 @@ namespace MixForward
                 while (true)
                 {
                     string terminalId = string.Empty;
+                    WaitingQueueTransactions waitingQueue = null;
                     var context = await m_listener.GetContextAsync();
                     var remoteClientEndPoint = context.Request.RemoteEndPoint;
                     var token = new CancellationTokenSource(new TimeSpan(0,3,0));
@@ -100,7 +101,6 @@ namespace MixForward
                                 }                          
 
                                 terminalId = context.Request.QueryString[paramTrid];                               
-                                WaitingQueueTransactions waitingQueue;
                                 lock (m_transactions)
                                 {
                                     waitingQueue = new WaitingQueueTransactions(token, 5);
@@ -109,13 +109,17 @@ namespace MixForward
 
                                 OnClientConnected(remoteClientEndPoint, terminalId);
                                 createResponse(context,waitingQueue);                         
-                                closeConnection(remoteClientEndPoint, terminalId, "Timeout connection");                               
+                                closeConnection(remoteClientEndPoint, terminalId, waitingQueue, "Timeout connection");                               
                             }
                         }
                         catch (Exception e)
                         {
-                            closeConnection(remoteClientEndPoint, terminalId, e.Message);
+                            closeConnection(remoteClientEndPoint, terminalId, waitingQueue, e.Message);
                         }                        
+                        finally
+                        {
+                            context.Response.Close();
+                        }
                     });
                 }
             }
@@ -125,14 +129,18 @@ namespace MixForward
             }
         }
 
-        private void closeConnection(IPEndPoint remoteEndPoint, string terminalId, string exMessage)
+        private void closeConnection(IPEndPoint remoteEndPoint, string terminalId, WaitingQueueTransactions waitingQueue, string exMessage)
         {
             lock (m_transactions)
             {            
-                if (!string.IsNullOrEmpty(terminalId) && m_transactions.ContainsKey(terminalId))
+                // A terminal that has connected again owns the entry now; this connection
+                // removes only its own entry and disposes its own queue.
+                if (!string.IsNullOrEmpty(terminalId) && m_transactions.ContainsKey(terminalId) && m_transactions[terminalId].Item2 == waitingQueue)
                 {
-                    var waitingQueue = m_transactions[terminalId].Item2;
                     m_transactions.Remove(terminalId);
+                }
+                if (waitingQueue != null)
+                {
                     waitingQueue.Dispose();
                 }
                 OnClientDisconnected(remoteEndPoint, terminalId, exMessage);
@@ -170,7 +178,7 @@ namespace MixForward
             catch (Exception)
             {
                 queue.SetBlock();
-                throw new Exception();
+                throw;
             }
         }
     }

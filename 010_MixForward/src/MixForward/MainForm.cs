@@ -704,6 +704,7 @@ namespace MixForward
         {
             // Only the text boxes are emptied; the pane buffers are untouched, so text already
             // queued still appears on the next tick.
+            leftdownText.Text = string.Empty;
             leftupText.Text = string.Empty;
             rightdownText.Text = string.Empty;
             rightupText.Text = string.Empty;
@@ -925,8 +926,12 @@ namespace MixForward
                 writeLog(LogWindow.RU,
                          string.Format("Send binary data to device <{0}> {1}", clientId, Environment.NewLine));
 
-                // Binary output is passed to the TCP pool unchanged, with no text conversion.
-                m_Clients.Send(clientId, data);
+                // Binary output is passed to the TCP pool unchanged, with no text conversion; HTTP
+                // clients get it as text decoded with Encoding.Default, as sendData encodes text.
+                if (IsUseHttpStreaming)
+                    m_httpServer.PushMessage(clientId, Encoding.Default.GetString(data));
+                else
+                    m_Clients.Send(clientId, data);
             }
             else
             {

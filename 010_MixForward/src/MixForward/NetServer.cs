@@ -102,8 +102,12 @@ namespace MixForward
                     args.SetBuffer(data, 0, data.Length);
                     args.Completed += socketSendCompleted;
                     // True means the send was started, not that it completed; the completion
-                    // handler then clears the buffer.
-                    socket.SendAsync(args);
+                    // handler then checks the result and clears the buffer. A send that completed
+                    // at once raises no Completed, so the handler is called here.
+                    if (!socket.SendAsync(args))
+                    {
+                        socketSendCompleted(socket, args);
+                    }
                     
                     return true;
                 }
@@ -117,8 +121,13 @@ namespace MixForward
 
         private void socketSendCompleted(object sender, SocketAsyncEventArgs socketAsyncEventArgs)
         {
+            if (socketAsyncEventArgs.SocketError != SocketError.Success)
+            {
+                onError(new SocketException((int)socketAsyncEventArgs.SocketError));
+            }
             // Drops the reference to the caller's data array once the send completes.
             socketAsyncEventArgs.SetBuffer(null, 0, 0);
+            socketAsyncEventArgs.Dispose();
         }
 
         #region IDisposable implementation

@@ -123,8 +123,8 @@ namespace PosNetTransport
                 {
                     // Connected reflects the outcome of the last socket operation, not a live
                     // check; the lock keeps this from reading m_sock while the connect loop swaps
-                    // it.
-                    return m_sock.Connected;
+                    // it. Before AsynConnect there is no socket, so it is not connected.
+                    return m_sock != null && m_sock.Connected;
                 }
             }
         }
@@ -278,6 +278,12 @@ namespace PosNetTransport
                         // only logged.
                         lock (this)
                         {
+                            // Close may have closed the socket since the loop checked the flag;
+                            // then no fresh socket is made and connected.
+                            if (m_ExitThread != 0)
+                            {
+                                break;
+                            }
                             try
                             {
                                 m_sock.Close();

@@ -4,7 +4,7 @@
  * registers the terminal id on it. Several ids can share one socket, and one id can reach several
  * sockets. Send writes to every socket that accepts the id and reports failures through
  * OnSendError. Socket connection events are raised again from the pool with the same arguments,
- * and PingTime is pushed to every socket already created.
+ * and PingTime is pushed to every socket, whether created before or after it is set.
  */
 using System;
 using System.Collections.Generic;
@@ -45,9 +45,8 @@ namespace PosNetTransport
         private readonly Dictionary<ConnectInfo, ClientSocket> m_socks = new Dictionary<ConnectInfo, ClientSocket>();
 
         /// <summary>
-        /// Interval in seconds. Setting it updates only the sockets created so far; a socket
-        /// created later keeps ClientSocket's own 10000 ms default, because getSocket does not pass
-        /// this value on.
+        /// Interval in seconds. Setting it updates the sockets created so far, and getSocket passes
+        /// it on to every socket created later.
         /// </summary>
         private int _pingTime = 0;
         public int PingTime
@@ -83,6 +82,7 @@ namespace PosNetTransport
             if (!m_socks.TryGetValue(ci, out sock))
             {
                 sock = new ClientSocket(_ip, _port);
+                sock.PingTime = _pingTime;
                 sock.OnBeginConnect += new ClientSocket.OnBeginConnectHandler(OnBeginConnect_Sock);
                 sock.OnConnected += new ClientSocket.OnConnectedHandler(OnConnected_Sock);
                 sock.OnDisconnected += new ClientSocket.OnDisconnectedHandler(OnDisconnected_Sock);
@@ -167,28 +167,24 @@ namespace PosNetTransport
             {
                 OnTrySend(id);
             }
-            // ret carries over from one socket to the next. A disconnected socket sets it to
-            // false, while a connected socket whose Send fails leaves it as earlier sockets set
-            // it. If A sends and B is disconnected, B is reported and the result is false. If A
-            // sends and B is connected but fails, nothing is reported and the result is true.
+            // ret is true once any socket has sent. Each socket that is disconnected or whose
+            // Send fails is reported: if A sends and B fails, B is reported and the result is true.
             bool ret = false;
             foreach (var item in m_socks)
             {
                 ClientSocket sk = item.Value;
                 if (sk != null && sk.IsSuppoortTerminal(id))
                 {
+                    bool sent = false;
                     if (item.Value.IsConnected)
                     {
-                        if (item.Value.Send(value))
+                        sent = item.Value.Send(value);
+                        if (sent)
                         {
                             ret = true;
                         }
                     }
-                    else
-                    {
-                        ret = false;
-                    }
-                    if (!ret)
+                    if (!sent)
                     {
                         string str = string.Format("No connection with {0}:{1} for terminal '{2}'", item.Value.IpAddress, item.Value.Port, id);
                         if (OnSendError != null) 

@@ -3,9 +3,10 @@
  * the socket and can join a multicast group. For TCP it then runs an accept loop in which each
  * accepted socket is added to m_workerSocketMap and given its own receive chain. For UDP the
  * listening socket itself gets the receive chain. Each completed receive raises OnRawDataReceived
- * and then posts the next receive, so reading goes on until zero bytes arrive or an error occurs.
- * A TCP reset raises OnClientDisconnected, closed sockets are only logged, and other socket errors
- * go to OnTransportError; all handlers run on asynchronous callback threads.
+ * and then posts the next receive, so reading a TCP client goes on until zero bytes arrive or an
+ * error occurs; the UDP socket goes on receiving after either. A TCP reset raises
+ * OnClientDisconnected and closes the client's socket, closed sockets are only logged, and other
+ * socket errors go to OnTransportError; all handlers run on asynchronous callback threads.
  */
 using System;
 using System.Collections.Generic;
@@ -82,11 +83,14 @@ namespace PosNetTransport
                 m_mainSocket.Close();
                 m_mainSocket = null;
             }
-            foreach (KeyValuePair<Socket, int> item in m_workerSocketMap)
+            lock (this)
             {
-                item.Key.Close();
+                foreach (KeyValuePair<Socket, int> item in m_workerSocketMap)
+                {
+                    item.Key.Close();
+                }
+                m_workerSocketMap.Clear();
             }
-            m_workerSocketMap.Clear();
         }
 
         /// <summary>
@@ -196,6 +200,9 @@ namespace PosNetTransport
                 {
                     OnTransportError(se);
                 }
+                // Only this client failed (for example it reset its connection while being
+                // accepted), so the loop goes on accepting the next ones.
+                m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
             }
            
         }
@@ -254,8 +261,7 @@ namespace PosNetTransport
                 }
                 // Zero bytes means the TCP peer closed the connection; turning it into error 10054
                 // reuses the reset handling below. For UDP an empty datagram takes the same path,
-                // the catch does nothing for UDP, and no further receive is posted on the
-                // listening socket.
+                // and the catch posts the next receive on the listening socket.
                 if (iRx > 0)
                 {
                     if (OnRawDataReceived != null) 
@@ -295,6 +301,7 @@ namespace PosNetTransport
                                 m_workerSocketMap.Remove(theSockId.m_currentSocket);
                             }
                         }
+                        theSockId.m_currentSocket.Close();
                     }
                 }
                 else
@@ -303,6 +310,12 @@ namespace PosNetTransport
                     {
                         OnTransportError(se);
                     }
+                }
+                // One listening socket serves every UDP sender: an empty datagram or a failed
+                // receive ends nothing, so the next receive is posted.
+                if (ProtocolType == ProtocolType.Udp)
+                {
+                    WaitForData(theSockId.m_currentSocket);
                 }
             }
         }

@@ -45,10 +45,10 @@ namespace CamMonitorNativeLibrary
             get
             {
                 // Joins the managed assembly version and the native version text with a newline;
-                // it needs _nativeCamMonitor, which Detach sets to null.
+                // the native text is empty once Detach has set _nativeCamMonitor to null.
                 return string.Format("{0}\n{1}",
                     DllHelper.GetNetDllVersion("CamMonitorNativeLibrary.dll"),
-                    _nativeCamMonitor.GetVersionInfo());
+                    _nativeCamMonitor == null ? string.Empty : _nativeCamMonitor.GetVersionInfo());
             }
         }
 
@@ -380,6 +380,7 @@ namespace CamMonitorNativeLibrary
             // Losing the window handle ends the native object; OnHandleCreated rebuilds it only
             // when the handle is being recreated.
             Detach();
+            base.OnHandleDestroyed(e);
         }
 
         protected override void OnHandleCreated(EventArgs e)
@@ -434,17 +435,20 @@ namespace CamMonitorNativeLibrary
 
         private void OnConnectStateChangedProc(long sender, int state)
         {
-            // State 2 is passed on at once, not queued: after Detach _handle is 0, so a queued
-            // sender check would always fail and drop the event. Then callbacks are unregistered,
-            // the native object destroyed and the design object put back.
+            // State 2 is queued as one piece: the event is passed on before Detach zeroes _handle,
+            // then callbacks are unregistered, the native object destroyed and the design object
+            // put back, all on the UI thread.
             if (state == 2)
             {
-                if (sender == _handle && OnConnectStateChanged != null)
-                    OnConnectStateChanged(this, new _DCamMonitorEvents_OnConnectStateChangedEvent(state));
-                ResetCallbacks();
-                Detach();
-                _nativeCamMonitor = new NativeCamMonitorDesign();
-                BackColor = Color.FromKnownColor(KnownColor.LightSteelBlue);
+                BeginInvoke((MethodInvoker)(() =>
+                {
+                    if (sender == _handle && OnConnectStateChanged != null)
+                        OnConnectStateChanged(this, new _DCamMonitorEvents_OnConnectStateChangedEvent(state));
+                    ResetCallbacks();
+                    Detach();
+                    _nativeCamMonitor = new NativeCamMonitorDesign();
+                    BackColor = Color.FromKnownColor(KnownColor.LightSteelBlue);
+                }));
             }
             else
             {

@@ -2,8 +2,8 @@
  * Declares delegate shapes for the native message functions on an Int64 message handle. Getters
  * fill a caller-sized StringBuilder, setters and parsers take strings, and further calls cover
  * creation, cloning and reference counts. Most come in pairs, an A form marshaling strings as ANSI
- * BSTRs and a W form as UTF-16 pointers. The last group holds monitor-level calls for frame
- * disposal and destroy observers.
+ * BSTRs (its getters' buffers as ANSI pointers) and a W form as UTF-16 pointers. The last group
+ * holds monitor-level calls for frame disposal and destroy observers.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -12,11 +12,11 @@ using System.Text;
 namespace CamMonitorNativeLibrary
 {
     // With args as out
-    public delegate Int32 msg4c_GetSourceType_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue,
+    public delegate Int32 msg4c_GetSourceType_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue,
                             UInt32 stringSize);
-    public delegate Int32 msg4c_GetSourceId_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue, 
+    public delegate Int32 msg4c_GetSourceId_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue, 
                             UInt32 stringSize);
-    public delegate Int32 msg4c_GetAction_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue,
+    public delegate Int32 msg4c_GetAction_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue,
                             UInt32 stringSize);
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace CamMonitorNativeLibrary
 
     // msg4c_GetParam_SafeA args as out
     public delegate Int32 msg4c_GetParam_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] string param,
-                            [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue, UInt32 stringSize);
+                            [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue, UInt32 stringSize);
     /// <summary>
     /// param is the parameter name going in; its value comes back in retValue under the same size
     /// rule.
@@ -43,7 +43,7 @@ namespace CamMonitorNativeLibrary
 
     // msg4c_MsgToDelimetedString_SafeA args as out
     public delegate Int32 msg4c_MsgToDelimetedString_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] string delimeter1,
-                            [MarshalAs(UnmanagedType.AnsiBStr)] string delimeter2, [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue, 
+                            [MarshalAs(UnmanagedType.AnsiBStr)] string delimeter2, [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue, 
                             UInt32 stringSize);
     /// <summary>
     /// delimeter1 and delimeter2 go in as UTF-16 strings, a null one as a null pointer, while the
@@ -54,13 +54,13 @@ namespace CamMonitorNativeLibrary
                             UInt32 stringSize);
 
     // msg4c_MsgToString_SafeA arg as out
-    public delegate Int32 msg4c_MsgToString_SafeA_Func(Int64 msg,[MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue,
+    public delegate Int32 msg4c_MsgToString_SafeA_Func(Int64 msg,[MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue,
                             UInt32 stringSize);
     public delegate Int32 msg4c_MsgToString_SafeW_Func(Int64 msg,[MarshalAs(UnmanagedType.LPWStr)] StringBuilder retValue, 
                             UInt32 stringSize);
 
     // msg4c_ParamsToString_SafeA arg as out
-    public delegate Int32 msg4c_ParamsToString_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.AnsiBStr)] StringBuilder retValue,
+    public delegate Int32 msg4c_ParamsToString_SafeA_Func(Int64 msg, [MarshalAs(UnmanagedType.LPStr)] StringBuilder retValue,
                             UInt32 stringSize);
     public delegate Int32 msg4c_ParamsToString_SafeW_Func(Int64 msg, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder retValue,
                             UInt32 stringSize);

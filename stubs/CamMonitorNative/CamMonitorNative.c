@@ -10,7 +10,8 @@
  *    list (one OnCamListChange per camera with action 1, then camId -1 closing the list). The
  *    camera ids come from the connect string ("cams=1,2,3" in the address or the uri, the address
  *    being the text before '?') or else from the line "cams=..." of CamMonitorNative.ini beside
- *    this library; IsConnected and GetCurIp answer from that state;
+ *    this library; IsConnected and GetCurIp answer from that state. With "lost" in the address
+ *    (e.g. "127.0.0.1?cams=1&lost") the thread then reports connect state 2 (connection lost);
  *  - DoReactMonitor handles MONITOR||EXPORT_FRAME|cam<id>,file<path> by writing a blank 24-bit BMP
  *    of the camera's size (SetCamSize), else the monitor's size (OnSize), else 640x480;
  *  - keeps messages (TYPE|ID|ACTION|name<value>,...) for the msg4c_* functions, reference counted.
@@ -381,6 +382,7 @@ typedef struct monitor
     wch *exportDir;
     /* connection */
     int connected;
+    int lost;
     wch *curIp;
     camera cams[MAX_CAMS];
     int camCount;
@@ -499,7 +501,7 @@ static void *connect_worker(void *arg)
     int64_t self = (int64_t)(intptr_t)m;
     int ids[MAX_CAMS];
     pthread_mutex_lock(&g_lock);
-    int count = m->camCount;
+    int count = m->camCount, lost = m->lost;
     for (int i = 0; i < count; i++)
         ids[i] = m->cams[i].id;
     state_cb state = m->connectStateChanged;
@@ -514,6 +516,8 @@ static void *connect_worker(void *arg)
         if (list)
             list(self, i < count ? ids[i] : -1, i < count ? 1 : 0);
     }
+    if (lost && state)
+        state(self, 2);
     return NULL;
 }
 
@@ -527,10 +531,12 @@ EXPORT void CamMonitor_Connect(int64_t camMonitor, const wch *ip, const wch *log
         cams = cams_in(uri8);
     count = cams ? parse_ids(cams, ids, MAX_CAMS) : cams_from_settings(ids, MAX_CAMS);
     char *query = strchr(ip8, '?');
+    int lost = query && strstr(query, "lost");
     if (query)
         *query = 0;
     join_connect(m);
     pthread_mutex_lock(&g_lock);
+    m->lost = lost;
     free(m->curIp);
     m->curIp = wfromutf8(ip8);
     m->camCount = 0;

@@ -132,6 +132,41 @@ namespace CamMonitor.Tests
             }
         }
 
+        /// <summary>
+        /// A lost connection (state 2, reported by the native side's thread) is passed on on the
+        /// UI thread, and the control is left unconnected.
+        /// </summary>
+        [Fact]
+        public void ConnectionLostIsRaisedOnTheUiThread()
+        {
+            int thread = 0;
+            using (var form = new MonitorForm(m => m.OnConnectStateChanged += (s, e) =>
+            {
+                if (e.state == 2)
+                    thread = Thread.CurrentThread.ManagedThreadId;
+            }))
+            {
+                form.Invoke(() =>
+                {
+                    form.Monitor.Connect("127.0.0.1?cams=3&lost", "", "", "", "");
+                    return 0;
+                });
+                Assert.True(Paths.WaitUntil(() => thread != 0, 10000), "no connect state 2");
+                Assert.Equal(form.UiThreadId, thread);
+                Assert.Equal(0, form.Invoke(() => form.Monitor.IsConnected()));
+            }
+        }
+
+        [Fact]
+        public void ClosingTheFormRaisesHandleDestroyed()
+        {
+            bool destroyed = false;
+            using (var form = new MonitorForm(m => m.HandleDestroyed += (s, e) => destroyed = true))
+            {
+            }
+            Assert.True(destroyed);
+        }
+
         [Fact]
         public void ShowCamAndDoReactMonitorReachTheNativeSide()
         {

@@ -186,6 +186,50 @@ namespace Posviewer.Tests
             }
         }
 
+        /// <summary>
+        /// After a detail-only result of till 5, a double-click on till 6, which has no detail
+        /// answer, opens its results tab.
+        /// </summary>
+        [Fact]
+        public void DoubleClickingATillWithoutDetailAfterADetailOnlyResultOpensItsTab()
+        {
+            using (PosviewerRun run = new PosviewerRun())
+            {
+                openForm(run, true);
+                run.Send("pos_srv/POS", "POS|5|RESULT_SQL_QUERY_DETAIL|record_count<1>,fields.count<2>,fields.0<name>,fields_types.0<202>,fields.1<price>,fields_types.1<5>,name.0<Milk>,price.0<1.5>");
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("'Till 5'"), 10000), "the detail caption does not name the till");
+
+                run.Click(60, 591, 2);
+
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Till 6 [0]"), 10000), "the tab of till 6 is not opened");
+            }
+        }
+
+        /// <summary>
+        /// Detail-only results, many while the window paints, each count their rows under the
+        /// till's tab.
+        /// </summary>
+        [Fact]
+        public void DetailOnlyResultsCountTheirRowsUnderTheTab()
+        {
+            using (PosviewerRun run = new PosviewerRun())
+            {
+                openForm(run);
+                run.Click(60, 574, 2);
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Till 5 [0]"), 10000), "no results tab");
+
+                for (int i = 1; i <= 300; i++)
+                {
+                    run.Send("pos_srv/POS", "POS|5|RESULT_SQL_QUERY_DETAIL|record_count<" + i + ">,fields.count<1>,fields.0<name>,fields_types.0<202>");
+                    Thread.Sleep(10);
+                }
+
+                Assert.True(Paths.WaitUntil(() => run.WindowExists("Till 5 [300]"), 10000), "the results tab does not count 300 rows");
+                Thread.Sleep(2000);
+                Assert.True(run.WindowExists(FORM), "Posviewer has ended");
+            }
+        }
+
         [Fact]
         public void DeleteClosesTheWindow()
         {
@@ -221,15 +265,17 @@ namespace Posviewer.Tests
         /// <summary>
         /// What the core sends for one POS window (id 1) with till 5 on camera 3, as a POSVIEWER
         /// connection comes up; returns once the window is shown, laid out and connected to the POS
-        /// server.
+        /// server. With tillSix a second till, 6, whose POS server (127.0.0.2) is not reached.
         /// </summary>
-        private static void openForm(PosviewerRun run)
+        private static void openForm(PosviewerRun run, bool tillSix = false)
         {
             run.Wait("POSVIEWER", "CONNECT");
             run.Send("POSVIEWER", "POSVIEWER|1|SEND_CAM|id<3>,objname<Camera 3>,ip_address<127.0.0.1>");
             run.Send("POSVIEWER", "POSVIEWER|1|SEND_POS|id<5>,objname<Till 5>,ip_address<127.0.0.1>,parent_id<3>,CAM_TITLE.cam_title_id.count<1>,CAM_TITLE.cam_title_id.0<7>");
+            if (tillSix)
+                run.Send("POSVIEWER", "POSVIEWER|1|SEND_POS|id<6>,objname<Till 6>,ip_address<127.0.0.2>,parent_id<3>");
             run.Send("POSVIEWER", "POSVIEWER|1|SEND_CAM_TITLE|id<7>,objname<Title 7>,parent_id<3>");
-            run.Send("POSVIEWER", "POSVIEWER|1|SETUP|name<" + FORM + ">,login<operator>,user_password<1234>,password_crc<5678>,topmost<0>,deep<7>,color<255>,POS.pos_id.count<1>,POS.pos_id.0<5>,wide<0>,print<1>,arch_mode<1>,x<0>,y<0>,w<100>,h<100>,allow_move<1>," +
+            run.Send("POSVIEWER", "POSVIEWER|1|SETUP|name<" + FORM + ">,login<operator>,user_password<1234>,password_crc<5678>,topmost<0>,deep<7>,color<255>," + (tillSix ? "POS.pos_id.count<2>,POS.pos_id.1<6>," : "POS.pos_id.count<1>,") + "POS.pos_id.0<5>,wide<0>,print<1>,arch_mode<1>,x<0>,y<0>,w<100>,h<100>,allow_move<1>," +
                 "QR.name.count<2>,QR.name.0<Receipts>,QR.query.0<" + QUERY_HEX + ">,QR.params.0<" + PARAMS_HEX + ">,QR.child.0<Receipt lines>,QR.name.1<Receipt lines>,QR.is_child.1<1>,QR.query.1<" + CHILD_HEX + ">");
             run.Send("POSVIEWER", "POSVIEWER|1|ACTIVATE|acess_token<00000000-0000-0000-0000-000000000000>");
             Assert.True(Paths.WaitUntil(() => run.WindowExists(FORM), 20000), "no POS window");

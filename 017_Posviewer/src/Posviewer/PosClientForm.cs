@@ -322,22 +322,25 @@ namespace Posviewer
             }
             else if (msg.Action == "RESULT_SQL_QUERY_DETAIL")
             {
-                _resultOnlyDetail = _listViewMasterViewer.Items.Count == 0;
-                int count = msg.GetParamAsInt32("record_count");
-                lock (_resultSqlQueryDetail) { _resultSqlQueryDetail[id] = msg; }
-                lock (_countReceiptsDetail) { _countReceiptsDetail[id] = new CountReceipts { AllCount = count, CurrentDonwload = 0 }; }
-                processingDetailResult(id);
-                updatePosState(_connections[id], PosState.Connected, PosStatus.Ok, PosMainForm.Localization.PosStatusOk, PosMainForm.Localization.PosStateConnected);
-                SwapViewMasterAndDetail(false);
-
-                if (_resultOnlyDetail)
+                BeginInvoke((MethodInvoker)(() =>
                 {
-                    var pos = getPosViewerById(id);
-                    if (pos != null)
+                    _resultOnlyDetail = _listViewMasterViewer.Items.Count == 0;
+                    int count = msg.GetParamAsInt32("record_count");
+                    lock (_resultSqlQueryDetail) { _resultSqlQueryDetail[id] = msg; }
+                    lock (_countReceiptsDetail) { _countReceiptsDetail[id] = new CountReceipts { AllCount = count, CurrentDonwload = 0 }; }
+                    processingDetailResult(id);
+                    updatePosState(_connections[id], PosState.Connected, PosStatus.Ok, PosMainForm.Localization.PosStatusOk, PosMainForm.Localization.PosStateConnected);
+                    SwapViewMasterAndDetail(false);
+
+                    if (_resultOnlyDetail)
                     {
-                        _tabPageTitlePrivate.Text = string.Format("{0} [{1}]", pos.BaseParams.Name, count);
+                        var pos = getPosViewerById(id);
+                        if (pos != null)
+                        {
+                            _tabPageTitlePrivate.Text = string.Format("{0} [{1}]", pos.BaseParams.Name, count);
+                        }
                     }
-                }
+                }));
             }
             else if (msg.Action == "SEND_ROWS" || msg.Action == "END_SEND_ROWS")
             {
@@ -1393,7 +1396,7 @@ namespace Posviewer
             {
                 result.X = padding.Left;
                 result.Width = width;
-                result.Height = (int)Math.Round(rectangle.Width / AspectRatio);
+                result.Height = (int)Math.Round(width / AspectRatio);
                 result.Y = (int)Math.Round((rectangle.Height - result.Height) / 2d);
             }
             ((Control)_camMonitor).Bounds = result;
@@ -2369,7 +2372,7 @@ namespace Posviewer
                     processingDetailResult(viewerId);
                     lock (_countReceiptsDetail)
                     {
-                        count = _countReceiptsDetail[SelectedViewer].AllCount;
+                        count = _countReceiptsDetail.ContainsKey(SelectedViewer) ? _countReceiptsDetail[SelectedViewer].AllCount : 0;
                     }
                 }
                 showPrivateTab(true);

@@ -27,7 +27,7 @@ namespace Posviewer
         /// This overload marshals lParam as the address of a caller-owned int, so the callee can
         /// read or write it.
         /// </summary>
-        [DllImport("User32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("User32.dll")]
         public static extern int SendMessage(System.IntPtr hWnd, int msg, int wParam, ref int lParam);
 
         [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]

@@ -72,7 +72,7 @@ namespace WebLogic.Messaging
         string ClientID { get; set; }
         ISession CreateSession(SessionMode mode);
         void Start();
-        void Stop();
+        void Close();
     }
 
     public interface IConnectionFactory
@@ -186,7 +186,7 @@ namespace WebLogic.Messaging
             _reader.Start();
         }
 
-        public void Stop()
+        public void Close()
         {
             _stopped = true;
             _client.Close();

@@ -103,6 +103,38 @@ namespace Inputs.Tests
             }
         }
 
+        [Fact]
+        public void JmsReconnectClosesTheConnectionThePeerEnded()
+        {
+            var broker = new TcpListener(IPAddress.Loopback, 0);
+            broker.Start();
+            string extra = "<JMS_settings Url=\"t3://127.0.0.1:" + ((IPEndPoint)broker.LocalEndpoint).Port + "\" Login=\"\" Password=\"\"/>";
+            try
+            {
+                using (var listener = new ForwardListener())
+                using (NetInputsTests.StartForwarding(MixForwardProcess.Config("JMS", 0, "LbvPlugin", listener.Port, extra), listener))
+                {
+                    Assert.True(Paths.WaitUntil(() => broker.Pending(), 15000));
+                    using (var first = broker.AcceptTcpClient())
+                    {
+                        // The peer ends its side; the client connects anew and closes the old connection.
+                        first.Client.Shutdown(SocketShutdown.Send);
+                        Assert.True(Paths.WaitUntil(() => broker.Pending(), 15000));
+                        var stream = first.GetStream();
+                        stream.ReadTimeout = 5000;
+                        var buffer = new byte[256];
+                        while (stream.Read(buffer, 0, buffer.Length) > 0)
+                        {
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                broker.Stop();
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

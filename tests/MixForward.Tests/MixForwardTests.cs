@@ -1,10 +1,15 @@
 /*
- * MixForward's main job end to end (TCP input, LbvPlugin, TCP forward) and LbvPlugin through the
- * program's own plug-in loader.
+ * MixForward's main job end to end (TCP input, LbvPlugin, TCP forward), LbvPlugin through the
+ * program's own plug-in loader, and that loader on a plug-in built on an abstract base class.
  */
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using ForwardContracts;
+using Microsoft.CSharp;
 using TestSupport;
 using Xunit;
 
@@ -63,6 +68,29 @@ namespace MixForward.Tests
             var values = plugin.Output.Select(o => o.XML.SelectSingleNode("/TransactionBlock/Value").InnerText).ToArray();
             Assert.Equal(new[] { "abc $SXHDM,1\r", "$SXDBT\n" }, values);
             Assert.Equal("1", plugin.Output[0].XML.SelectSingleNode("/TransactionBlock/FunctionNumber").InnerText);
+        }
+
+        [Fact]
+        public void PluginDerivedFromAnAbstractBaseClassIsLoaded()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mixforward-plugins-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // The base class comes first among the assembly's types.
+                var parameters = new CompilerParameters(new[] { typeof(IBasePosPlugin).Assembly.Location }, Path.Combine(folder, "BasedPlugin.dll"));
+                var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                    "public abstract class PluginBase : ForwardContracts.IBasePosPlugin { public abstract string GetPluginType(); public string GetFullDescription() { return \"\"; } }\n" +
+                    "public class BasedPlugin : PluginBase { public override string GetPluginType() { return \"BasedPlugin\"; } }");
+                Assert.Empty(compiled.Errors);
+
+                PluginLoader.Instance.LoadPlugins(folder);
+                Assert.Equal("BasedPlugin", PluginLoader.Instance.GetPosTranslator("BasedPlugin")?.GetType().Name);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

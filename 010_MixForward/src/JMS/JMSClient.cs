@@ -164,6 +164,16 @@ namespace JMS
             _connectionFactory = (IConnectionFactory)context.LookupConnectionFactory(CONN_FACTORY);
             _topic = (ITopic)context.LookupDestination(topicName);
 
+            // A reconnect closes the connection of the previous attempt, with its session and
+            // consumer, before the fields take the new ones.
+            if (_connection != null)
+            {
+                try
+                {
+                    _connection.Close();
+                }
+                catch { }
+            }
             _connection = _connectionFactory.CreateConnection();
             // OnDisconnected is raised only on the first exception after a connection; later
             // exceptions find State already Diconnected and raise nothing, while the timer
@@ -206,7 +216,7 @@ namespace JMS
 
         /// <summary>
         /// The timer is disposed first so that no tick can start a new connection while this one is
-        /// being stopped; any exception from Stop is swallowed.
+        /// being closed; any exception from Close is swallowed.
         /// </summary>
         public void Dispose()
         {
@@ -219,7 +229,7 @@ namespace JMS
             {
                 try
                 {
-                    _connection.Stop();
+                    _connection.Close();
                 }
                 catch { }
 

@@ -233,9 +233,9 @@ namespace MixForward
         private void stopQueue(string queueName)
         {
             var data = getData( queueName );
-            // Disarms the timer before disposal. Removing the record means the next getData builds
-            // a fresh queue, cursor, timer and Guid.
-            data.Timer.Change(Timeout.Infinite, Timeout.Infinite);
+            // Disposes the timer along with the queue. Removing the record means the next getData
+            // builds a fresh queue, cursor, timer and Guid.
+            data.Timer.Dispose();
             if ( data.Cursor != null )
             {
                 data.Cursor.Dispose();

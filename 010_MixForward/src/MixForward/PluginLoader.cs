@@ -94,7 +94,7 @@ namespace MixForward
             {
                 if (OnLoadProcess != null)
                 {
-                    int percent = counter * 100 / total;
+                    int percent = myCol.IndexOf(item) * 100 / total;
                     OnLoadProcess(item, percent);
                 }
 
@@ -160,7 +160,7 @@ namespace MixForward
                     Type[] arrTypes = myAssembly.GetTypes();
                     foreach (var type in arrTypes)
                     {
-                        if (typeof(PluginT).IsAssignableFrom(type))
+                        if (typeof(PluginT).IsAssignableFrom(type) && !type.IsAbstract)
                         {
                             return Activator.CreateInstance(type) as PluginT;
                         }

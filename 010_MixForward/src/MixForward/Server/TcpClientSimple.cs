@@ -94,8 +94,8 @@ namespace MixForward.Server
 		}
 
 		/// <summary>
-		/// Outer loop: connect, poll until failure, repeat; the exit flag is checked only here,
-		/// between connections.
+		/// Outer loop: connect, poll until failure, repeat; the exit flag is checked between
+		/// connections and before each poll, so a Stop that came before the connect ends it.
 		/// </summary>
 		private void connectThread()
 		{
@@ -112,6 +112,11 @@ namespace MixForward.Server
 					byte[] recvBuffer = new byte[bufferSize];
 					while (true)
 					{
+						lock (this)
+						{
+							if (_exitThread)
+								break;
+						}
 						try
 						{
 							if (!string.IsNullOrEmpty(_message))

@@ -76,8 +76,14 @@ namespace MixForward.Server
 			}
 			catch (Exception e)
 			{
-				// A failed open is reported through OnError and Start returns false.
+				// A failed open is reported through OnError and Start returns false; the faulted
+				// host is aborted and dropped, so Stop has nothing left to close.
 				CSU.Call(this, OnError, e);
+				if (_webServiceHost != null)
+				{
+					_webServiceHost.Abort();
+					_webServiceHost = null;
+				}
 			}
 			return false;
 		}

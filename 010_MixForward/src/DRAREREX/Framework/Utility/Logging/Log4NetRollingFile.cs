@@ -221,7 +221,7 @@ namespace DRAREREX.Framework.Utility.Logging
 			if (!string.IsNullOrEmpty(configFile))
 				m_ConfigFile = configFile;
 			if (!string.IsNullOrEmpty(m_ConfigFile) && File.Exists(m_ConfigFile))
-				XmlConfigurator.ConfigureAndWatch(new FileInfo(m_ConfigFile));
+				XmlConfigurator.ConfigureAndWatch(_logger.Logger.Repository, new FileInfo(m_ConfigFile));
 		}
 
 		/// <summary>

@@ -1,7 +1,8 @@
 /*
  * Shared helpers of the MixForward test projects: the program's own plug-in loader on its
- * Protocols folder, a loopback listener that plays a forward target, a running copy of
- * MixForward.exe under Mono with a config the test writes, and a running stand-in server.
+ * Protocols folder, a loopback listener that plays a forward target, a loopback HTTP server that
+ * holds its answers, a running copy of MixForward.exe under Mono with a config the test writes, and
+ * a running stand-in server.
  */
 using System;
 using System.Collections.Generic;
@@ -35,6 +36,27 @@ namespace TestSupport
 
         public LoadedPlugin(string type)
         {
+            object loaded = load(type);
+            Plugin = loaded as IPosPlugin2;
+            if (Plugin == null && loaded is IPosPlugin)
+                Plugin = new PosPluginWrapper((IPosPlugin)loaded);
+            if (Plugin == null)
+                throw new InvalidOperationException("Plug-in not loaded: " + type);
+            Plugin.OnDataReady += (s, e) => { lock (Output) Output.Add(e); };
+            Plugin.OnResponse += (s, e) => { lock (Responses) Responses.Add(e.Data); };
+            Plugin.OnPosError += (s, e) => { lock (Errors) Errors.Add(e.Data); };
+        }
+
+        /// <summary>
+        /// An autonomous plug-in as PluginServer takes it from the same loader, not wrapped.
+        /// </summary>
+        public static IAutonomousPosPlugin Autonomous(string type)
+        {
+            return (IAutonomousPosPlugin)load(type);
+        }
+
+        private static object load(string type)
+        {
             lock (_loadLock)
             {
                 if (!_loaded)
@@ -49,15 +71,7 @@ namespace TestSupport
                     _loaded = true;
                 }
             }
-            object loaded = PluginLoader.Instance.GetPosTranslator(type);
-            Plugin = loaded as IPosPlugin2;
-            if (Plugin == null && loaded is IPosPlugin)
-                Plugin = new PosPluginWrapper((IPosPlugin)loaded);
-            if (Plugin == null)
-                throw new InvalidOperationException("Plug-in not loaded: " + type);
-            Plugin.OnDataReady += (s, e) => { lock (Output) Output.Add(e); };
-            Plugin.OnResponse += (s, e) => { lock (Responses) Responses.Add(e.Data); };
-            Plugin.OnPosError += (s, e) => { lock (Errors) Errors.Add(e.Data); };
+            return PluginLoader.Instance.GetPosTranslator(type);
         }
 
         public void Feed(string text, Encoding encoding = null, PluginAdditionalInfo info = null)
@@ -143,6 +157,117 @@ namespace TestSupport
             _listener.Stop();
             lock (_clients)
                 _clients.ForEach(c => c.Close());
+        }
+    }
+
+    /// <summary>
+    /// A loopback HTTP server that keeps every request waiting for its answer until Release, then
+    /// answers it, and every later one at once, with the given body; it counts the requests.
+    /// </summary>
+    public class HeldServer : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<TcpClient> _held = new List<TcpClient>();
+        private string _body;
+        private int _requests;
+
+        public HeldServer()
+        {
+            _listener.Start();
+            new Thread(acceptLoop) { IsBackground = true }.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        public int Requests
+        {
+            get { return Volatile.Read(ref _requests); }
+        }
+
+        private void acceptLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    new Thread(() => readRequest(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Reads the head and the body, so that closing after the answer does not reset the link.
+        /// </summary>
+        private void readRequest(TcpClient client)
+        {
+            try
+            {
+                var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                int length = 0;
+                string line;
+                while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                {
+                    if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                        length = int.Parse(line.Substring(15).Trim());
+                    if (line.StartsWith("Expect: 100-continue", StringComparison.OrdinalIgnoreCase))
+                        write(client, "HTTP/1.1 100 Continue\r\n\r\n");
+                }
+                var body = new char[length];
+                for (int read = 0, got = 1; read < length && got > 0; read += got)
+                    got = reader.Read(body, read, length - read);
+                Interlocked.Increment(ref _requests);
+                lock (_held)
+                {
+                    if (_body == null)
+                    {
+                        _held.Add(client);
+                        return;
+                    }
+                }
+                answer(client, _body);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Release(string body)
+        {
+            List<TcpClient> held;
+            lock (_held)
+            {
+                _body = body;
+                held = new List<TcpClient>(_held);
+                _held.Clear();
+            }
+            held.ForEach(c => answer(c, body));
+        }
+
+        private static void answer(TcpClient client, string body)
+        {
+            write(client, "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + Encoding.UTF8.GetByteCount(body) +
+                          "\r\nConnection: close\r\n\r\n" + body);
+            client.Close();
+        }
+
+        private static void write(TcpClient client, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_held)
+                _held.ForEach(c => c.Close());
         }
     }
 

@@ -1,8 +1,10 @@
 /*
  * The autonomous plug-ins 002 SelvaVel and 020 OFDPlatform through the running MixForward (PLUGIN
  * input), polling the PurchasesApi stand-in: served receipts are forwarded once, as the plug-ins key
- * them; a wrong token and a server that is down forward nothing and are reported. Also the test's
- * own handle on the stand-in program (started from out/PurchasesApi on a data folder it writes).
+ * them; a wrong token and a server that is down forward nothing and are reported, and what was
+ * sold while the server was down is forwarded when it is back. Stop during a poll, with the
+ * plug-ins loaded as PluginServer loads them. Also the test's own handle on the stand-in program
+ * (started from out/PurchasesApi on a data folder it writes).
  */
 using System;
 using System.Collections.Generic;
@@ -10,6 +12,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using TestSupport;
 using Xunit;
@@ -96,6 +100,73 @@ namespace WebPlugins.Tests
                     Assert.Contains("-> 401", api.Output);
                 Assert.False(Paths.WaitUntil(() => listener.Bytes.Length > 0, 5000));
                 Assert.DoesNotContain("Send XML", mixForward.Log);
+                // Failed polls do not show the plug-in as connected.
+                Assert.DoesNotContain("Connected client", mixForward.Log);
+            }
+        }
+
+        /// <summary>
+        /// The server goes down after the first polls and comes back: what was sold while it was
+        /// down is forwarded once it answers again.
+        /// </summary>
+        [Theory]
+        [InlineData("SelvaVel", "get-purchases", "P-1,P-2")]
+        [InlineData("OFDPlatform", "/receipts?", "501,502")]
+        public void ReceiptsMadeWhileTheServerIsDownAreForwardedWhenItIsBack(string protocol, string poll, string ids)
+        {
+            int apiPort = Paths.FreePort();
+            DateTime old = stamp(-3600);
+            using (var listener = new ForwardListener())
+            using (var mixForward = MixForwardProcess.Start(config(protocol, settings(protocol, apiPort, Token), forward("*", listener.Port))))
+            {
+                using (var api = new ApiStandIn(apiPort, purchases(old, old).Concat(ofdData(old, old)).ToArray()))
+                    Assert.True(Paths.WaitUntil(() => api.Count(poll) >= 2, 20000), mixForward.Log + api.Output);
+
+                DateTime first = stamp(1), second = stamp(2);
+                Thread.Sleep(second.AddSeconds(3) - DateTime.Now);
+                using (var api = new ApiStandIn(apiPort, purchases(first, second).Concat(ofdData(first, second)).ToArray()))
+                {
+                    // The receipts' opening blocks, by their ids.
+                    Func<string> opened = () => string.Join(",", blocks(listener).Where(b => value(b, "FunctionNumber") == "1")
+                                                                                 .Select(b => value(b, "purchase_id") ?? value(b, "rqId")).OrderBy(id => id));
+                    Assert.True(Paths.WaitUntil(() => opened() == ids, 20000), opened() + mixForward.Log + api.Output);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stop while a poll waits for the server's answer: that poll ends, no other follows, the
+        /// plug-in is left disconnected, and a new Start polls again.
+        /// </summary>
+        [Theory]
+        [InlineData("SelvaVel", "{\"success\":true,\"list\":[]}")]
+        [InlineData("OFDPlatform", "{\"kktList\":{\"orgName\":\"Shop\",\"orgBranches\":[{\"branchId\":1,\"branches\":[],\"kkts\":[]}]}}")]
+        public void StopDuringAPollEndsThePolling(string protocol, string reply)
+        {
+            using (var server = new HeldServer())
+            {
+                var plugin = LoadedPlugin.Autonomous(protocol);
+                var states = new StringBuilder();
+                plugin.OnConnected += (s, e) => { lock (states) states.Append('C'); };
+                plugin.OnDisconnected += (s, e) => { lock (states) states.Append('D'); };
+                string error = null;
+                Assert.True(plugin.Setup(settings(protocol, server.Port, Token), false, ref error), error);
+                plugin.Start();
+                Assert.True(Paths.WaitUntil(() => server.Requests == 1, 10000));
+
+                var stop = Task.Run(() => plugin.Stop());
+                Thread.Sleep(500);
+                server.Release(reply);
+                Assert.True(stop.Wait(10000));
+                Thread.Sleep(2500);
+                Assert.Equal(1, server.Requests);
+                lock (states)
+                    Assert.Equal("CD", states.ToString());
+
+                plugin.Start();
+                Assert.True(Paths.WaitUntil(() => server.Requests == 2, 10000));
+                plugin.Stop();
+                plugin.Dispose();
             }
         }
 

@@ -3,7 +3,7 @@
  */
 namespace PluginLogger
 {
-    enum logType
+    public enum logType
     {
         // Тип информационное сообщение 
         Info,

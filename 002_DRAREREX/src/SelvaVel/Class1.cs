@@ -3,9 +3,10 @@
  * transaction block raised through OnDataReady. Setup deserializes the XML settings and builds the
  * HTTP requester, with the token sent as the Authorization header. Start arms the timer. Each tick
  * posts a JSON body covering the window from the previous send time to now, moves the window start
- * forward, processes the reply and re-arms the timer. Connection state is a flag set by each tick
- * and cleared by Stop, so the connected and disconnected events fire only on transitions. Setup
- * must succeed before Start, because both the timer and the tick read the settings.
+ * forward when the request succeeded, processes the reply and re-arms the timer. Connection state
+ * is a flag set by each successful tick and cleared by Stop, so the connected and disconnected
+ * events fire only on transitions. Setup must succeed before Start, because both the timer and the
+ * tick read the settings.
  */
 using JSON.Namespace;
 using System;
@@ -148,6 +149,12 @@ namespace SelvaVel
         /// </summary>
         private bool m_connected;
 
+        /// <summary>
+        /// Set by Start and cleared by Stop under the timer's lock, which each tick holds while it
+        /// runs, so a tick that Stop waited for does not arm the timer again.
+        /// </summary>
+        private bool m_started;
+
         public SelvaVelClass()
         {
             // Created with no due time, so nothing runs until Start arms it.
@@ -206,38 +213,59 @@ namespace SelvaVel
         {
             // Stop runs first, so a restart begins from a disarmed timer and a disconnected state.
             Stop();
-            // Запускаем таймер по периодической отправки запросов чеков за последний период
-            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            lock (m_timer)
+            {
+                m_started = true;
+                // Запускаем таймер по периодической отправки запросов чеков за последний период
+                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            }
             return true;
         }
 
         /// <summary>
-        /// Disarms the timer and raises OnDisconnected if the plugin was connected.
+        /// Waits for a running tick, disarms the timer and raises OnDisconnected if the plugin was
+        /// connected.
         /// </summary>
         public void Stop()
         {
-            // Останавливаем таймер
-            m_timer.Change(Timeout.Infinite, Timeout.Infinite);
-            disconnected();
+            lock (m_timer)
+            {
+                m_started = false;
+                // Останавливаем таймер
+                m_timer.Change(Timeout.Infinite, Timeout.Infinite);
+                disconnected();
+            }
         }
 
         // Метод запроса списка чеков за последний период
         private void sendRequestGetPurshases(object state)
         {
-            // Время отправки запроса
-            DateTime dateNow = DateTime.UtcNow;
-            // Отправляем запрос
-            string response = m_HttpClient.SendRequest(GALLEDEXUrlApi.GetUrlPurchases(), new RequestParams { method = "POST", contentType = "application/json", parameters = new PostParam { date_from = m_dateFrom.ToLocalTime().ToString(TIME_ISO), date_to = dateNow.ToLocalTime().ToString(TIME_ISO) , with_noauth_purchase = true }.ToJson() });
-            // Сохраняем время отправки запроса, для следующей отправке 
-            m_dateFrom = dateNow;
-            // By this point the window start has already moved to this send time, so the next
-            // window begins where this one ended; both bounds are tracked in UTC but sent as local
-            // time.
-            connected();
-            // Обработка ответа
-            processResponse(response);
-            // Перезапускаем таймер
-            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            lock (m_timer)
+            {
+                // A tick that fired just before Stop finds the plugin stopped and does nothing.
+                if (!m_started)
+                {
+                    return;
+                }
+                // Время отправки запроса
+                DateTime dateNow = DateTime.UtcNow;
+                // Отправляем запрос
+                string response = m_HttpClient.SendRequest(GALLEDEXUrlApi.GetUrlPurchases(), new RequestParams { method = "POST", contentType = "application/json", parameters = new PostParam { date_from = m_dateFrom.ToLocalTime().ToString(TIME_ISO), date_to = dateNow.ToLocalTime().ToString(TIME_ISO) , with_noauth_purchase = true }.ToJson() });
+                // A failed request gives an empty string: the window start stays, so the next
+                // tick asks for this window again, and the connected state is left as it was.
+                if (response != string.Empty)
+                {
+                    // Сохраняем время отправки запроса, для следующей отправке 
+                    m_dateFrom = dateNow;
+                    // The next window begins where this one ended; both bounds are tracked in UTC
+                    // but sent as local time.
+                    connected();
+                }
+                // Обработка ответа
+                processResponse(response);
+                // Перезапускаем таймер
+                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            }
         }
 
         // Метод обработки ответа
@@ -297,10 +325,12 @@ namespace SelvaVel
         }
 
         /// <summary>
-        /// Closes the private log file if one was opened.
+        /// Stops polling, releases the timer and closes the private log file if one was opened.
         /// </summary>
         public void Dispose()
         {
+            Stop();
+            m_timer.Dispose();
             if (m_logger != null)
             {
                 m_logger.Dispose();

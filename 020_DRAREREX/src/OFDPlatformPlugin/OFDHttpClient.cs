@@ -2,8 +2,9 @@
  * Sends GET requests by appending a relative path to the base URL, passes the token in a TOKEN
  * header and returns the response body as a string. The client keeps the start of the receipt
  * window per register. Each receipts request covers the span from that register's previous end
- * time, or from the moment the client was created, up to the given end time, and then moves the
- * start forward. Consecutive calls for a register therefore ask for adjoining time spans.
+ * time, or from the moment the client was created, up to the given end time, and moves the start
+ * forward; a failed request moves it back. Consecutive calls for a register therefore ask for
+ * adjoining time spans.
  */
 using System;
 using System.IO;
@@ -40,14 +41,25 @@ namespace  OFDPlatformPlugin
 
         public string GetReceipts(string kktRegNumber, DateTime dateTo)
         {
+            var dateFrom = m_dateFrom.GetOrAdd(kktRegNumber, m_created);
             var request = string.Format("{0}/receipts?dateFrom={1}&dateTo={2}&dataType=1",
                                         kktRegNumber,
-                                        m_dateFrom.GetOrAdd(kktRegNumber, m_created).ToLocalTime().ToString(TIME_ISO),
+                                        dateFrom.ToLocalTime().ToString(TIME_ISO),
                                         dateTo.ToLocalTime().ToString(TIME_ISO));
 
             m_dateFrom[kktRegNumber] = dateTo;
 
-            return sendRequest(request);
+            try
+            {
+                return sendRequest(request);
+            }
+            catch
+            {
+                // A failed span is asked for again: the start goes back to it, unless the start
+                // of an earlier failed span is already there.
+                m_dateFrom.AddOrUpdate(kktRegNumber, dateFrom, (key, start) => start < dateFrom ? start : dateFrom);
+                throw;
+            }
         }
 
         private string sendRequest(string requestUri)

@@ -54,6 +54,12 @@ namespace OFDPlatformPlugin
         /// </summary>
         private bool                              m_connected;
 
+        /// <summary>
+        /// Set by Start and cleared by Stop under the timer's lock, which each tick holds while it
+        /// runs, so a tick that Stop waited for does not arm the timer again.
+        /// </summary>
+        private bool                              m_started;
+
         public event EventHandler<DataReadyEventArgs> OnDataReady;
         public event EventHandler<PosErrorEventArgs> OnPosError;
         public event EventHandler OnConnected;
@@ -103,19 +109,27 @@ namespace OFDPlatformPlugin
             // start loads the register list again.
             Stop();
 
-            // Запуск первого запроса
-            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            lock (m_timer)
+            {
+                m_started = true;
+                // Запуск первого запроса
+                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            }
 
             return true;
         }
 
         public void Stop()
         {
-            // Infinite due time and period cancel the pending tick without disposing the timer, so
-            // Start can arm it again later.
-            m_timer.Change(Timeout.Infinite, Timeout.Infinite);
+            // Waits for a running tick; infinite due time and period cancel the pending tick
+            // without disposing the timer, so Start can arm it again later.
+            lock (m_timer)
+            {
+                m_started = false;
+                m_timer.Change(Timeout.Infinite, Timeout.Infinite);
 
-            disconnected();
+                disconnected();
+            }
         }
 
         public string GetPluginType()
@@ -182,29 +196,37 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void onCheckReceipts(Object state)
         {
-            try
+            lock (m_timer)
             {
-                if (isClientKKTS())
+                // A tick that fired just before Stop finds the plugin stopped and does nothing.
+                if (!m_started)
                 {
-                    // For each top-level branch this takes the registers of its direct
-                    // sub-branches, then its own registers. Branch A with sub-branch B holding r1
-                    // and its own register r2 gives r1, r2; branches nested deeper than B are not
-                    // visited.
-                    var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(branchs => branchs.kkts)
-                              .Concat(fLevel.kkts)); 
-
-                    foreach (var kkt in kkts)
+                    return;
+                }
+                try
+                {
+                    if (isClientKKTS())
                     {
-                        process(kkt);
+                        // For each top-level branch this takes the registers of its direct
+                        // sub-branches, then its own registers. Branch A with sub-branch B holding r1
+                        // and its own register r2 gives r1, r2; branches nested deeper than B are not
+                        // visited.
+                        var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(branchs => branchs.kkts)
+                                  .Concat(fLevel.kkts)); 
+
+                        foreach (var kkt in kkts)
+                        {
+                            process(kkt);
+                        }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                onError(ex);
-            }
+                catch (Exception ex)
+                {
+                    onError(ex);
+                }
 
-            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            }
         }
 
         private void process(Kkt kkt)
@@ -257,6 +279,11 @@ namespace OFDPlatformPlugin
         {
             XmlDocument document = new XmlDocument();
             dataToXml(document, obj);
+            // A failed serialization has been reported and left no root: nothing to send.
+            if (document.DocumentElement == null)
+            {
+                return;
+            }
             addAdditionalElement(document, FUNCTION_NUMBER, funcNumber);
 
             OnDataReady(this, new DataReadyEventArgs(kktId.ToString(), document, null));

@@ -47,7 +47,11 @@ namespace PluginLogger
             {                
                 if(m_streamWriter != null)
                 {
-                    m_streamWriter.WriteLine(beginFormatLineLog() + message);
+                    // Register tasks log at the same time, and the writer is not thread-safe.
+                    lock (m_streamWriter)
+                    {
+                        m_streamWriter.WriteLine(beginFormatLineLog() + message);
+                    }
                 }
             }
             catch(Exception ex)

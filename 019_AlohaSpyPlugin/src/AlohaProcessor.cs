@@ -150,7 +150,7 @@ namespace AlohaSpyPlugin
         protected string OnAM(XmlDocument doc, XmlNode rootNode, string msg)
         {
             return PostProcess(msg, doc, rootNode, regexAM, new KeyValuePair<string, Type>[] { 
-                MakeDoubleParam ("card_type" ), 
+                MakeStringParam ("card_type" ), 
                 MakeDoubleParam ("total" )});
         }
 

@@ -3,9 +3,11 @@
  * DataManPlugin): the test plays the reader that the DataMan SDK stand-in connects to (and answers
  * its discovery), writes Protocols/Settings/DataManPlugin.xml in the temporary copy, and listens as
  * the forward targets. Then the error paths: settings Setup rejects, result documents that forward
- * nothing, and a bad device entry, a refused command and a dropped reader.
+ * nothing, and a bad device entry, a refused command and a dropped reader; and Dispose while the
+ * reader cannot be reached.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -146,6 +148,28 @@ namespace DataMan.Tests
                 reader.Send(8, document("8", "WFla", "GOOD READ", "1"), null);
                 Assert.True(Paths.WaitUntil(() => reads(listener) == Good + "barcode_GOOD:XYZ\r\n", 15000), mixForward.Log);
             }
+        }
+
+        /// <summary>
+        /// The plug-in loaded as PluginServer loads it, with the shipped settings, whose reader
+        /// (127.0.0.1:5023) does not run: it keeps trying to connect without pause, and Dispose
+        /// ends the tries, so the process goes idle.
+        /// </summary>
+        [Fact]
+        public void DisposeEndsTheConnectTriesToAnUnreachableReader()
+        {
+            var plugin = LoadedPlugin.Autonomous("DataManPlugin");
+            string error = null;
+            Assert.True(plugin.Setup("", false, ref error), error);
+            plugin.Start();
+            Thread.Sleep(2500);
+            plugin.Dispose();
+            Thread.Sleep(500);
+            var process = Process.GetCurrentProcess();
+            TimeSpan before = process.TotalProcessorTime;
+            Thread.Sleep(2000);
+            process.Refresh();
+            Assert.InRange(process.TotalProcessorTime - before, TimeSpan.Zero, TimeSpan.FromMilliseconds(400));
         }
 
         private static bool ready(MixForwardProcess mixForward, Reader reader, int links, params int[] forwards)

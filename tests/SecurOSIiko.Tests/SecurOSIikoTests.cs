@@ -1,13 +1,16 @@
 /*
  * The autonomous plug-ins through the running MixForward (PLUGIN input): SecurOS subscribing to its
  * stand-in event API and forwarding the events posted back, its rejected subscriptions reported in
- * the log; IikoREST loaded and started from its PluginSettings, its failed poll reported in the log.
+ * the log; IikoREST loaded and started from its PluginSettings, its failed poll reported in the log,
+ * and its polling ended by a Stop that comes while a poll runs.
  */
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using TestSupport;
 using Xunit;
@@ -77,6 +80,36 @@ namespace SecurOSIiko.Tests
                 Assert.Contains("Using protocol : <IikoREST>", mixForward.Log);
                 Assert.Contains("IikoREST server: start listeninig...OK", mixForward.Log);
                 Assert.True(mixForward.WaitForLog("Connection refused"), mixForward.Log);
+            }
+        }
+
+        /// <summary>
+        /// IikoREST loaded as PluginServer loads it, stopped while its login waits for the server's
+        /// answer: no poll follows, and a new Start polls again.
+        /// </summary>
+        [Fact]
+        public void IikoRestStopDuringAPollEndsThePolling()
+        {
+            using (var server = new HeldServer())
+            {
+                var plugin = LoadedPlugin.Autonomous("IikoREST");
+                string error = null;
+                Assert.True(plugin.Setup("<IIKOSettings><BaseURL>http://127.0.0.1:" + server.Port + "/api/0/</BaseURL><Login>admin</Login>" +
+                                         "<Password>secret</Password><RequestInterval>200</RequestInterval></IIKOSettings>", false, ref error), error);
+                plugin.Start();
+                Assert.True(Paths.WaitUntil(() => server.Requests == 1, 10000));
+
+                var stop = Task.Run(() => plugin.Stop());
+                Thread.Sleep(500);
+                server.Release("token");
+                Assert.True(stop.Wait(10000));
+                Thread.Sleep(1500);
+                Assert.Equal(1, server.Requests);
+
+                plugin.Start();
+                Assert.True(Paths.WaitUntil(() => server.Requests == 2, 10000));
+                plugin.Stop();
+                plugin.Dispose();
             }
         }
 

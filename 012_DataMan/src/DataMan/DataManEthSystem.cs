@@ -265,13 +265,14 @@ namespace DataMan
         /// <summary>
         /// On a worker task, while the state is Disconnected it calls Connect and then re-applies
         /// the requested result types. An exception from Connect is swallowed and the loop tries
-        /// again on the next pass. It exits only once the state is Connected or Connecting.
+        /// again on the next pass. It exits once the state is Connected or Connecting, or once
+        /// Dispose has released the system.
         /// </summary>
         private async void systemConnect()
         {
             await Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (_system != null)
                 {
                     try
                     {

@@ -167,6 +167,10 @@ namespace DataMan
                 {
                     CSU.Call(this, OnPosError, new PosErrorEventArgs(e));
                 }
+                finally
+                {
+                    img.Dispose();
+                }
             };
 
             newDataManClient.OnLog += (string message) =>
@@ -175,8 +179,12 @@ namespace DataMan
             };
 
             newDataManClient.Connect();
-            // The list is read only by Dispose, which disposes every client created so far.
-            m_dataManClients.Add(newDataManClient);
+            // The list is read only by Dispose, which disposes every client created so far;
+            // discovery and the connecting task add to it from their own threads.
+            lock (m_dataManClients)
+            {
+                m_dataManClients.Add(newDataManClient);
+            }
         }
 
         public void Stop()
@@ -205,7 +213,10 @@ namespace DataMan
                 this.m_ethSystemDiscoverer = null;
             }
 
-            this.m_dataManClients.ForEach(o => o.Dispose());
+            lock (this.m_dataManClients)
+            {
+                this.m_dataManClients.ForEach(o => o.Dispose());
+            }
             if (this._logger != null)
                 this._logger.Dispose();
         }

@@ -41,7 +41,14 @@ namespace PluginLogger
                 // The writer is null when the folder or the file could not be created, so the call
                 // then does nothing; every line is tagged Info.
                 if(this.m_streamWriter != null)
-                    this.m_streamWriter.WriteLine(beginFormatLineLog(logType.Info) + message);
+                {
+                    // Each reader's events log from their own threads, and the writer is not
+                    // thread-safe.
+                    lock (this.m_streamWriter)
+                    {
+                        this.m_streamWriter.WriteLine(beginFormatLineLog(logType.Info) + message);
+                    }
+                }
             }
             catch (Exception e)
             {

@@ -59,6 +59,11 @@ namespace IikoRESTPlugin
         private string _token;
         private bool _connected;
         /// <summary>
+        /// Set by Start and cleared by Stop under the timer's lock, which each tick holds while it
+        /// runs, so a tick that Stop waited for does not arm the timer again.
+        /// </summary>
+        private bool _started;
+        /// <summary>
         /// Next from_rev to request: one past the revision the server last reported, starting at
         /// zero.
         /// </summary>
@@ -157,21 +162,30 @@ namespace IikoRESTPlugin
             // Stopping first logs out any live session, so a restart always begins with a fresh
             // login on its first tick.
             Stop();
-            // One-shot: the first tick comes after RequestInterval milliseconds, with no period.
-            _timer.Change(_settings.RequestInterval, Timeout.Infinite);
+            lock (_timer)
+            {
+                _started = true;
+                // One-shot: the first tick comes after RequestInterval milliseconds, with no period.
+                _timer.Change(_settings.RequestInterval, Timeout.Infinite);
+            }
             return true;
         }
 
         public void Stop()
         {
-            _timer.Change(Timeout.Infinite, Timeout.Infinite);
-            if (_connected)
+            // Waits for a running tick, so the session is not used and logged out at once.
+            lock (_timer)
             {
-                // Only a session marked connected is logged out; disconnected then clears the
-                // token and the employee table.
-                _service.LogOut(_token);
+                _started = false;
+                _timer.Change(Timeout.Infinite, Timeout.Infinite);
+                if (_connected)
+                {
+                    // Only a session marked connected is logged out; disconnected then clears the
+                    // token and the employee table.
+                    _service.LogOut(_token);
+                }
+                disconnected();
             }
-            disconnected();
         }
 
         public string GetPluginType() { return "IikoREST"; }
@@ -203,7 +217,7 @@ namespace IikoRESTPlugin
         {
             if(_logger != null)
             {
-                _logger.Log(message);
+                _logger.Log(message, type);
             }
 
             if(type == PluginLogger.logType.Error)
@@ -217,75 +231,88 @@ namespace IikoRESTPlugin
         /// </summary>
         private void onTimer(object state)
         {
-            try
+            lock (_timer)
             {
-                // Logs in and loads reference data first if no token is held; false means login
-                // gave no token, and this tick only rearms the timer.
-                if (checkConnection())
+                // A tick that fired just before Stop finds the plugin stopped and does nothing.
+                if (!_started)
                 {
-                    XPathDocument iikoEvents = new XPathDocument(_service.GetEvents(_token, _receiveTime.ToString(TIME_ISO), _revision));
-                    try
+                    return;
+                }
+                try
+                {
+                    // Logs in and loads reference data first if no token is held; false means login
+                    // gave no token, and this tick only rearms the timer.
+                    if (checkConnection())
                     {
-                        // Storing revision plus one makes the next poll start after the events
-                        // just received, so a reply with revision 41 makes the next request use
-                        // 42. If the element is missing the call throws, the error is reported and
-                        // the old revision is kept, so the same range is asked for again.
-                        _revision = iikoEvents.CreateNavigator().SelectSingleNode(REVISION_NODE).ValueAsInt + 1;
-                    }
-                    catch(Exception e)
-                    {
-                        onError(e);
-                    }
-                    
-                    // The stylesheet output is built into an XmlDocument so events can be edited
-                    // before they are passed on.
-                    XmlDocument xml = new XmlDocument();
-                    using (XmlWriter writer = xml.CreateNavigator().AppendChild())
-                    {
-                        _transform.Transform(iikoEvents, null, writer);
-                    }
-                    
-                    // The output's first node is taken as the root, and each of its children is
-                    // one event.
-                    foreach (XmlNode node in xml.FirstChild.ChildNodes)
-                    {
-                        XmlElement terminalElement = GetTerminalElement(node);
-                        XmlElement valueElement = node["Value"];
-                        if (terminalElement != null)
+                        XPathDocument iikoEvents;
+                        using (Stream events = _service.GetEvents(_token, _receiveTime.ToString(TIME_ISO), _revision))
                         {
-                            XmlDocument data = new XmlDocument();
-                            // Enrichment changes the node in the transformed document before the
-                            // deep copy below, so the added elements are part of what the host
-                            // receives.
-                            addAdditionalChilds(node, xml);
-                            // Each event gets its own document, so handlers can keep or change it
-                            // without touching the others.
-                            data.AppendChild(data.ImportNode(node, true));
-                            // The terminal element's text is the target; subscribers run
-                            // synchronously on this timer thread.
-                            OnDataReady.Invoke(this, new DataReadyEventArgs(terminalElement.InnerText, data, null));
+                            iikoEvents = new XPathDocument(events);
                         }
-                        else
+                        try
                         {
-                            string msg = string.Format("Can't find terminal Node: {0}", node.InnerXml);
-                            // Warning level: the message is only logged, not reported as a POS
-                            // error.
-                            addLog(msg, PluginLogger.logType.Warning);
+                            // Storing revision plus one makes the next poll start after the events
+                            // just received, so a reply with revision 41 makes the next request use
+                            // 42. If the element is missing the call throws, the error is reported and
+                            // the old revision is kept, so the same range is asked for again.
+                            _revision = iikoEvents.CreateNavigator().SelectSingleNode(REVISION_NODE).ValueAsInt + 1;
+                        }
+                        catch(Exception e)
+                        {
+                            onError(e);
+                        }
+                    
+                        // The stylesheet output is built into an XmlDocument so events can be edited
+                        // before they are passed on.
+                        XmlDocument xml = new XmlDocument();
+                        using (XmlWriter writer = xml.CreateNavigator().AppendChild())
+                        {
+                            _transform.Transform(iikoEvents, null, writer);
+                        }
+                    
+                        // The output's first node is taken as the root, and each of its children is
+                        // one event.
+                        foreach (XmlNode node in xml.FirstChild.ChildNodes)
+                        {
+                            XmlElement terminalElement = GetTerminalElement(node);
+                            XmlElement valueElement = node["Value"];
+                            if (terminalElement != null)
+                            {
+                                XmlDocument data = new XmlDocument();
+                                // Enrichment changes the node in the transformed document before the
+                                // deep copy below, so the added elements are part of what the host
+                                // receives.
+                                addAdditionalChilds(node, xml);
+                                // Each event gets its own document, so handlers can keep or change it
+                                // without touching the others.
+                                data.AppendChild(data.ImportNode(node, true));
+                                // The terminal element's text is the target; subscribers run
+                                // synchronously on this timer thread.
+                                OnDataReady.Invoke(this, new DataReadyEventArgs(terminalElement.InnerText, data, null));
+                            }
+                            else
+                            {
+                                string msg = string.Format("Can't find terminal Node: {0}", node.InnerXml);
+                                // Warning level: the message is only logged, not reported as a POS
+                                // error.
+                                addLog(msg, PluginLogger.logType.Warning);
+                            }
                         }
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                // Any failure in login, fetch or transform drops the session so the next tick logs
-                // in again.
-                onError(e);
-                disconnected();
-            }
+                catch (Exception e)
+                {
+                    // Any failure in login, fetch or transform drops the session, and with it a token
+                    // whose reference data failed to load, so the next tick logs in again.
+                    onError(e);
+                    disconnected();
+                    _token = null;
+                }
 
-            // Rearming after all work spaces polls by RequestInterval, measured from the end of
-            // the previous one.
-            _timer.Change(_settings.RequestInterval, Timeout.Infinite);
+                // Rearming after all work spaces polls by RequestInterval, measured from the end of
+                // the previous one.
+                _timer.Change(_settings.RequestInterval, Timeout.Infinite);
+            }
         }
 
         /// <summary>
@@ -390,9 +417,9 @@ namespace IikoRESTPlugin
                     // Failures loading terminals or employees are reported but don't stop the
                     // login.
                     saveEmployess();
-                }
 
-                connected();
+                    connected();
+                }
             }
             return !String.IsNullOrEmpty(_token);
         }
@@ -405,7 +432,11 @@ namespace IikoRESTPlugin
 
                 // Reads terminalDto elements inside any terminalDtoes element; entries without a
                 // non-empty id are skipped.
-                XPathDocument doc = new XPathDocument(_service.SearchTerminals(_token));
+                XPathDocument doc;
+                using (Stream terminals = _service.SearchTerminals(_token))
+                {
+                    doc = new XPathDocument(terminals);
+                }
                 XPathNodeIterator terminalDtoesNodes = doc.CreateNavigator()
                                                                     .Select("//terminalDtoes");
 
@@ -442,7 +473,11 @@ namespace IikoRESTPlugin
         {
             try
             {
-                XPathDocument doc = new XPathDocument(_service.GetEmployees(_token));
+                XPathDocument doc;
+                using (Stream employees = _service.GetEmployees(_token))
+                {
+                    doc = new XPathDocument(employees);
+                }
                 XPathNodeIterator employesNodes = doc.CreateNavigator()
                                                                    .Select("//employees");
 

@@ -13,7 +13,7 @@ using System.Diagnostics;
 
 namespace PluginLogger
 {
-    enum logType
+    public enum logType
     { 
         Info, 
         Warning, 
@@ -43,13 +43,13 @@ namespace PluginLogger
             initializeWriter();
         }
 
-        public void Log(string message)
+        public void Log(string message, logType type)
         {
             try
             {
                 if (m_streamWriter != null)
                 {
-                    m_streamWriter.WriteLine(beginFormatLineLog(logType.Info) + message);
+                    m_streamWriter.WriteLine(beginFormatLineLog(type) + message);
                 }
             }
             catch (Exception e)

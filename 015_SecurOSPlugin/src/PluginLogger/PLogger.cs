@@ -35,13 +35,19 @@ namespace PluginLogger
         /// create new line message into file logger
         /// </summary>
         /// <param name="message">Log message</param>
-        public void Log(string message)
+        /// <param name="type">Level written in the line's prefix</param>
+        public void Log(string message, logType type)
         {
             try
             {
                 if(m_streamWriter != null)
                 {
-                    m_streamWriter.WriteLine(beginFormatLineLog(logType.Info) + message);
+                    // The subscriptions and the listener log from their own threads, and the
+                    // writer is not thread-safe.
+                    lock (m_streamWriter)
+                    {
+                        m_streamWriter.WriteLine(beginFormatLineLog(type) + message);
+                    }
                 }
             }
             catch(Exception e)

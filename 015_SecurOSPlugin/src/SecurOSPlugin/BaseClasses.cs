@@ -142,7 +142,11 @@ namespace SecurOSPlugin
                                     filters.Add(filter);
                                 }
 
-                                _subscribes.Add(subscribeInfo, filters);
+                                // Events may already arrive on the listener's thread.
+                                lock (_subscribes)
+                                {
+                                    _subscribes.Add(subscribeInfo, filters);
+                                }
                             }
                         }
                     }
@@ -265,14 +269,17 @@ namespace SecurOSPlugin
 
         private SubscribeInfo GetSubscribeInfo(IncomingEvent inEvent)
         {
-            foreach (var item in _subscribes)
+            lock (_subscribes)
             {
-                foreach (Filter filter in item.Value)
+                foreach (var item in _subscribes)
                 {
-                    string eventID = isValidField(filter.id) ? filter.id : inEvent.id;
-                    if (inEvent.action == filter.action && inEvent.type == filter.type && inEvent.id == eventID)
+                    foreach (Filter filter in item.Value)
                     {
-                        return item.Key;
+                        string eventID = isValidField(filter.id) ? filter.id : inEvent.id;
+                        if (inEvent.action == filter.action && inEvent.type == filter.type && inEvent.id == eventID)
+                        {
+                            return item.Key;
+                        }
                     }
                 }
             }
@@ -361,7 +368,7 @@ namespace SecurOSPlugin
         {
             if (_logger != null)
             {
-                _logger.Log(message);
+                _logger.Log(message, type);
             }
             if (type == logType.Error)
                 onError(new Exception(message));

@@ -62,9 +62,9 @@ namespace SecurOSPlugin
         //Listener loop for receive request data
         public async void Start()
 		{
-			try
+			while (isListening)
 			{
-				while (isListening)
+				try
 				{
                     context = await _listener.GetContextAsync();
 
@@ -88,10 +88,11 @@ namespace SecurOSPlugin
 					// raise event for message
 					onEventData(msg);
 				}
-			}
-			catch (Exception err)
-			{
-				onLog("Listener undefined behavior " + err.Message, logType.Error);
+				catch (Exception err)
+				{
+					// A failed request ends only itself; StopListen ends the loop.
+					onLog("Listener undefined behavior " + err.Message, logType.Error);
+				}
 			}
 		}
 
@@ -105,6 +106,7 @@ namespace SecurOSPlugin
 		public void StopListen()
 		{
 			onLog("Stop listener server ...", logType.Info);
+			isListening = false;
 			if (bgListnearThread != null && _listener != null)
 			{
 				_listener.Stop();

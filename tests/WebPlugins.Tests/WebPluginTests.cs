@@ -161,7 +161,7 @@ namespace WebPlugins.Tests
                 Thread.Sleep(2500);
                 Assert.Equal(1, server.Requests);
                 lock (states)
-                    Assert.Equal("CD", states.ToString());
+                    Assert.Equal("", states.ToString());
 
                 plugin.Start();
                 Assert.True(Paths.WaitUntil(() => server.Requests == 2, 10000));

@@ -3,10 +3,10 @@
  * transaction block raised through OnDataReady. Setup deserializes the XML settings and builds the
  * HTTP requester, with the token sent as the Authorization header. Start arms the timer. Each tick
  * posts a JSON body covering the window from the previous send time to now, moves the window start
- * forward when the request succeeded, processes the reply and re-arms the timer. Connection state
- * is a flag set by each successful tick and cleared by Stop, so the connected and disconnected
- * events fire only on transitions. Setup must succeed before Start, because both the timer and the
- * tick read the settings.
+ * forward when the request succeeded, processes the reply and re-arms the timer unless Stop came
+ * meanwhile. Connection state is a flag set by each successful tick and cleared by Stop, so the
+ * connected and disconnected events fire only on transitions. Setup must succeed before Start,
+ * because both the timer and the tick read the settings.
  */
 using JSON.Namespace;
 using System;
@@ -150,8 +150,8 @@ namespace SelvaVel
         private bool m_connected;
 
         /// <summary>
-        /// Set by Start and cleared by Stop under the timer's lock, which each tick holds while it
-        /// runs, so a tick that Stop waited for does not arm the timer again.
+        /// Set by Start and cleared by Stop under the timer's lock, under which a running tick
+        /// checks it before it sets the connected state or re-arms the timer.
         /// </summary>
         private bool m_started;
 
@@ -213,18 +213,14 @@ namespace SelvaVel
         {
             // Stop runs first, so a restart begins from a disarmed timer and a disconnected state.
             Stop();
-            lock (m_timer)
-            {
-                m_started = true;
-                // Запускаем таймер по периодической отправки запросов чеков за последний период
-                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
-            }
+            m_started = true;
+            // Запускаем таймер по периодической отправки запросов чеков за последний период
+            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
             return true;
         }
 
         /// <summary>
-        /// Waits for a running tick, disarms the timer and raises OnDisconnected if the plugin was
-        /// connected.
+        /// Disarms the timer and raises OnDisconnected if the plugin was connected.
         /// </summary>
         public void Stop()
         {
@@ -240,31 +236,36 @@ namespace SelvaVel
         // Метод запроса списка чеков за последний период
         private void sendRequestGetPurshases(object state)
         {
+            // A tick that fired just before Stop does nothing.
+            if (!m_started)
+            {
+                return;
+            }
+            // Время отправки запроса
+            DateTime dateNow = DateTime.UtcNow;
+            // Отправляем запрос
+            string response = m_HttpClient.SendRequest(GALLEDEXUrlApi.GetUrlPurchases(), new RequestParams { method = "POST", contentType = "application/json", parameters = new PostParam { date_from = m_dateFrom.ToLocalTime().ToString(TIME_ISO), date_to = dateNow.ToLocalTime().ToString(TIME_ISO) , with_noauth_purchase = true }.ToJson() });
+            // A failed request gives an empty string: the window start and the connected state
+            // stay, so the next tick asks for this window again.
+            if (response != string.Empty)
+            {
+                // Сохраняем время отправки запроса, для следующей отправке 
+                m_dateFrom = dateNow;
+                // The next window begins where this one ended; both bounds are tracked in UTC but
+                // sent as local time. After a Stop during this tick the plugin stays disconnected.
+                lock (m_timer)
+                {
+                    if (m_started)
+                        connected();
+                }
+            }
+            // Обработка ответа
+            processResponse(response);
+            // Перезапускаем таймер; after a Stop during this tick it stays disarmed.
             lock (m_timer)
             {
-                // A tick that fired just before Stop finds the plugin stopped and does nothing.
-                if (!m_started)
-                {
-                    return;
-                }
-                // Время отправки запроса
-                DateTime dateNow = DateTime.UtcNow;
-                // Отправляем запрос
-                string response = m_HttpClient.SendRequest(GALLEDEXUrlApi.GetUrlPurchases(), new RequestParams { method = "POST", contentType = "application/json", parameters = new PostParam { date_from = m_dateFrom.ToLocalTime().ToString(TIME_ISO), date_to = dateNow.ToLocalTime().ToString(TIME_ISO) , with_noauth_purchase = true }.ToJson() });
-                // A failed request gives an empty string: the window start stays, so the next
-                // tick asks for this window again, and the connected state is left as it was.
-                if (response != string.Empty)
-                {
-                    // Сохраняем время отправки запроса, для следующей отправке 
-                    m_dateFrom = dateNow;
-                    // The next window begins where this one ended; both bounds are tracked in UTC
-                    // but sent as local time.
-                    connected();
-                }
-                // Обработка ответа
-                processResponse(response);
-                // Перезапускаем таймер
-                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+                if (m_started)
+                    m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
             }
         }
 

@@ -55,8 +55,8 @@ namespace OFDPlatformPlugin
         private bool                              m_connected;
 
         /// <summary>
-        /// Set by Start and cleared by Stop under the timer's lock, which each tick holds while it
-        /// runs, so a tick that Stop waited for does not arm the timer again.
+        /// Set by Start and cleared by Stop under the timer's lock, under which a running tick
+        /// checks it before it sets the connected state or re-arms the timer.
         /// </summary>
         private bool                              m_started;
 
@@ -108,21 +108,18 @@ namespace OFDPlatformPlugin
             // Stopping first cancels any pending tick and clears the connected state, so every
             // start loads the register list again.
             Stop();
+            m_started = true;
 
-            lock (m_timer)
-            {
-                m_started = true;
-                // Запуск первого запроса
-                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
-            }
+            // Запуск первого запроса
+            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
 
             return true;
         }
 
         public void Stop()
         {
-            // Waits for a running tick; infinite due time and period cancel the pending tick
-            // without disposing the timer, so Start can arm it again later.
+            // Infinite due time and period cancel the pending tick without disposing the timer, so
+            // Start can arm it again later.
             lock (m_timer)
             {
                 m_started = false;
@@ -196,36 +193,38 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void onCheckReceipts(Object state)
         {
-            lock (m_timer)
+            // A tick that fired just before Stop does nothing.
+            if (!m_started)
             {
-                // A tick that fired just before Stop finds the plugin stopped and does nothing.
-                if (!m_started)
+                return;
+            }
+            try
+            {
+                if (isClientKKTS())
                 {
-                    return;
-                }
-                try
-                {
-                    if (isClientKKTS())
-                    {
-                        // For each top-level branch this takes the registers of its direct
-                        // sub-branches, then its own registers. Branch A with sub-branch B holding r1
-                        // and its own register r2 gives r1, r2; branches nested deeper than B are not
-                        // visited.
-                        var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(branchs => branchs.kkts)
-                                  .Concat(fLevel.kkts)); 
+                    // For each top-level branch this takes the registers of its direct
+                    // sub-branches, then its own registers. Branch A with sub-branch B holding r1
+                    // and its own register r2 gives r1, r2; branches nested deeper than B are not
+                    // visited.
+                    var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(branchs => branchs.kkts)
+                              .Concat(fLevel.kkts)); 
 
-                        foreach (var kkt in kkts)
-                        {
-                            process(kkt);
-                        }
+                    foreach (var kkt in kkts)
+                    {
+                        process(kkt);
                     }
                 }
-                catch (Exception ex)
-                {
-                    onError(ex);
-                }
+            }
+            catch (Exception ex)
+            {
+                onError(ex);
+            }
 
-                m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            // After a Stop during this tick the timer stays disarmed.
+            lock (m_timer)
+            {
+                if (m_started)
+                    m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
             }
         }
 
@@ -346,13 +345,16 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void connected()
         {
-            if(!m_connected)
+            // After a Stop during a tick the plugin stays disconnected.
+            lock (m_timer)
             {
-                m_connected = true;
+                if(!m_connected && m_started)
+                {
+                    m_connected = true;
                 
-                CSU.Call(this, OnConnected);
+                    CSU.Call(this, OnConnected);
+                }
             }
-             
         }
         /// <summary>
         /// Raises OnDisconnected only when the plugin was connected, so Stop on an idle plugin

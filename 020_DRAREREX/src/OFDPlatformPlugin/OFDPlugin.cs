@@ -54,6 +54,12 @@ namespace OFDPlatformPlugin
         /// </summary>
         private bool                              m_connected;
 
+        /// <summary>
+        /// Set by Start and cleared by Stop under the timer's lock, under which a running tick
+        /// checks it before it sets the connected state or re-arms the timer.
+        /// </summary>
+        private bool                              m_started;
+
         public event EventHandler<DataReadyEventArgs> OnDataReady;
         public event EventHandler<PosErrorEventArgs> OnPosError;
         public event EventHandler OnConnected;
@@ -102,6 +108,7 @@ namespace OFDPlatformPlugin
             // Stopping first cancels any pending tick and clears the connected state, so every
             // start loads the register list again.
             Stop();
+            m_started = true;
 
             // Запуск первого запроса
             m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
@@ -113,9 +120,13 @@ namespace OFDPlatformPlugin
         {
             // Infinite due time and period cancel the pending tick without disposing the timer, so
             // Start can arm it again later.
-            m_timer.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (m_timer)
+            {
+                m_started = false;
+                m_timer.Change(Timeout.Infinite, Timeout.Infinite);
 
-            disconnected();
+                disconnected();
+            }
         }
 
         public string GetPluginType()
@@ -182,6 +193,11 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void onCheckReceipts(Object state)
         {
+            // A tick that fired just before Stop does nothing.
+            if (!m_started)
+            {
+                return;
+            }
             try
             {
                 if (isClientKKTS())
@@ -204,7 +220,12 @@ namespace OFDPlatformPlugin
                 onError(ex);
             }
 
-            m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            // After a Stop during this tick the timer stays disarmed.
+            lock (m_timer)
+            {
+                if (m_started)
+                    m_timer.Change(m_settings.RequestInterval, Timeout.Infinite);
+            }
         }
 
         private void process(Kkt kkt)
@@ -257,6 +278,11 @@ namespace OFDPlatformPlugin
         {
             XmlDocument document = new XmlDocument();
             dataToXml(document, obj);
+            // A failed serialization has been reported and left no root: nothing to send.
+            if (document.DocumentElement == null)
+            {
+                return;
+            }
             addAdditionalElement(document, FUNCTION_NUMBER, funcNumber);
 
             OnDataReady(this, new DataReadyEventArgs(kktId.ToString(), document, null));
@@ -319,13 +345,16 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void connected()
         {
-            if(!m_connected)
+            // After a Stop during a tick the plugin stays disconnected.
+            lock (m_timer)
             {
-                m_connected = true;
+                if(!m_connected && m_started)
+                {
+                    m_connected = true;
                 
-                CSU.Call(this, OnConnected);
+                    CSU.Call(this, OnConnected);
+                }
             }
-             
         }
         /// <summary>
         /// Raises OnDisconnected only when the plugin was connected, so Stop on an idle plugin

@@ -90,13 +90,15 @@ namespace MixForward
 
             int counter = 0;
             int total = myCol.Count;
+            int processed = 0;
             foreach (var item in myCol)
             {
                 if (OnLoadProcess != null)
                 {
-                    int percent = myCol.IndexOf(item) * 100 / total;
+                    int percent = processed * 100 / total;
                     OnLoadProcess(item, percent);
                 }
+                processed++;
 
                 IBasePosPlugin plugin = null;
                 plugin = _loader.LoadLibrary(item);

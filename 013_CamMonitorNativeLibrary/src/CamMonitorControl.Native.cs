@@ -162,10 +162,11 @@ namespace CamMonitorNativeLibrary
 
         public void InitWork()
         {
-            // At design time no native library is loaded and the existing object is kept.
+            // At design time no native library is loaded and the existing object is kept. When no
+            // library loads, a design object stands in: the existing one, or a new one after Detach.
             if (!LicenseManager.UsageMode.Equals(LicenseUsageMode.Designtime))
             {
-                _nativeCamMonitor = TryLoadNativeLib() ?? _nativeCamMonitor;
+                _nativeCamMonitor = TryLoadNativeLib() ?? _nativeCamMonitor ?? new NativeCamMonitorDesign();
             }
         }
 

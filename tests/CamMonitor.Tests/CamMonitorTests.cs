@@ -23,6 +23,17 @@ namespace CamMonitor.Tests
     public class CamMonitorTests
     {
         /// <summary>
+        /// The control with its protected RecreateHandle open, as a form recreating its handle calls it.
+        /// </summary>
+        private sealed class RecreatableMonitor : CamMonitorControl
+        {
+            public void Recreate()
+            {
+                RecreateHandle();
+            }
+        }
+
+        /// <summary>
         /// A form holding a CamMonitorControl, run by Application.Run on a thread of its own.
         /// </summary>
         private sealed class MonitorForm : IDisposable
@@ -36,7 +47,7 @@ namespace CamMonitor.Tests
                 {
                     UiThreadId = Thread.CurrentThread.ManagedThreadId;
                     Form = new Form { ClientSize = new System.Drawing.Size(320, 240) };
-                    Monitor = new CamMonitorControl { Dock = DockStyle.Fill };
+                    Monitor = new RecreatableMonitor { Dock = DockStyle.Fill };
                     beforeShow(Monitor);
                     Form.Controls.Add(Monitor);
                     Form.Shown += (s, e) => _shown.Set();
@@ -48,7 +59,7 @@ namespace CamMonitor.Tests
             }
 
             public Form Form { get; private set; }
-            public CamMonitorControl Monitor { get; private set; }
+            public RecreatableMonitor Monitor { get; private set; }
             public int UiThreadId { get; private set; }
 
             public T Invoke<T>(Func<T> call)
@@ -197,6 +208,34 @@ namespace CamMonitor.Tests
                 {
                     File.Delete(bmp);
                 }
+            }
+        }
+
+        [Fact]
+        public void WithoutTheNativeLibraryARecreatedHandleGetsADesignObject()
+        {
+            string modules = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Modules64");
+            Exception failure = null;
+            ThreadExceptionEventHandler record = (s, e) => failure = e.Exception;
+            Directory.Move(modules, modules + ".hidden");
+            Application.ThreadException += record;
+            try
+            {
+                using (var form = new MonitorForm(m => { }))
+                {
+                    form.Invoke(() =>
+                    {
+                        form.Monitor.Recreate();
+                        return 0;
+                    });
+                    Assert.Null(failure);
+                    Assert.Equal(0L, form.Invoke(() => form.Monitor.LoadedVersion));
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= record;
+                Directory.Move(modules + ".hidden", modules);
             }
         }
 

@@ -39,15 +39,15 @@ namespace JSON.Namespace
             public override IDictionary<String, Object> Serialize(Object obj, JavaScriptSerializer serializer)
             {
                 var result = new Dictionary<string, object>();
-                foreach (var p in obj.GetType().GetProperties())
+                foreach (var property in obj.GetType().GetProperties())
                 {
-                    var isScriptIgnored = p.IsDefined(typeof(ScriptIgnoreAttribute), true);
-                    var val = p.GetValue(obj, BindingFlags.Public, null, null, null);
+                    var isScriptIgnored = property.IsDefined(typeof(ScriptIgnoreAttribute), true);
+                    var value = property.GetValue(obj, BindingFlags.Public, null, null, null);
                     // A property is written only when its value is non-null and it has no
                     // ScriptIgnore attribute; for example, a PostParam with date_to left null
                     // yields only date_from and with_noauth_purchase.
-                    if (val != null && !isScriptIgnored)
-                        result.Add(p.Name, val);
+                    if (value != null && !isScriptIgnored)
+                        result.Add(property.Name, value);
                 }
                 return result;
             }

@@ -35,9 +35,9 @@ namespace DRAREREX.Serialization
         /// </summary>
         public static string ToXML(T value)
         {
-            XmlStringSerializer<T> s = new XmlStringSerializer<T>();
-            s.Serialize(value);
-            return s.XML;
+            XmlStringSerializer<T> serializer = new XmlStringSerializer<T>();
+            serializer.Serialize(value);
+            return serializer.XML;
         }
 
         public bool Serialize(T value)

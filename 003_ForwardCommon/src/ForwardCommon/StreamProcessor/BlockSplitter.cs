@@ -45,9 +45,9 @@ namespace ForwardCommon.StreamProcessor
                 // already in the buffer when the block is emitted.
                 _buffer.Add(b);
             }
-            var st = _startFinder.Find(b);
-            var en = _endFinder.Find(b);
-            if (st)
+            var started = _startFinder.Find(b);
+            var ended = _endFinder.Find(b);
+            if (started)
             {
                 _writing = true;
                 // The start marker's earlier bytes arrived while not writing, so the buffer is
@@ -56,7 +56,7 @@ namespace ForwardCommon.StreamProcessor
                 _buffer.Clear();
                 _buffer.AddRange(_startFinder.GetPattern());
             }
-            if (en && _writing)
+            if (ended && _writing)
             {
                 _writing = false;
                 if (OnDataReady != null)
@@ -64,9 +64,9 @@ namespace ForwardCommon.StreamProcessor
                     var count = _buffer.Count;
                     if (count > 0)
                     {
-                        var arr = new byte[count];
-                        _buffer.CopyTo(0, arr, 0, count);
-                        OnDataReady(this,new DataReadyArgs(arr));
+                        var buff = new byte[count];
+                        _buffer.CopyTo(0, buff, 0, count);
+                        OnDataReady(this,new DataReadyArgs(buff));
                     }
                 }
             }
@@ -101,13 +101,13 @@ namespace ForwardCommon.StreamProcessor
         {
             if (_length > 0)
             {
-                int top = Math.Min(_maxMatch + 1, _length - 1);
+                int firstMatch = Math.Min(_maxMatch + 1, _length - 1);
                 _maxMatch = 0;
                 // Walking i downward reads _matches[i - 1] before this byte overwrites it. Example
                 // with pattern "aab" fed "aaab": after the second 'a', _matches[0] and [1] are
                 // both true. The third 'a' keeps them true and fails at i = 2. Then 'b' reaches i
                 // = 2 with _matches[1] set and returns true.
-                for (int i = top; i >= 0; i--)
+                for (int i = firstMatch; i >= 0; i--)
                 {
                     if (i == 0 || _matches[i - 1])
                     {

@@ -40,13 +40,13 @@ namespace ForwardCommon.StreamProcessor
                 return false;
             }
 
-            int tmp = Math.Min(_maxMatch + 1, _length - 1);//for increase efficiency
+            int firstMatch = Math.Min(_maxMatch + 1, _length - 1);//for increase efficiency
             _maxMatch = 0;
 
             // Runs downward so _matches[j - 1] still holds the previous byte's state when read;
             // with pattern {A,B}, feeding A sets _matches[0], then B finds it set and returns
             // true.
-            for (int j = tmp; j >= 0; j--)
+            for (int j = firstMatch; j >= 0; j--)
             {
                 if (j == 0 || _matches[j - 1])
                 {

@@ -47,11 +47,11 @@ namespace ForwardCommon.StreamProcessor
             if (_length > 0)
             {
                 int i;
-                int j = Math.Min(_maxMatch + 1, _length - 1);
+                int firstMatch = Math.Min(_maxMatch + 1, _length - 1);
                 _maxMatch = 0;
                 // Goes downward so that _matches[i - 1] still holds the state from the previous
                 // byte when index i reads it.
-                for (i = j; i >= 0; i--)
+                for (i = firstMatch; i >= 0; i--)
                 {
                     if (i == 0 || _matches[i - 1])
                     {

@@ -52,7 +52,7 @@ namespace DRAREREX.Misc {
 		}
 
 		public static void BeginInvoke<T>(Action<T> del, T param) {
-			BeginInvoke<T>((ISynchronizeInvoke)null, del, param);
+			BeginInvoke<T>(null, del, param);
 		}
 
 		public static void BeginInvoke(Action del) {

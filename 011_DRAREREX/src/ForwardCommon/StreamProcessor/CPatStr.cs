@@ -27,12 +27,12 @@ namespace ForwardCommon.StreamProcessor {
 
 		public bool Find(byte b) {
 			if (_length > 0) {
-				int lastMatch = Math.Min(_maxMatch + 1, _length - 1);
+				int firstMatch = Math.Min(_maxMatch + 1, _length - 1);
 				_maxMatch = 0;
 				// Walks downward so _matches[i - 1] still holds the previous byte's state when
 				// read; for example, with pattern "ab", feeding 'a' sets _matches[0], then 'b'
 				// completes the match at i = 1 and returns true.
-				for (int i = lastMatch; i >= 0; --i) {
+				for (int i = firstMatch; i >= 0; --i) {
 					if (i == 0 || _matches[i - 1]) {
 						if (b == _pattern[i]) {
 							if (i == _length - 1) {

@@ -34,12 +34,12 @@ namespace JSON.Namespace {
         var result = new Dictionary<string, object>();
         var properties = obj.GetType().GetProperties();
         foreach (var property in properties) {
-            var ignoreAttribute =
+            var isIgnored =
                 property.IsDefined(typeof(ScriptIgnoreAttribute), inherit: true);
             var value = property.GetValue(obj, BindingFlags.Public, null, null, null);
             // A property is written only when it is not marked ScriptIgnore and its value is not
             // null, so null members vanish from the output instead of appearing as null.
-            if (value != null && !ignoreAttribute) {
+            if (value != null && !isIgnored) {
                 result.Add(property.Name, value);
             };
         };

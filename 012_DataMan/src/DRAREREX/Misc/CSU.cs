@@ -50,9 +50,8 @@ namespace DRAREREX.Misc
 
         public static void BeginInvoke<T>(Action<T> del, T param)
         {
-            // The null target is cast to ISynchronizeInvoke so this overload, and not the Action
-            // one, is chosen.
-            BeginInvoke((ISynchronizeInvoke)null, del, param);
+            // The null synchronizer makes DoBeginInvoke fall back to the delegate's own target.
+            BeginInvoke(null, del, param);
         }
 
         public static void BeginInvoke(Action del)

@@ -35,9 +35,9 @@ namespace DRAREREX.Serialization
 		{
 			// Returns null on failure; nobody is subscribed to this temporary instance's OnError,
 			// so the cause is not reported.
-			XmlStringSerializer<T> xss = new XmlStringSerializer<T>();
-			xss.Serialize(value);
-			return xss.XML;
+			XmlStringSerializer<T> serializer = new XmlStringSerializer<T>();
+			serializer.Serialize(value);
+			return serializer.XML;
 		}
 
 		public bool Serialize(T value)

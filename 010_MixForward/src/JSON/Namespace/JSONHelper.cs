@@ -63,15 +63,15 @@ namespace JSON.Namespace
 
         public static String ToJson(this Object obj)
         {
-            JavaScriptSerializer jsr = new JavaScriptSerializer();
-            jsr.RegisterConverters(new JavaScriptConverter[] { new NullPropertiesConverter() });
-            return jsr.Serialize(obj);
+            JavaScriptSerializer serializer = new JavaScriptSerializer();
+            serializer.RegisterConverters(new JavaScriptConverter[] { new NullPropertiesConverter() });
+            return serializer.Serialize(obj);
         }
 
         public static T FromJson<T>(this String input)
         {
-            JavaScriptSerializer jsr = new JavaScriptSerializer();
-            return jsr.Deserialize<T>(input);
+            JavaScriptSerializer serializer = new JavaScriptSerializer();
+            return serializer.Deserialize<T>(input);
         }
     }
 }

@@ -55,11 +55,11 @@ namespace DRAREREX.Framework.Utility.Logging
 		/// Returns the stored pattern when it exists and is non-empty; otherwise it returns
 		/// Default.
 		/// </summary>
-		private string GetConversionPattern(string pattern)
+		private string GetConversionPattern(string level)
 		{
 			string retVal = Default;
-			if (ConversionPattern.ContainsKey(pattern) && !string.IsNullOrEmpty(ConversionPattern[pattern]))
-				retVal = ConversionPattern[pattern];
+			if (ConversionPattern.ContainsKey(level) && !string.IsNullOrEmpty(ConversionPattern[level]))
+				retVal = ConversionPattern[level];
 			return retVal;
 		}
 
@@ -67,11 +67,11 @@ namespace DRAREREX.Framework.Utility.Logging
 		/// Null or empty values throw ArgumentException, so a level cannot be set back to Default
 		/// through its setter.
 		/// </summary>
-		private void SetConversionPattern(string pattern, string value)
+		private void SetConversionPattern(string level, string value)
 		{
 			if (string.IsNullOrEmpty(value))
 				throw new ArgumentException();
-			ConversionPattern[pattern] = value;
+			ConversionPattern[level] = value;
 		}
 	}
 }

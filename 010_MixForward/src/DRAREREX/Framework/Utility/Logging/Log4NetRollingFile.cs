@@ -146,14 +146,14 @@ namespace DRAREREX.Framework.Utility.Logging
 
 			// The Info pattern is swapped to bare "%m" so the banner has no thread or date prefix,
 			// then restored after the write.
-			string conversionError = conversion.Info;
+			string conversionInfo = conversion.Info;
 			conversion.Info = "%m";
 			Info(string.Format("{0}{1}{2}{1}{0}",
 						line,
 						Environment.NewLine,
 						infoMsg)
 						);
-			conversion.Info = conversionError;
+			conversion.Info = conversionInfo;
 		}
 
 		private void CreateLogging()

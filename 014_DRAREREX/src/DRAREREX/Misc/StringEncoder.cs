@@ -99,8 +99,7 @@ namespace DRAREREX.Misc
                     // Reads two characters per byte, so "4142" gives bytes 0x41 and 0x42.
                     for (int i = 0; i < source.Length - 1; i += 2)
                     {
-                        byte converted = byte.Parse(source.Substring(i, 2), NumberStyles.HexNumber);
-                        bytes.Add(converted);
+                        bytes.Add(byte.Parse(source.Substring(i, 2), NumberStyles.HexNumber));
                     }
 
                     // Decoded with the system's ANSI code page, so "4142" becomes "AB".

@@ -46,9 +46,9 @@ namespace DRAREREX.Serialization
                     settings.Schemas.Add(null, _schemaName);
                 }
 
-                using (XmlReader xml = XmlReader.Create(r, settings))
+                using (XmlReader reader = XmlReader.Create(r, settings))
                 {
-                    return serializer.Deserialize(xml) as T;
+                    return serializer.Deserialize(reader) as T;
                 }
             }
             catch (Exception ex)

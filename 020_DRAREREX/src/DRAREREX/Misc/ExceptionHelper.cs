@@ -12,10 +12,10 @@ namespace DRAREREX.Misc
 	{
 		public static string ToString(Exception ex)
 		{
-			string s = string.Empty;
+			string res = string.Empty;
 			for (; ex != null; ex = ex.InnerException)
-				s += ex.Message + Environment.NewLine;
-			return s;
+				res += ex.Message + Environment.NewLine;
+			return res;
 		}
 
 		/// <summary>

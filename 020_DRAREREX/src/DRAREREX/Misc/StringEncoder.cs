@@ -48,15 +48,14 @@ namespace DRAREREX.Misc
 			if (!string.IsNullOrEmpty(source))
 				try
 				{
-					List<byte> b = new List<byte>();
+					List<byte> bytes = new List<byte>();
 					// Only whole pairs are read: for a three-digit input the loop runs once, at i
 					// = 0, and the last digit is ignored.
 					for (int i = 0; i < source.Length - 1; i += 2)
 					{
-						byte v = byte.Parse(source.Substring(i, 2), NumberStyles.HexNumber);
-						b.Add(v);
+						bytes.Add(byte.Parse(source.Substring(i, 2), NumberStyles.HexNumber));
 					}
-					return Encoding.Default.GetString(b.ToArray());
+					return Encoding.Default.GetString(bytes.ToArray());
 				}
 				catch (Exception e) { ExceptionHelper.Trace(e); }
 			return string.Empty;

@@ -24,9 +24,9 @@ namespace DRAREREX.Serialization
 		{
 			// Returns null when serialization fails, because Serialize clears the stored XML
 			// first.
-			XmlStringSerializer<T> ser = new XmlStringSerializer<T>();
-			ser.Serialize(value);
-			return ser.XML;
+			XmlStringSerializer<T> serializer = new XmlStringSerializer<T>();
+			serializer.Serialize(value);
+			return serializer.XML;
 		}
 
 		public bool Serialize(T value)

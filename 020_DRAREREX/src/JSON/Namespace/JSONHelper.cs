@@ -26,14 +26,14 @@ namespace JSON.Namespace
                 var result = new Dictionary<string, object>();
                 // Only public properties are read; fields are not included.
                 var properties = obj.GetType().GetProperties();
-                foreach (PropertyInfo prop in properties)
+                foreach (PropertyInfo property in properties)
                 {
-                    var isIgnored = prop.IsDefined(typeof(ScriptIgnoreAttribute), true);
-                    object propValue = prop.GetValue(obj, BindingFlags.Public, null, null, null);
+                    var isIgnored = property.IsDefined(typeof(ScriptIgnoreAttribute), true);
+                    object value = property.GetValue(obj, BindingFlags.Public, null, null, null);
                     // A value that is null or marked ScriptIgnore is skipped, so an object with
                     // Name set and Age null serializes to just its Name entry.
-                    if (propValue != null && !isIgnored)
-                        result.Add(prop.Name, propValue);
+                    if (value != null && !isIgnored)
+                        result.Add(property.Name, value);
                 }
                 return result;
             }

@@ -41,20 +41,20 @@ namespace LbvPlugin
         /// came before the marker.
         /// </summary>
         private List<byte> _buffer = new List<byte>();
-        private List<CPatStr> _strs = new List<CPatStr>();    
+        private List<CPatStr> _patterns = new List<CPatStr>();    
 
         public Plugin()
         {
             string[] startPatterns = { "$SXHDM", "$SXDBT" };
 
-            foreach (string patternS in startPatterns)
+            foreach (string marker in startPatterns)
             {
                 CPatStr pattern = new CPatStr();
 
-                byte[] buffer = Encoding.ASCII.GetBytes(patternS);
+                byte[] buffer = Encoding.ASCII.GetBytes(marker);
                 pattern.Set(buffer);
 
-                _strs.Add(pattern);
+                _patterns.Add(pattern);
             }
         }
 
@@ -66,11 +66,11 @@ namespace LbvPlugin
             {
                 for (int i = 0; i < data.Length; i++)
                 {   
-                    foreach (var s in _strs)
+                    foreach (var pattern in _patterns)
                     {
                         // Every matcher gets every byte, with no early exit, so each keeps its
                         // partial-match state in step with the stream.
-                        if (s.Find(data[i]))
+                        if (pattern.Find(data[i]))
                         {
                             _allow = true;            
                         }

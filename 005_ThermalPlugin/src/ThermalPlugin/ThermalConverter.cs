@@ -44,7 +44,7 @@ namespace ThermalPlugin
 
             // The default entry is used unless a command piece selects a more specific one below.
             var fEntry = foundFunction.ThermalDefault;
-            var fentryEntry = default(ThermalEntry);
+            var matchedEntry = default(ThermalEntry);
             var entries = foundFunction.Entries;
 
             if (!string.IsNullOrEmpty(command))
@@ -59,26 +59,25 @@ namespace ThermalPlugin
                         // Once an entry is found the search stops, so the lowest command position
                         // with a match wins. For example, with "A;B" an entry with Index 0 and
                         // Value "A" beats one with Index 1 and Value "B".
-                        if (entries != null && fentryEntry == null)
+                        if (entries != null && matchedEntry == null)
                         {
-                            fentryEntry = entries.FirstOrDefault(o => o.Index == i && o.Value != null && o.Value == commands[i]);
+                            matchedEntry = entries.FirstOrDefault(o => o.Index == i && o.Value != null && o.Value == commands[i]);
                         }
                     }
                 }
             }
 
 
-            if (fentryEntry != null)
+            if (matchedEntry != null)
             {
-                fEntry = fentryEntry;
+                fEntry = matchedEntry;
             }
 
             functionNameNode.InnerText = fEntry.Descr;
             functionNumberNode.InnerText = fEntry.Number;
 
 
-            // The cast to XmlNode lets both branches of the conditional share one type.
-            var itemsNode = oneLevel ? transactionBlockNode as XmlNode : transactionBlockNode.AppendChild(transactionBlock.CreateElement((string.Format(ThremalXmlConst.TAG_ITEMS))));
+            var itemsNode = oneLevel ? transactionBlockNode : transactionBlockNode.AppendChild(transactionBlock.CreateElement(ThremalXmlConst.TAG_ITEMS));
             if (string.IsNullOrEmpty(fEntry.RegExp))
             {
                 //Filling text lines

@@ -54,10 +54,10 @@ namespace ThermalPlugin
                             // packets after it are sent.
                             try
                             {
-                                var val = m.Groups[@"val"].Value;
-                                var cmd = m.Groups[@"cmd"].Value;
-                                var str = m.Groups[@"str"].Value;
-                                var transactionBlock = ThermalConverter.ToXml(val, cmd, str, true);
+                                var command = m.Groups[@"val"].Value;
+                                var function = m.Groups[@"cmd"].Value;
+                                var packetText = m.Groups[@"str"].Value;
+                                var transactionBlock = ThermalConverter.ToXml(command, function, packetText, true);
                                 OnDataReady(this, new DataReadyEventArgs(info.Address.ToString(), transactionBlock, null));
                             }
                             catch (Exception e)

@@ -124,7 +124,7 @@ namespace AriusPlugin
 		/// Sign flag for the total of the record being parsed. It is reset before each record's
 		/// total is read.
 		/// </summary>
-		bool badTotal = false;
+		bool negativeTotal = false;
 		
 		public void ProcessData(byte[] data, PluginAdditionalInfo info)
         {
@@ -132,7 +132,7 @@ namespace AriusPlugin
             {
                 // Records are split on NUL after UTF-8 decoding. Empty or blank pieces, such as
                 // the one after a trailing NUL or line ends after it, are skipped below.
-                IList<string> blocksOperations = Encoding.UTF8.GetString(data).Split('\0').ToList() as IList<string>;
+                IList<string> blocksOperations = Encoding.UTF8.GetString(data).Split('\0').ToList();
 
                 foreach (string operation in blocksOperations)
                 {
@@ -236,11 +236,11 @@ namespace AriusPlugin
                         // trimming and put back after the comma is placed, so -000012345 becomes
                         // 12345, then 123,45, then -123,45.
                         string totalValue = operation.Substring(70, 10);
-						badTotal = false;
+						negativeTotal = false;
 						if (totalValue[0] == '-')
 						{
 							totalValue = totalValue.Remove(0,1);
-							badTotal = true;
+							negativeTotal = true;
 						}
                         totalValue = totalValue.TrimStart('0');
                         // A total that trims to nothing, such as an all-zero field, adds no
@@ -253,7 +253,7 @@ namespace AriusPlugin
                             else
                                 totalValue = "0," + totalValue.PadLeft(PRECISION_UNITARY_TOTAL_VALUE, '0');
 							
-							if (badTotal)
+							if (negativeTotal)
 							 totalValue =totalValue.Insert(0, "-");	
 								
                             transactionBlock.AddValue("TotalValue", totalValue);

@@ -23,7 +23,7 @@ namespace AriusPlugin
         {
             Xml = new XmlDocument();
             Xml.AppendChild(Xml.CreateElement(TRANSACTION_BLOCK));
-            AddValue(FUNCTION_NUMBER, functionNumber.ToString());
+            AddValue(FUNCTION_NUMBER, functionNumber);
             AddValue(FUNCTION_NAME, functionName);
             AddValue(TIMESTAMP, DateTime.Now.ToString(TIME_FORMAT));
         }

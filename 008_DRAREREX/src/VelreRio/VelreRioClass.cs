@@ -85,10 +85,10 @@ namespace VelreRio
         #region IPosPlugin
         public VelreRioClass()
         {
-            XmlSerializer coocSettings = new XmlSerializer(typeof(FenmeroSettings));
+            XmlSerializer serializer = new XmlSerializer(typeof(FenmeroSettings));
 
             using (TextReader reader = new StreamReader(Path.Combine(PathHelper.folderSettings(),FenmeroSettingsFile)))
-                fenmeroSettings = (FenmeroSettings)coocSettings.Deserialize(reader);
+                fenmeroSettings = (FenmeroSettings)serializer.Deserialize(reader);
         }
         
         public string GetPluginType()
@@ -136,7 +136,7 @@ namespace VelreRio
                                 {
                                     // A line break inside a record closes it, and the break
                                     // character is not appended.
-                                    if (data[i] == (char)13 || data[i] == (char)10)
+                                    if (data[i] == 13 || data[i] == 10)
                                     {
                                         var fields = _sb.ToString().Split(',');
 
@@ -152,8 +152,8 @@ namespace VelreRio
                                         // item1 = "AB".
                                         for(int j=0; j<fields.Length; ++j)
                                         {
-                                            string copy = string.Format("item{0}", j);
-                                            preparedItems[copy] = fields[j];
+                                            string itemName = string.Format("item{0}", j);
+                                            preparedItems[itemName] = fields[j];
                                         }
                                         
                                         // Taken once, so every rule's transaction for this record
@@ -175,15 +175,14 @@ namespace VelreRio
                                                 addition[key] = preparedItems[key];
                                             }
 
-                                            var list = new XElement(TRANSACTION_BLOCK, addition.Select(kv => new XElement(kv.Key, kv.Value)));
+                                            var blockElement = new XElement(TRANSACTION_BLOCK, addition.Select(kv => new XElement(kv.Key, kv.Value)));
 
                                             // Reparsed into an XmlDocument because
                                             // DataReadyEventArgs is given that type.
                                             XmlDocument xmlDoc = new XmlDocument();
-                                            xmlDoc.LoadXml(list.ToString());
+                                            xmlDoc.LoadXml(blockElement.ToString());
 
-                                            var terminalId = rule.TerminalId;
-                                            OnDataReady.Invoke(this, new DataReadyEventArgs(terminalId, xmlDoc, null));
+                                            OnDataReady.Invoke(this, new DataReadyEventArgs(rule.TerminalId, xmlDoc, null));
                                         }
                                         continue;
                                     }

@@ -44,20 +44,20 @@ namespace Micros9700Plugin
                 {
                     if (b == 0x0D || b == 0x0A)
                     {
-                        string str = _stringBuilder.ToString();
+                        string line = _stringBuilder.ToString();
                         // An LF right after a CR meets an empty filtered line and only clears the
                         // buffers.
-                        if (!string.IsNullOrEmpty(str))
+                        if (!string.IsNullOrEmpty(line))
                         {
                             // The marker may sit anywhere in the line; for "AB EVENT10842 X" the
                             // code is "42".
-                            Match match = _regex.Match(str);
+                            Match match = _regex.Match(line);
                             if (match.Success)
                             {
-                                string num = match.Groups["id"].Value;
+                                string id = match.Groups["id"].Value;
                                 if (OnDataReady != null)
                                 {
-                                    OnDataReady(this, new DataReadyEventArgs(num, _rawStringBuilder.ToString()));
+                                    OnDataReady(this, new DataReadyEventArgs(id, _rawStringBuilder.ToString()));
                                 }
                             }
                         }

@@ -155,7 +155,7 @@ namespace SimphonyPlugin
         /// </summary>
         public void event_responce(string id)
         {
-            var resonse = new SimphonyPacked
+            var reply = new SimphonyPacked
             {
                 InterfaceName = PluginName,
                 SequenceNumber = id,
@@ -164,7 +164,7 @@ namespace SimphonyPlugin
                 ErrorCode = "0",
                 ErrorText = SimphonyConst.OK_TEXT,
             };
-            response(resonse.ToPacked());
+            response(reply.ToPacked());
         }
 
         protected string PluginName
@@ -184,8 +184,8 @@ namespace SimphonyPlugin
 
                 // Keeps everything from the first STX onward; if there is no STX the result is
                 // just SOH and the name.
-                var startPos = values.SkipWhile(o => o != SimphonyConst.STX).ToArray();
-                stream.Write(startPos, 0, startPos.Length);
+                var fromStx = values.SkipWhile(o => o != SimphonyConst.STX).ToArray();
+                stream.Write(fromStx, 0, fromStx.Length);
 
                 return stream.ToArray();
             }

@@ -1,6 +1,6 @@
 /*
  * Turns the message text of one feed line into XML child elements under a transaction root, chosen
- * by the line's two-letter code through the _functionNumber table. Each handler matches its own
+ * by the line's two-letter code through the _processElements table. Each handler matches its own
  * regex against the message and, through PostProcess, appends one element per named group, with
  * numeric groups rewritten from comma to dot decimals. Handlers also return the check number held
  * in _SelectedCheck, which persists across calls. Only the open-ticket and manager-activity
@@ -31,7 +31,7 @@ namespace AlohaSpyPlugin
         /// ProcessElement.Call writes into the record; codes absent here are reported as unknown by
         /// the caller.
         /// </summary>
-        public Dictionary<string, ProcessElement> _functionNumber = new Dictionary<string, ProcessElement>();
+        public Dictionary<string, ProcessElement> _processElements = new Dictionary<string, ProcessElement>();
 
         /// <summary>
         /// Dot-decimal format used by GetTotal so normalised numbers parse the same regardless of
@@ -45,21 +45,21 @@ namespace AlohaSpyPlugin
 
             // Function numbers 1 to 15 are fixed per code; OnII may later replace its 8 with 200,
             // 201 or 202 inside the record.
-            _functionNumber["TX"] = new ProcessElement("1", OnTX);
-            _functionNumber["ST"] = new ProcessElement("2", OnST);
-            _functionNumber["EO"] = new ProcessElement("3", OnEO);
-            _functionNumber["EI"] = new ProcessElement("4", OnEI);
-            _functionNumber["TT"] = new ProcessElement("5", OnTT);
-            _functionNumber["IT"] = new ProcessElement("6", OnIT);
-            _functionNumber["TK"] = new ProcessElement("7", OnTK);
-            _functionNumber["II"] = new ProcessElement("8", OnII);
-            _functionNumber["VX"] = new ProcessElement("9", OnVX);
-            _functionNumber["AM"] = new ProcessElement("10", OnAM);
-            _functionNumber["TI"] = new ProcessElement("11", OnTI);
-            _functionNumber["NS"] = new ProcessElement("12", OnNS);
-            _functionNumber["CO"] = new ProcessElement("13", OnCO);
-            _functionNumber["CH"] = new ProcessElement("14", OnCH);
-            _functionNumber["CD"] = new ProcessElement("15", OnCD);
+            _processElements["TX"] = new ProcessElement("1", OnTX);
+            _processElements["ST"] = new ProcessElement("2", OnST);
+            _processElements["EO"] = new ProcessElement("3", OnEO);
+            _processElements["EI"] = new ProcessElement("4", OnEI);
+            _processElements["TT"] = new ProcessElement("5", OnTT);
+            _processElements["IT"] = new ProcessElement("6", OnIT);
+            _processElements["TK"] = new ProcessElement("7", OnTK);
+            _processElements["II"] = new ProcessElement("8", OnII);
+            _processElements["VX"] = new ProcessElement("9", OnVX);
+            _processElements["AM"] = new ProcessElement("10", OnAM);
+            _processElements["TI"] = new ProcessElement("11", OnTI);
+            _processElements["NS"] = new ProcessElement("12", OnNS);
+            _processElements["CO"] = new ProcessElement("13", OnCO);
+            _processElements["CH"] = new ProcessElement("14", OnCH);
+            _processElements["CD"] = new ProcessElement("15", OnCD);
         }
 
         // CD // Cash Drawer
@@ -304,10 +304,10 @@ namespace AlohaSpyPlugin
             // Both inputs are normalised first so comma decimals parse with _nfi. A non-numeric
             // value makes double.Parse throw, which Process reports through OnPosError. Example:
             // price "5,00" and count "2" give 5.0 × 2 = 10, returned as "10".
-            string xipr = NormalizeNumber(item_price);
-            string xica = NormalizeNumber(item_count);
+            string price = NormalizeNumber(item_price);
+            string count = NormalizeNumber(item_count);
 
-            double result = double.Parse(xipr, _nfi) * double.Parse(xica, _nfi);
+            double result = double.Parse(price, _nfi) * double.Parse(count, _nfi);
 
             // Convert.ToString uses the current culture, so any comma in the product is turned
             // back into a dot.

@@ -52,7 +52,7 @@ namespace AlohaSpyPlugin
             {
                 foreach (byte b in buffer)
                 {
-                    byte[] ob = { b };
+                    byte[] oneByte = { b };
 
                     // CR and LF both end a line; a CRLF pair leaves an empty second line that
                     // fails the pattern and is skipped.
@@ -82,7 +82,7 @@ namespace AlohaSpyPlugin
                             _inputDataBuffer.Length = 0;
                         }
 
-                        _inputDataBuffer.Append(Encoding.ASCII.GetString(ob));
+                        _inputDataBuffer.Append(Encoding.ASCII.GetString(oneByte));
                     }
                 }
             }
@@ -103,10 +103,10 @@ namespace AlohaSpyPlugin
 
                 // Unknown codes are turned into an exception so they reach OnPosError like other
                 // failures.
-                if (!_processor._functionNumber.ContainsKey(code))
+                if (!_processor._processElements.ContainsKey(code))
                     throw new Exception(String.Format("Unknown command '{0}' from source '{1}'", code, source.Replace('\t', ' ')));
                                 
-                _processor._functionNumber[code].Call(doc, rootNode, msg, code);
+                _processor._processElements[code].Call(doc, rootNode, msg, code);
                 // The document is added before item_total is computed, and the item_total element
                 // is then appended to this same document object.
                 out_Val.Add(new KeyValuePair<string, object>(id, doc));

@@ -27,11 +27,11 @@ namespace AlohaSpyPlugin
 
         public void Call(XmlDocument doc, XmlNode rootNode, string msg, string functionId)
         {
-            XmlNode node = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.FUNCTIONNUMBER));
-            node.InnerText = _FunctionNumber;
+            XmlNode functionNumberNode = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.FUNCTIONNUMBER));
+            functionNumberNode.InnerText = _FunctionNumber;
 
-            XmlNode node1 = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.FUNCTIONCODE));
-            node1.InnerText = functionId;
+            XmlNode functionCodeNode = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.FUNCTIONCODE));
+            functionCodeNode.InnerText = functionId;
 
             string check_number = _OnProcessDelegate(doc, rootNode, msg);
 
@@ -39,8 +39,8 @@ namespace AlohaSpyPlugin
             // element entirely.
             if (!String.IsNullOrEmpty(check_number))
             {
-                XmlNode node2 = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.CHECKNUMBER));
-                node2.InnerText = check_number;
+                XmlNode checkNumberNode = rootNode.AppendChild(doc.CreateElement(AlohaXmlParams.CHECKNUMBER));
+                checkNumberNode.InnerText = check_number;
             }
         }
     }

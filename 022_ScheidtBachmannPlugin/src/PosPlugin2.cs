@@ -51,7 +51,7 @@ namespace ScheidtBachmannPlugin
 
 		#region PacketParsing
 
-		private string ts(string date, string time)
+		private string formatTimestamp(string date, string time)
 		{
 			return string.Format("{0}-{1}-{2}T{3}:{4}:{5}.000"
 				, date.Substring(4, 4)
@@ -78,13 +78,13 @@ namespace ScheidtBachmannPlugin
 				switch (_packet[SBConsts.STATUS])
 				{
 					case "01":
-						xmlData = string.Format(SBPackets.Function4, _packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
+						xmlData = string.Format(SBPackets.Function4, _packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
 						break;
 					case "02":
-						xmlData = string.Format(SBPackets.Function5, _packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
+						xmlData = string.Format(SBPackets.Function5, _packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
 						break;
 					case "03":
-						xmlData = string.Format(SBPackets.Function6, _packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
+						xmlData = string.Format(SBPackets.Function6, _packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.FUELLING_POINT_NO]);
 						break;
 					default:
 						onError("Unknown fueling status: " + _packet[SBConsts.STATUS]);
@@ -101,7 +101,7 @@ namespace ScheidtBachmannPlugin
 					{
 						//Sale
 						xmlData = string.Format(SBPackets.Function2,
-							_packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
+							_packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
 							_packet[SBConsts.RECEIPT_NO], _packet[SBConsts.ARTICLE_ID], _packet[SBConsts.ARTICLE_CLASS_ID], _packet[SBConsts.AMOUNT],
 							_packet[SBConsts.TEXT], _packet[SBConsts.SPECIAL_TEXT]);
 						_chequeStarted = false;
@@ -110,7 +110,7 @@ namespace ScheidtBachmannPlugin
 					{
 						//Refund
 						xmlData = string.Format(SBPackets.Function3,
-							_packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
+							_packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
 							_packet[SBConsts.RECEIPT_NO], _packet[SBConsts.ARTICLE_ID], _packet[SBConsts.ARTICLE_CLASS_ID], _packet[SBConsts.AMOUNT],
 							_packet[SBConsts.TEXT], _packet[SBConsts.SPECIAL_TEXT]);
 					}
@@ -135,7 +135,7 @@ namespace ScheidtBachmannPlugin
 						}
 					}
 					xmlData = string.Format(xmlData,
-						_packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
+						_packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], _packet[SBConsts.SEQUENCE_NO],
 						_packet[SBConsts.RECEIPT_NO], _packet[SBConsts.ARTICLE_ID], _packet[SBConsts.ARTICLE_CLASS_ID], _packet[SBConsts.AMOUNT],
 						_packet[SBConsts.QUANTITY], _packet[SBConsts.FUELLING_POINT_NO],
 						_packet[SBConsts.TEXT]);
@@ -169,7 +169,7 @@ namespace ScheidtBachmannPlugin
 					fNumber = 11;
 					fName = "Дополнительная информация";
 				}
-				xmlData = string.Format(SBPackets.FunctionX, fNumber, fName, _packet[SBConsts.TRANSMISSION_NO], ts(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], fNumber == 11 ? _packet[SBConsts.SPECIAL_TEXT] : string.Empty);
+				xmlData = string.Format(SBPackets.FunctionX, fNumber, fName, _packet[SBConsts.TRANSMISSION_NO], formatTimestamp(_packet[SBConsts.DATE], _packet[SBConsts.TIME]), _packet[SBConsts.POSNR], fNumber == 11 ? _packet[SBConsts.SPECIAL_TEXT] : string.Empty);
 			}
 			// A frame that yields no block (an unknown fuelling status, a header alone) sends nothing.
 			if (xmlData == string.Empty)

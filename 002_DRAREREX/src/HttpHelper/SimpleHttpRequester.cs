@@ -103,7 +103,7 @@ namespace HttpHelper
             {
                 // Only the message is logged, and the caller receives the same empty string it
                 // would get for an empty reply body.
-                onEventLog($"Error HttpRequest: {ex.Message.ToString()}");
+                onEventLog($"Error HttpRequest: {ex.Message}");
             }
             return string.Empty;
         }

@@ -30,7 +30,7 @@ namespace SelvaVel
         // Возвращает относительный URL запроса для списка чеков за период
         public static string GetUrlPurchases()
         {
-            return string.Format($"get-purchases");
+            return "get-purchases";
         }
 
         // Возвращает список параметров для запроса списка чеков за период
@@ -38,7 +38,7 @@ namespace SelvaVel
         {
             // Produces key=value pairs joined by &, in the form that a GET request appends after
             // the question mark.
-            return string.Format($"data_from={dateFrom}&date_to={dateTo}");
+            return $"data_from={dateFrom}&date_to={dateTo}";
         }
     }
 
@@ -278,9 +278,9 @@ namespace SelvaVel
             try
             {
                 // Десериалиализуем ответ (получаем список чеков)
-                GalledexResponseStruct responseStr = response.FromJson<GalledexResponseStruct>();
+                GalledexResponseStruct responseData = response.FromJson<GalledexResponseStruct>();
                 // Обходим список чеков
-                foreach (ListReceipt rec in responseStr.list)
+                foreach (ListReceipt rec in responseData.list)
                 {
                     // Формируем данные, по свойствам чека
                     TransactionBlock tb = new TransactionBlock(FUNCTION_NUMBER, FUNCTION_NAME);

@@ -64,7 +64,7 @@ namespace OFDPlatformPlugin
         public event EventHandler<PosErrorEventArgs> OnPosError;
         public event EventHandler OnConnected;
         public event EventHandler OnDisconnected;
-        public void Plugin()
+        public OFDPlugin()
         {
         }
 
@@ -206,7 +206,7 @@ namespace OFDPlatformPlugin
                     // sub-branches, then its own registers. Branch A with sub-branch B holding r1
                     // and its own register r2 gives r1, r2; branches nested deeper than B are not
                     // visited.
-                    var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(branchs => branchs.kkts)
+                    var kkts = m_kktsData.kktList.orgBranches.SelectMany(fLevel => fLevel.branches.SelectMany(subBranch => subBranch.kkts)
                               .Concat(fLevel.kkts)); 
 
                     foreach (var kkt in kkts)
@@ -299,13 +299,13 @@ namespace OFDPlatformPlugin
                 using (var writer = navigator.AppendChild())
                 {
                     // Не выставляем потестовую схему
-                    var whiter = new XmlSerializerNamespaces();
+                    var namespaces = new XmlSerializerNamespaces();
                     // Mapping the empty prefix to the empty namespace keeps XmlSerializer from
                     // adding its default xsi and xsd declarations to the root.
-                    whiter.Add(string.Empty, string.Empty);
+                    namespaces.Add(string.Empty, string.Empty);
 
                     var serializer = new XmlSerializer(obj.GetType());
-                    serializer.Serialize(writer, obj, whiter);
+                    serializer.Serialize(writer, obj, namespaces);
                 }
             }
             catch(Exception ex)
@@ -320,10 +320,10 @@ namespace OFDPlatformPlugin
         /// </summary>
         private void addAdditionalElement(XmlDocument xml, string nameElement, string valueElement)
         {
-            var TransactionTypeNode = xml.CreateElement(nameElement);
-            TransactionTypeNode.InnerText = valueElement;
+            var element = xml.CreateElement(nameElement);
+            element.InnerText = valueElement;
 
-            xml.DocumentElement.AppendChild(TransactionTypeNode);
+            xml.DocumentElement.AppendChild(element);
         }
 
         private void sendEndReceiptEvent(string rqId, string kktId)
@@ -332,7 +332,7 @@ namespace OFDPlatformPlugin
             // The closing event is built by hand as TransactionBlock containing FunctionNumber 3,
             // rqId and kktRegId, in that order.
             document.AppendChild(document.CreateElement(TRANSACTION_BLOCK));
-            addAdditionalElement(document, "FunctionNumber", FUNCTION_CLOSE_CHECK);
+            addAdditionalElement(document, FUNCTION_NUMBER, FUNCTION_CLOSE_CHECK);
             addAdditionalElement(document, "rqId", rqId);
             addAdditionalElement(document, "kktRegId", kktId);
 

@@ -122,7 +122,7 @@ namespace IikoRESTPlugin
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             Uri uri = new Uri(_settings.BaseURL);
-            WebHttpBinding _binding = new WebHttpBinding()
+            WebHttpBinding binding = new WebHttpBinding()
             {
                 SendTimeout = TIMEOUT,
                 ReceiveTimeout = TIMEOUT,
@@ -134,18 +134,18 @@ namespace IikoRESTPlugin
             // transport mode or the channel rejects the scheme.
             if (uri.Scheme == "https")
             {
-                _binding.Security.Mode = WebHttpSecurityMode.Transport;
+                binding.Security.Mode = WebHttpSecurityMode.Transport;
             }
             // Requests go straight to BaseURL, ignoring any system proxy.
-            _binding.UseDefaultWebProxy = false;
+            binding.UseDefaultWebProxy = false;
 
-            WebChannelFactory<IIikoService> _webFactory = new WebChannelFactory<IIikoService>(_binding, uri);
+            WebChannelFactory<IIikoService> webFactory = new WebChannelFactory<IIikoService>(binding, uri);
             // One channel is kept for the plugin's lifetime, and every REST call below goes
             // through it.
-            _service = _webFactory.CreateChannel();
-            if (_binding.Security.Mode == WebHttpSecurityMode.Transport)
+            _service = webFactory.CreateChannel();
+            if (binding.Security.Mode == WebHttpSecurityMode.Transport)
             {
-                _binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
+                binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
             }
 
             if(privateLog)
@@ -275,7 +275,6 @@ namespace IikoRESTPlugin
                         foreach (XmlNode node in xml.FirstChild.ChildNodes)
                         {
                             XmlElement terminalElement = GetTerminalElement(node);
-                            XmlElement valueElement = node["Value"];
                             if (terminalElement != null)
                             {
                                 XmlDocument data = new XmlDocument();
@@ -582,13 +581,13 @@ namespace IikoRESTPlugin
                     ++j;
                     // The number is the group index times 1000 plus the type index, both counted
                     // from 1, so the third type of the second group is 2003.
-                    int num = i * 1000 + j;
+                    int funcNum = i * 1000 + j;
                     // A type or attribute lacking an id or name throws here and ends the walk.
                     string funcId = types.Current.SelectSingleNode("id").Value;
                     string funcName = types.Current.SelectSingleNode("name").Value;
                     if (onFunctionStart != null)
                     {
-                        onFunctionStart(num, funcId, funcName);
+                        onFunctionStart(funcNum, funcId, funcName);
                     }
                     if (onAttribute != null)
                     {
@@ -602,7 +601,7 @@ namespace IikoRESTPlugin
                     }
                     if (onFunctionEnd != null)
                     {
-                        onFunctionEnd(num, funcId, funcName);
+                        onFunctionEnd(funcNum, funcId, funcName);
                     }
                 }
             }

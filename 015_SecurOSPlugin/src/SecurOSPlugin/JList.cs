@@ -4,7 +4,7 @@ namespace SecurOSPlugin
 {
     public class JList
     {
-        public Links2 _links { get; set; }
+        public ListLinks _links { get; set; }
         public DateTime creation_timestamp { get; set; }
         public int id { get; set; }
         public double match_threshold { get; set; }

@@ -1,13 +1,13 @@
 namespace SecurOSPlugin
 {
-    public class Links3
+    public class FaceImageLinks
     {
         public string source { get; set; }
     }
 
     public class MatchedPersonFaceImage
     {
-        public Links3 _links { get; set; }
+        public FaceImageLinks _links { get; set; }
         public int id { get; set; }
     }
 }

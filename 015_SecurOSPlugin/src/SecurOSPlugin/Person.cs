@@ -1,13 +1,13 @@
 namespace SecurOSPlugin
 {
-    public class Links4
+    public class PersonLinks
     {
         public string _self { get; set; }
     }
 
     public class Person
     {
-        public Links4 _links { get; set; }
+        public PersonLinks _links { get; set; }
         public string external_id { get; set; }
         public string first_name { get; set; }
         public int id { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace SecurOSPlugin
 {
-    public class RootСommentData
+    public class RootCommentData
     {
         public Links _links { get; set; }
         public BoundingBox bounding_box { get; set; }

@@ -62,8 +62,7 @@ namespace SecurOSPlugin
             }
 
             _subscribes = new Dictionary<SubscribeInfo, List<Filter>>();
-            string tempData = string.Format("{0}:{1}", _settings.Login, _settings.Password);
-            _authData = Encoding.ASCII.GetBytes(tempData);
+            _authData = Encoding.ASCII.GetBytes(string.Format("{0}:{1}", _settings.Login, _settings.Password));
 
             if (privateLog)
             {
@@ -209,7 +208,7 @@ namespace SecurOSPlugin
                             tBlock.AddValue("type_id", ev.id);
                             tBlock.AddValue("timestamp", ev.time);
 
-                            RootСommentData commentData = ev.@params.comment.FromJson<RootСommentData>();
+                            RootCommentData commentData = ev.@params.comment.FromJson<RootCommentData>();
                             string camId = string.Empty;
 
 
@@ -305,13 +304,13 @@ namespace SecurOSPlugin
             }
             try
             {
-                foreach (SubscribeInfo id in _subscribes.Keys)
+                foreach (SubscribeInfo subscribeInfo in _subscribes.Keys)
                 {
-                    using (HttpResponseMessage response = SendRequest(SecurOSUrl.UnSubscriptionsEventUrl(id.id_subsribe), "DELETE", "").Result)
+                    using (HttpResponseMessage response = SendRequest(SecurOSUrl.UnSubscriptionsEventUrl(subscribeInfo.id_subsribe), "DELETE", "").Result)
                     {
                         if (response.StatusCode != HttpStatusCode.OK)
                         {
-                            string message = $"Unsubscriptions problem: url = {SecurOSUrl.UnSubscriptionsEventUrl(id.id_subsribe)}";
+                            string message = $"Unsubscriptions problem: url = {SecurOSUrl.UnSubscriptionsEventUrl(subscribeInfo.id_subsribe)}";
                             addLog(message, logType.Error);
                             continue;
                         }

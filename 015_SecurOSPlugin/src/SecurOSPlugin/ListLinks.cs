@@ -1,6 +1,6 @@
 namespace SecurOSPlugin
 {
-    public class Links2
+    public class ListLinks
     {
         public string _self { get; set; }
         public string persons { get; set; }

@@ -150,7 +150,7 @@ namespace DataMan
         /// other types. An exception from parsing or from a subscriber is reported through
         /// OnPosError and skips the remaining simple results of that complex result.
         /// </summary>
-        private void ShowResult(ComplexResult complexResult)
+        private void processResult(ComplexResult complexResult)
         {
             try
             {
@@ -233,7 +233,7 @@ namespace DataMan
         }
 
         /// <summary>
-        /// async void lets the collector's callback return at once while ShowResult runs on the
+        /// async void lets the collector's callback return at once while processResult runs on the
         /// thread pool. Results from separate events can therefore be processed at the same time,
         /// which is why the failed-read list is locked.
         /// </summary>
@@ -241,7 +241,7 @@ namespace DataMan
         {
             await Task.Factory.StartNew(() =>
             {
-                ShowResult(e);
+                processResult(e);
             });
         }
 
@@ -399,9 +399,9 @@ namespace DataMan
         {
             try
             {
-                var text = status.IndexOf(" ");
-                if (text > 0)
-                    return status.Substring(0, text);
+                var spaceIndex = status.IndexOf(" ");
+                if (spaceIndex > 0)
+                    return status.Substring(0, spaceIndex);
             }
             catch { }
             return status;

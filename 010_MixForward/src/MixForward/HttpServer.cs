@@ -14,7 +14,7 @@ namespace MixForward
 
         public event OnRemoteClientConnectedHandler OnClientConnected;
 
-        public delegate void OnRemoteDisconnectedHandler(IPEndPoint endPoint, string terminalId, string exeptionMessage);
+        public delegate void OnRemoteDisconnectedHandler(IPEndPoint endPoint, string terminalId, string exceptionMessage);
 
         public event OnRemoteDisconnectedHandler OnClientDisconnected; 
         public string Url { get; private set; }
@@ -86,24 +86,24 @@ namespace MixForward
                     WaitingQueueTransactions waitingQueue = null;
                     var context = await m_listener.GetContextAsync();
                     var remoteClientEndPoint = context.Request.RemoteEndPoint;
-                    var token = new CancellationTokenSource(new TimeSpan(0,3,0));
+                    var timeoutTokenSource = new CancellationTokenSource(new TimeSpan(0,3,0));
                     Task task = Task.Factory.StartNew(() =>
                     {                        
                         try
                         {
                             if (context.Request.Url.AbsolutePath.ToLower() == "/transactions")
                             {
-                                string[] paramsTrid = context.Request.QueryString.AllKeys;                          
-                                string paramTrid = paramsTrid.Where(o => o == "terminalId").FirstOrDefault();
-                                if (paramTrid == null)
+                                string[] queryKeys = context.Request.QueryString.AllKeys;                          
+                                string terminalIdKey = queryKeys.Where(o => o == "terminalId").FirstOrDefault();
+                                if (terminalIdKey == null)
                                 {
                                     throw new Exception("terminalId parameter cannot be empty");
                                 }                          
 
-                                terminalId = context.Request.QueryString[paramTrid];                               
+                                terminalId = context.Request.QueryString[terminalIdKey];                               
                                 lock (m_transactions)
                                 {
-                                    waitingQueue = new WaitingQueueTransactions(token, 5);
+                                    waitingQueue = new WaitingQueueTransactions(timeoutTokenSource, 5);
                                     m_transactions[terminalId] = new Tuple<HttpListenerContext, WaitingQueueTransactions>(context, waitingQueue);
                                 }
 

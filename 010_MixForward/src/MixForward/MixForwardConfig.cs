@@ -118,7 +118,7 @@ namespace MixForward
     public class TcpClientsSettings
     {
         [XmlElement(ElementName = "Address")]
-        public TcpClientAddress[] Adresses;
+        public TcpClientAddress[] Addresses;
     }
 
     public class JMSSettings

@@ -48,15 +48,15 @@ namespace MixForward
 
             foreach (var pair in outputData)
             {
-                DataReadyEventArgs obj = null;
+                DataReadyEventArgs eventArgs = null;
                 // XmlDocument values use the document constructor; anything else is cast with as
                 // string, so a value that is neither arrives as null.
                 if (pair.Value is XmlDocument)
-                    obj = new DataReadyEventArgs(pair.Key, pair.Value as XmlDocument, null);
+                    eventArgs = new DataReadyEventArgs(pair.Key, pair.Value as XmlDocument, null);
                 else
-                    obj = new DataReadyEventArgs(pair.Key, pair.Value as string);
+                    eventArgs = new DataReadyEventArgs(pair.Key, pair.Value as string);
                 if (OnDataReady != null)
-                    OnDataReady(this, obj);
+                    OnDataReady(this, eventArgs);
             }
             // The result is checked only after every output pair has been raised, so partial
             // output still reaches listeners. Example: code 3 with message "bad" gives the

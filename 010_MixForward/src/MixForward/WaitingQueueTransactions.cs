@@ -9,9 +9,9 @@ namespace MixForward
     {
         private List<string> m_waitingTransactions = new List<string>();
 
-        private readonly AutoResetEvent m_event = new AutoResetEvent(false);
+        private readonly AutoResetEvent m_pushedEvent = new AutoResetEvent(false);
 
-        private readonly AutoResetEvent m_event2 = new AutoResetEvent(true);
+        private readonly AutoResetEvent m_pushAllowedEvent = new AutoResetEvent(true);
 
         private CancellationTokenSource m_timeoutTokenSource;
 
@@ -46,26 +46,26 @@ namespace MixForward
         {
             if (block)
             {
-                m_event2.Set();
+                m_pushAllowedEvent.Set();
             }
-            if (WaitHandle.WaitAny(new[] { m_event2, m_timeoutTokenSource.Token.WaitHandle }) == 0)
+            if (WaitHandle.WaitAny(new[] { m_pushAllowedEvent, m_timeoutTokenSource.Token.WaitHandle }) == 0)
             {
                 lock (m_waitingTransactions)
                 {
                     m_waitingTransactions.Add(transaction);
                 }
-                m_event.Set();
+                m_pushedEvent.Set();
             }
             if (block)
             {
-                m_event2.Set();
+                m_pushAllowedEvent.Set();
             }
         }
 
         public string[] Pop()
         {
             string[] results = new string[0];
-            if (WaitHandle.WaitAny(new[] { m_event, m_timeoutTokenSource.Token.WaitHandle }) == 0)
+            if (WaitHandle.WaitAny(new[] { m_pushedEvent, m_timeoutTokenSource.Token.WaitHandle }) == 0)
             {
                 lock (m_waitingTransactions)
                 {
@@ -75,7 +75,7 @@ namespace MixForward
                         m_waitingTransactions.Clear();
                     }
                 }
-                m_event2.Set();
+                m_pushAllowedEvent.Set();
             }
 
             return results;
@@ -84,7 +84,7 @@ namespace MixForward
         public void SetBlock()
         {
             block = true;
-            m_event2.Set();
+            m_pushAllowedEvent.Set();
         }
     }
 }

@@ -35,7 +35,7 @@ namespace MixForward.Server
 		/// Pause in milliseconds between poll cycles; zero or less means the next cycle starts at
 		/// once.
 		/// </summary>
-		private int _interlval;
+		private int _interval;
         private string _terminalId;
 
 		private bool _exitThread;
@@ -52,13 +52,13 @@ namespace MixForward.Server
 		public event EventHandler<ServerDataEventArgs> OnDataReceived;
 		public event ContainingEventHandler<Exception> OnError;
 
-		public TcpClientSimple(IPAddress adress, int port, string message, int interval, string TerminalId)
+		public TcpClientSimple(IPAddress address, int port, string message, int interval, string terminalId)
 		{
-			_address = adress;
+			_address = address;
 			_port = port;
 			_message = message;
-			_interlval = interval;
-            _terminalId = TerminalId;
+			_interval = interval;
+            _terminalId = terminalId;
 		}
 
 		/// <summary>
@@ -158,9 +158,9 @@ namespace MixForward.Server
 							CSU.Call(this, OnClientDisconnected, new ServerEventArgs(TCPCLIENT, Name));
 							break;
 						}
-						if (_interlval > 0)
+						if (_interval > 0)
 						{
-							System.Threading.Thread.Sleep(_interlval);
+							System.Threading.Thread.Sleep(_interval);
 						}
 					}
 					closeSocket();

@@ -16,7 +16,7 @@ namespace MixForward.Server
 
         public TcpClients(TcpClientsSettings settings)
         {
-            foreach (var addr in settings.Adresses)
+            foreach (var addr in settings.Addresses)
             {
                 // IPAddress.Parse throws FormatException on a malformed address, which fails
                 // construction of the whole set.

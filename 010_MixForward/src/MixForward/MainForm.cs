@@ -46,9 +46,9 @@ namespace MixForward
 
         /// <summary>
         /// Keys of the four log panes; prepareLog maps each value to one text box and one buffer.
-        /// In the shown code LD gets loading, config and raw-log errors, LU gets input-server
-        /// connections, RU gets outgoing XML and processing errors, and RD gets terminal connection
-        /// status and plug-in errors.
+        /// LD gets loading, config and raw-log errors, LU gets input-server connections, RU gets
+        /// outgoing XML and processing errors, and RD gets terminal connection status and plug-in
+        /// errors.
         /// </summary>
         public enum LogWindow
         {
@@ -136,7 +136,7 @@ namespace MixForward
         /// <summary>
         /// Last window state that was not Minimized; the tray double-click restores it.
         /// </summary>
-        private FormWindowState _lastWindowTest;
+        private FormWindowState _lastWindowState;
         private IServer _server;
         /// <summary>
         /// Size in bytes at which a raw-input file is rotated in logInput; it is read from the
@@ -403,21 +403,19 @@ namespace MixForward
         /// <summary>
         /// Every pane message goes through here; it reaches the screen only on the next timer tick.
         /// </summary>
-        private void writeLog(LogWindow param, string message)
+        private void writeLog(LogWindow window, string message)
         {
-            CSU.BeginInvoke(null, addLogText, param, message);
+            CSU.BeginInvoke(null, addLogText, window, message);
         }
 
         /// <summary>
         /// Puts a timestamp on the pane copy only; the rolling log file gets the bare message. A
         /// pane without a buffer is skipped, but the message is still written to the file.
         /// </summary>
-        private void addLogText(LogWindow param, string message)
+        private void addLogText(LogWindow window, string message)
         {
-            bool needs = InvokeRequired;
-
             StringBuilder sb;
-            _outputText.TryGetValue(param, out sb);
+            _outputText.TryGetValue(window, out sb);
 
             if (sb != null)
             {
@@ -555,17 +553,17 @@ namespace MixForward
                 writeLog(LogWindow.LU, $"{server.Name}: Disconnected client from {e.ClientName}");
                 lock (m_dicPluginClient)
                 {
-                    IPosPlugin2 val;
-                    if (m_dicPluginClient.TryGetValue(e.ClientId, out val))
+                    IPosPlugin2 plugin;
+                    if (m_dicPluginClient.TryGetValue(e.ClientId, out plugin))
                     {
                         // Unsubscribes first, so the dropped plug-in no longer calls back into the
                         // form; both maps are cleared inside the same lock.
-                        val.OnPosError -= onPosError;
-                        val.OnDataReady -= onDataReady;
-                        val.OnResponse -= onResponse;
+                        plugin.OnPosError -= onPosError;
+                        plugin.OnDataReady -= onDataReady;
+                        plugin.OnResponse -= onResponse;
 
                         m_dicPluginClient.Remove(e.ClientId);
-                        _clientId.Remove(val);
+                        _clientId.Remove(plugin);
                     }
                 }
                 RemoveServerLog(e.ClientId);
@@ -592,9 +590,9 @@ namespace MixForward
         }
 
 
-        public void OnRemoteClientSendError(string str)
+        public void OnRemoteClientSendError(string message)
         {
-            writeLog(LogWindow.RD, str);
+            writeLog(LogWindow.RD, message);
         }
 
         public void OnRemoteClientConnectError(Socket soc, string ip, int port, Exception e)
@@ -642,7 +640,7 @@ namespace MixForward
             // Show must come first, because minimizing hid the form; then the remembered state is
             // restored.
             Show();
-            WindowState = _lastWindowTest;
+            WindowState = _lastWindowState;
         }
 
         /// <summary>
@@ -655,7 +653,7 @@ namespace MixForward
             // Minimizing hides the form, so only the tray icon remains; the state before
             // minimizing is remembered for restoring.
             if (WindowState != FormWindowState.Minimized)
-                _lastWindowTest = WindowState;
+                _lastWindowState = WindowState;
             if (WindowState == FormWindowState.Minimized)
                 this.Hide();
         }
@@ -841,9 +839,7 @@ namespace MixForward
 
         private string getPluginSettings(PluginSettings plSettings)
         {
-            string strSettings = string.Empty;
-
-            return strSettings;
+            return string.Empty;
         }
 
 
@@ -1006,8 +1002,8 @@ namespace MixForward
                     // sorts by its object's hash code, so its position is arbitrary.
                     list = list.OrderBy(o =>
                                             {
-                                                int num;
-                                                return int.TryParse(o.Id, out num) ? num : o.GetHashCode();
+                                                int numericId;
+                                                return int.TryParse(o.Id, out numericId) ? numericId : o.GetHashCode();
                                             }).ToList();
 
                     this.writeLog(LogWindow.LD,

@@ -44,7 +44,7 @@ namespace MixForward
             if (type == null)
                 return false;
 
-            return _loadedPlugins.ContainsKey(type); ;
+            return _loadedPlugins.ContainsKey(type);
         }
         public IBasePosPlugin GetPosTranslator(string type)
         {

@@ -110,7 +110,7 @@ namespace PosNetTransport
             }
         }
 
-        public bool IsSuppoortTerminal(string terminal)
+        public bool IsSupportTerminal(string terminal)
         {
             return m_sendAllTerminals || m_terminals.Contains(terminal);
         }
@@ -249,7 +249,7 @@ namespace PosNetTransport
                 m_sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                 m_ConnectThread = new Thread(ThreadMethod);
-                m_ConnectThread.Name = string.Format("Thread #{0}:{1}", IpAddress.ToString(), m_nport);
+                m_ConnectThread.Name = string.Format("Thread #{0}:{1}", IpAddress, m_nport);
                 m_ConnectThread.Start();
             }
         }
@@ -259,7 +259,7 @@ namespace PosNetTransport
             IPEndPoint endpoint = new IPEndPoint(m_ipAddress, m_nport);
             // Keep-alive template: {0:s} gives the sortable yyyy-MM-ddTHH:mm:ss form and {1:D3}
             // pads the milliseconds, so 7 becomes 007.
-            string str = "<TransactionBlock>\n"+
+            string keepAliveFormat = "<TransactionBlock>\n"+
             "<FunctionNumber>77777</FunctionNumber>\n"+
             "<DateTime>{0:s}.{1:D3}</DateTime>\n"+
             "</TransactionBlock>\n";
@@ -320,7 +320,7 @@ namespace PosNetTransport
                     if (m_nPingTime > 0 && !m_hSendEvent.WaitOne(m_nPingTime, false))
                     {
                         DateTime now = DateTime.Now;
-                        SendText(string.Format(str, now, now.Millisecond));
+                        SendText(string.Format(keepAliveFormat, now, now.Millisecond));
                         // The ping's own successful Send set the event; clearing it keeps the ping
                         // from counting as traffic, so the next interval starts fresh.
                         m_hSendEvent.Reset();

@@ -152,7 +152,7 @@ namespace PosNetTransport
             }
         }
 
-        public delegate void OnSendErrorHandler(string str);
+        public delegate void OnSendErrorHandler(string message);
         public event OnSendErrorHandler OnSendError;
 
         public delegate void OnTrySendHandler(string id);
@@ -173,7 +173,7 @@ namespace PosNetTransport
             foreach (var item in m_socks)
             {
                 ClientSocket sk = item.Value;
-                if (sk != null && sk.IsSuppoortTerminal(id))
+                if (sk != null && sk.IsSupportTerminal(id))
                 {
                     bool sent = false;
                     if (item.Value.IsConnected)
@@ -186,10 +186,10 @@ namespace PosNetTransport
                     }
                     if (!sent)
                     {
-                        string str = string.Format("No connection with {0}:{1} for terminal '{2}'", item.Value.IpAddress, item.Value.Port, id);
+                        string message = string.Format("No connection with {0}:{1} for terminal '{2}'", item.Value.IpAddress, item.Value.Port, id);
                         if (OnSendError != null) 
                         {
-                            OnSendError(str);
+                            OnSendError(message);
                         }
                     }
                 }
@@ -198,10 +198,10 @@ namespace PosNetTransport
             // all terminals, because AddTerminal never stores "*" in the terminal set.
             if (id != "*" && !ret)
             {
-                string str = string.Format("Terminal '{0}' don't have destination!", id);
+                string message = string.Format("Terminal '{0}' don't have destination!", id);
                 if (OnSendError != null) 
                 {
-                    OnSendError(str);
+                    OnSendError(message);
                 }
             }
             return ret;

@@ -18,14 +18,14 @@ namespace PosNetTransport
 {
     public class NetTransportServer
     {
-        public delegate void OnClientConnectedHanlder(Socket soc, IPEndPoint pt);
+        public delegate void OnClientConnectedHandler(Socket soc, IPEndPoint pt);
         public delegate void OnRawDataReceivedHandler(Socket soc, byte[] values, int iRx, IPEndPoint pt);
-        public delegate void OnClientDisconnectedHanlder(Socket soc, IPEndPoint pt);
+        public delegate void OnClientDisconnectedHandler(Socket soc, IPEndPoint pt);
         public delegate void OnTransportErrorHandler(SocketException se);
 
-        public event OnClientConnectedHanlder OnClientConnected;
+        public event OnClientConnectedHandler OnClientConnected;
         public event OnRawDataReceivedHandler OnRawDataReceived;
-        public event OnClientDisconnectedHanlder OnClientDisconnected;
+        public event OnClientDisconnectedHandler OnClientDisconnected;
         public event OnTransportErrorHandler OnTransportError;
         
         /// <summary>
@@ -121,15 +121,15 @@ namespace PosNetTransport
             return addr;
         }
 
-        public bool Listen(string ip, int port, ProtocolType value, IPAddress multicastIp)
+        public bool Listen(string ip, int port, ProtocolType protocolType, IPAddress multicastIp)
         {
             try
             {
-                if (value == ProtocolType.Tcp)
+                if (protocolType == ProtocolType.Tcp)
                 {
                     m_mainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); 
                 }
-                else if (value == ProtocolType.Udp)
+                else if (protocolType == ProtocolType.Udp)
                 {
                     m_mainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); 
                 }
@@ -244,20 +244,20 @@ namespace PosNetTransport
 
         private void OnDataReceived(IAsyncResult asyn)
         {
-            SocketPacket theSockId = (SocketPacket)asyn.AsyncState;
+            SocketPacket theSocPkt = (SocketPacket)asyn.AsyncState;
             try
             {
                 int iRx = -1;
                 IPEndPoint pt;
                 if (ProtocolType == ProtocolType.Udp)
                 {
-                    iRx = theSockId.m_currentSocket.EndReceiveFrom(asyn, ref theSockId.udp_endpoint);
-                    pt = (IPEndPoint)theSockId.udp_endpoint;
+                    iRx = theSocPkt.m_currentSocket.EndReceiveFrom(asyn, ref theSocPkt.udp_endpoint);
+                    pt = (IPEndPoint)theSocPkt.udp_endpoint;
                 }
                 else
                 {
-                    iRx = theSockId.m_currentSocket.EndReceive(asyn);
-                    pt = (IPEndPoint)theSockId.m_currentSocket.RemoteEndPoint;
+                    iRx = theSocPkt.m_currentSocket.EndReceive(asyn);
+                    pt = (IPEndPoint)theSocPkt.m_currentSocket.RemoteEndPoint;
                 }
                 // Zero bytes means the TCP peer closed the connection; turning it into error 10054
                 // reuses the reset handling below. For UDP an empty datagram takes the same path,
@@ -266,11 +266,11 @@ namespace PosNetTransport
                 {
                     if (OnRawDataReceived != null) 
                     {
-                        OnRawDataReceived(theSockId.m_currentSocket, theSockId.dataBuffer, iRx, pt);
+                        OnRawDataReceived(theSocPkt.m_currentSocket, theSocPkt.dataBuffer, iRx, pt);
                     }
                     // The next receive is posted only after the handler returns, so one socket's
                     // data is delivered in order, one callback at a time.
-                    WaitForData(theSockId.m_currentSocket);
+                    WaitForData(theSocPkt.m_currentSocket);
                 }
                 else
                 {
@@ -287,21 +287,21 @@ namespace PosNetTransport
                 {
                     if (ProtocolType == ProtocolType.Tcp)
                     {
-                        IPEndPoint pt = (IPEndPoint)theSockId.m_currentSocket.RemoteEndPoint;
+                        IPEndPoint pt = (IPEndPoint)theSocPkt.m_currentSocket.RemoteEndPoint;
                         if (OnClientDisconnected != null)
                         {
-                            OnClientDisconnected(theSockId.m_currentSocket, pt);
+                            OnClientDisconnected(theSocPkt.m_currentSocket, pt);
                         }
                         // The ContainsKey check makes a second removal of the same socket
                         // harmless.
                         lock (this)
                         {
-                            if (m_workerSocketMap.ContainsKey(theSockId.m_currentSocket))
+                            if (m_workerSocketMap.ContainsKey(theSocPkt.m_currentSocket))
                             {
-                                m_workerSocketMap.Remove(theSockId.m_currentSocket);
+                                m_workerSocketMap.Remove(theSocPkt.m_currentSocket);
                             }
                         }
-                        theSockId.m_currentSocket.Close();
+                        theSocPkt.m_currentSocket.Close();
                     }
                 }
                 else
@@ -315,7 +315,7 @@ namespace PosNetTransport
                 // receive ends nothing, so the next receive is posted.
                 if (ProtocolType == ProtocolType.Udp)
                 {
-                    WaitForData(theSockId.m_currentSocket);
+                    WaitForData(theSocPkt.m_currentSocket);
                 }
             }
         }

@@ -80,7 +80,7 @@ namespace JMS
         /// <summary>
         /// Used as the topic name passed to init when connecting.
         /// </summary>
-        public const string Mode = "pip.receipts.POSLogLineByLine";
+        public const string TopicName = "pip.receipts.POSLogLineByLine";
 
 
         public JMSClient(string url, string user, string password)
@@ -117,7 +117,7 @@ namespace JMS
                     System.Diagnostics.Trace.WriteLine("Debug Start get Context");
                     IContext context = getInitialContext(_url, _user, _password);
                     System.Diagnostics.Trace.WriteLine("Debug Stop get Context");
-                    init(context, Mode);
+                    init(context, TopicName);
                     State = EClientState.Connected;
                     CSU.Call(this, OnConnected, EventArgs.Empty);
                     return true;
@@ -161,7 +161,7 @@ namespace JMS
 
         public void init(IContext context, String topicName)
         {
-            _connectionFactory = (IConnectionFactory)context.LookupConnectionFactory(CONN_FACTORY);
+            _connectionFactory = context.LookupConnectionFactory(CONN_FACTORY);
             _topic = (ITopic)context.LookupDestination(topicName);
 
             // A reconnect closes the connection of the previous attempt, with its session and

@@ -93,18 +93,18 @@ namespace PosAggregatorSetup
             var slavesGridSource =
                 slaves.Select(s => s.GetParam("id"))
                     .ToList()
-                    .Select(name => new {name, s = servers.Where(s => name == s.GetParam("slave")).SingleOrDefault()})
+                    .Select(name => new {name, server = servers.Where(s => name == s.GetParam("slave")).SingleOrDefault()})
                     .Select(
                         e =>
-                            new DBConnection(e.s != null ? e.s.GetParamAsGuid("guid") : Guid.NewGuid(),
-                                e.s != null ? e.s.GetParamAsInt32("flags") : 0)
+                            new DBConnection(e.server != null ? e.server.GetParamAsGuid("guid") : Guid.NewGuid(),
+                                e.server != null ? e.server.GetParamAsInt32("flags") : 0)
                             {
                                 Slave = e.name,
-                                ConnectionString = e.s != null ? e.s.GetParam("connectionstring") : MakeConnectionString(e.name),
-                                User = e.s != null ? e.s.GetParam("user") : DEFAULT_USER,
-                                Password = e.s != null ? e.s.GetParam("password") : DEFAULT_PASSWORD,
-                                Timeout = (uint) (e.s != null ? e.s.GetParamAsInt32("timeout") : (int) DEFAULT_TIMEOUT_MILLISECONDS),
-                                Active = e.s != null ? e.s.GetParamAsInt32("active") != 0 : false
+                                ConnectionString = e.server != null ? e.server.GetParam("connectionstring") : MakeConnectionString(e.name),
+                                User = e.server != null ? e.server.GetParam("user") : DEFAULT_USER,
+                                Password = e.server != null ? e.server.GetParam("password") : DEFAULT_PASSWORD,
+                                Timeout = (uint) (e.server != null ? e.server.GetParamAsInt32("timeout") : (int) DEFAULT_TIMEOUT_MILLISECONDS),
+                                Active = e.server != null ? e.server.GetParamAsInt32("active") != 0 : false
                             }).ToList();
 
 
@@ -151,17 +151,17 @@ namespace PosAggregatorSetup
 
             var row = slavesGridView.Rows[e.RowIndex].DataBoundItem as DBConnection;
 
-            var url = DRAREREXPromptConnectionString.Prompt(row.ConnectionString,this);
+            var connectionString = DRAREREXPromptConnectionString.Prompt(row.ConnectionString,this);
             // An empty result leaves the row unchanged.
-            if (!string.IsNullOrEmpty(url))
+            if (!string.IsNullOrEmpty(connectionString))
             {
-                row.ConnectionString = url;
+                row.ConnectionString = connectionString;
 
                 // User and Password are read back from the chosen string, so the grid columns show
                 // what the new string holds.
-                DbConnectionStringBuilder oleDbConnectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
-                row.Password = oleDbConnectionStringBuilder.ContainsKey("Password") ? oleDbConnectionStringBuilder["Password"] as string : string.Empty;
-                row.User = oleDbConnectionStringBuilder.ContainsKey("User ID") ? oleDbConnectionStringBuilder["User ID"] as string : string.Empty;
+                DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = row.ConnectionString };
+                row.Password = builder.ContainsKey("Password") ? builder["Password"] as string : string.Empty;
+                row.User = builder.ContainsKey("User ID") ? builder["User ID"] as string : string.Empty;
             }
 
             slavesGridView.Refresh();
@@ -229,14 +229,14 @@ namespace PosAggregatorSetup
             // Each side field shows a value only when all selected rows share it; otherwise the
             // text box is cleared or the check box goes indeterminate. For example, two rows with
             // timeouts 300 and 500 leave the timeout box empty.
-            var selectedCells = (from DataGridViewRow row in slavesGridView.SelectedRows select row.DataBoundItem as DBConnection).ToList();
-            var m = selectedCells.FirstOrDefault();
+            var selectedRows = (from DataGridViewRow row in slavesGridView.SelectedRows select row.DataBoundItem as DBConnection).ToList();
+            var first = selectedRows.FirstOrDefault();
 
-            userTextBox.Text = m == null || selectedCells.Any(v => v.User != m.User) ? string.Empty : m.User;
-            passwordTextBox.Text = m == null || selectedCells.Any(v => v.Password != m.Password) ? string.Empty : m.Password;
-            timeoutTextBox.Text = m == null || selectedCells.Any(v => v.Timeout != m.Timeout) ? string.Empty : m.Timeout.ToString();
+            userTextBox.Text = first == null || selectedRows.Any(v => v.User != first.User) ? string.Empty : first.User;
+            passwordTextBox.Text = first == null || selectedRows.Any(v => v.Password != first.Password) ? string.Empty : first.Password;
+            timeoutTextBox.Text = first == null || selectedRows.Any(v => v.Timeout != first.Timeout) ? string.Empty : first.Timeout.ToString();
 
-            activeCheckBox.CheckState = m == null || selectedCells.Any(v => v.Active != m.Active) ? CheckState.Indeterminate : (m.Active ? CheckState.Checked : CheckState.Unchecked);
+            activeCheckBox.CheckState = first == null || selectedRows.Any(v => v.Active != first.Active) ? CheckState.Indeterminate : (first.Active ? CheckState.Checked : CheckState.Unchecked);
 
             invalidateControlsState();
         }

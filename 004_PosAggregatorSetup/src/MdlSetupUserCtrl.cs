@@ -9,7 +9,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data.Common;
 using System.Diagnostics;
 using System.Linq;
@@ -198,7 +197,7 @@ namespace PosAggregatorSetup
 
                     if (uint.TryParse(timeoutTextBox.Text, out t))
                     {
-                        row.Timeout = (uint) (t > 0 ? t : DEFAULT_TIMEOUT_MILLISECONDS);
+                        row.Timeout = t > 0 ? t : DEFAULT_TIMEOUT_MILLISECONDS;
                     }
                     else
                     {
@@ -295,8 +294,6 @@ namespace PosAggregatorSetup
             // cell in edit mode until it is corrected.
             if (e.ColumnIndex == slavesGridView.Columns["_timeout"].Index)
             {
-                var resources = new ComponentResourceManager(typeof(MdlSetupUserCtrl));
-
                 uint t;
                 if (!uint.TryParse(e.FormattedValue.ToString(), out t) || t == 0)
                 {

@@ -593,7 +593,7 @@ namespace Posviewer
             this._dataGridViewDetail.DoubleClick += new System.EventHandler(this._dataGridViewDetail_DoubleClick);
             this._dataGridViewDetail.KeyDown += new System.Windows.Forms.KeyEventHandler(this._dataGridViewDetail_KeyDown);
             this._dataGridViewDetail.MouseDown += new System.Windows.Forms.MouseEventHandler(this._dataGridViewDetail_MouseDown);
-            this._dataGridViewDetail.RowPrePaint += new System.Windows.Forms.DataGridViewRowPrePaintEventHandler(this.dataGridViewQueryParam_RowPrePaint);
+            this._dataGridViewDetail.RowPrePaint += new System.Windows.Forms.DataGridViewRowPrePaintEventHandler(this._dataGridViewDetail_RowPrePaint);
             // 
             // _contextMenuStripDetail
             // 

@@ -648,28 +648,28 @@ namespace Posviewer
             BeginInvoke((MethodInvoker)(() =>
             {
                 string id = (string)client.Tag;
-                foreach (ListViewItem item2 in _listViewViewer.Items)
+                foreach (ListViewItem item in _listViewViewer.Items)
                 {
-                    var viewer = (PosViewer)item2.Tag;
+                    var viewer = (PosViewer)item.Tag;
                     if (viewer.BaseParams.Id == id)
                     {
                         viewer.State = state;
-                        item2.SubItems[1].Text = stateDescription;
-                        item2.SubItems[1].Tag = state;
-                        item2.SubItems[1].Font = (state == PosState.Disconnected) ? new Font(item2.Font, FontStyle.Underline) : new Font(item2.Font, item2.Font.Style);
-                        item2.SubItems[1].ForeColor = System.Drawing.SystemColors.WindowText;
-                        item2.SubItems[2].Text = statusDescription;
-                        item2.SubItems[2].Tag = status;
-                        item2.SubItems[2].Font = (status == PosStatus.Error) ? new Font(item2.Font, FontStyle.Underline) : new Font(item2.Font, item2.Font.Style);
-                        item2.SubItems[2].ForeColor = status == PosStatus.Error || status == PosStatus.Canceled ? Color.Red : System.Drawing.SystemColors.WindowText;
+                        item.SubItems[1].Text = stateDescription;
+                        item.SubItems[1].Tag = state;
+                        item.SubItems[1].Font = (state == PosState.Disconnected) ? new Font(item.Font, FontStyle.Underline) : new Font(item.Font, item.Font.Style);
+                        item.SubItems[1].ForeColor = System.Drawing.SystemColors.WindowText;
+                        item.SubItems[2].Text = statusDescription;
+                        item.SubItems[2].Tag = status;
+                        item.SubItems[2].Font = (status == PosStatus.Error) ? new Font(item.Font, FontStyle.Underline) : new Font(item.Font, item.Font.Style);
+                        item.SubItems[2].ForeColor = status == PosStatus.Error || status == PosStatus.Canceled ? Color.Red : System.Drawing.SystemColors.WindowText;
                         if (viewer.State != PosState.Busy)
                         {
-                            item2.ImageIndex = (state == PosState.Disconnected) ? START_WAIT_INDEX - 2 : START_WAIT_INDEX - 1;
+                            item.ImageIndex = (state == PosState.Disconnected) ? START_WAIT_INDEX - 2 : START_WAIT_INDEX - 1;
                         }
                         else
                         {
                             viewer.BusyIndex = busyIndex;
-                            item2.ImageIndex = busyIndex;
+                            item.ImageIndex = busyIndex;
                         }
 
                         if (viewer.State != PosState.Busy)
@@ -679,11 +679,11 @@ namespace Posviewer
                                 lock (_countReceiptsDetail)
                                 {
                                     var dict = _resultOnlyDetail ? _countReceiptsDetail : _countReceipts;
-                                    item2.SubItems[3].Text = string.Format("{0}", dict.ContainsKey(viewer.BaseParams.Id) ? dict[viewer.BaseParams.Id].AllCount : 0);
+                                    item.SubItems[3].Text = string.Format("{0}", dict.ContainsKey(viewer.BaseParams.Id) ? dict[viewer.BaseParams.Id].AllCount : 0);
                                 }
                             }
                         }
-                        item2.Text = viewer.BaseParams.Name;
+                        item.Text = viewer.BaseParams.Name;
                         break;
                     }
                 }
@@ -863,12 +863,12 @@ namespace Posviewer
                 processingDetailResult(pos);
             }
         }
-        private void processingDetailResult(PosViewer viewerId)
+        private void processingDetailResult(PosViewer viewer)
         {
             BeginInvoke((MethodInvoker)(() =>
             {
-                var posName = viewerId.BaseParams.Name;
-                var posId = viewerId.BaseParams.Id;
+                var posName = viewer.BaseParams.Name;
+                var posId = viewer.BaseParams.Id;
                 var id = posId;
 
                 if (_resultSqlQueryDetail.ContainsKey(id))
@@ -1965,7 +1965,7 @@ namespace Posviewer
             }
         }
 
-        private void dataGridViewQueryParam_RowPrePaint(object sender, DataGridViewRowPrePaintEventArgs e)
+        private void _dataGridViewDetail_RowPrePaint(object sender, DataGridViewRowPrePaintEventArgs e)
         {
             // Защита от выхода за пределы
             if (e.RowIndex >= 0 && e.RowIndex < _dataGridViewDetail.Rows.Count)
@@ -2243,21 +2243,21 @@ namespace Posviewer
                         var data = item.Tag as TagData;
                         if (item != null)
                         {
-                            var test = _comboQueryReports.SelectedIndex;
-                            var query = _posQuerys[test.ToString()];
+                            var queryIndex = _comboQueryReports.SelectedIndex;
+                            var query = _posQuerys[queryIndex.ToString()];
                             if (query.HasChild)
                             {
                                 var key = query.ChildQueryName;
-                                var hex = _posChildQuery[key];
+                                var sql = _posChildQuery[key];
 
                                 List<ReplaceData> replaces = new List<ReplaceData>() {
                                         new ReplaceData { param = "%objid%", value = SelectedViewer },
                                         new ReplaceData { param = "%value%", value = data.check_id }
                                     };
 
-                                hex = ReplaceSqlParam(hex, replaces.ToArray());
+                                sql = ReplaceSqlParam(sql, replaces.ToArray());
                                 Msg msg = new Msg("POSVIEWER", int.Parse(SelectedViewer), "GET_DETAIL_CHECK");
-                                msg.SetParam("sql", strToHex(hex));
+                                msg.SetParam("sql", strToHex(sql));
                                 SetSenderParamMsg(msg, SelectedViewer);
 
                                 _connections[SelectedViewer].SendReact(msg.ToString());
@@ -2343,11 +2343,11 @@ namespace Posviewer
             }
         }
 
-        private void selectViewer(PosViewer viewerId)
+        private void selectViewer(PosViewer viewer)
         {
-            if (viewerId != null)
+            if (viewer != null)
             {
-                SelectedViewer = viewerId.BaseParams.Id;
+                SelectedViewer = viewer.BaseParams.Id;
                 int count = 0;
 
                 if (!_resultOnlyDetail)
@@ -2369,7 +2369,7 @@ namespace Posviewer
                 }
                 else
                 {
-                    processingDetailResult(viewerId);
+                    processingDetailResult(viewer);
                     lock (_countReceiptsDetail)
                     {
                         count = _countReceiptsDetail.ContainsKey(SelectedViewer) ? _countReceiptsDetail[SelectedViewer].AllCount : 0;

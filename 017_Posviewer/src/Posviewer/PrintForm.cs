@@ -46,7 +46,7 @@ namespace Posviewer
         private System.Windows.Forms.PictureBox pictureBoxPreview;
         private System.Windows.Forms.DataGridView dataGridViewTemplates;
         private System.Windows.Forms.Button buttonOk;
-        private System.Windows.Forms.Button buttonСancel;
+        private System.Windows.Forms.Button buttonCancel;
 
         public PrintForm( PosClientForm parentForm )
         {
@@ -276,7 +276,7 @@ namespace Posviewer
             return xml;
         }
 
-        private void buttonСancel_Click( object sender, EventArgs e )
+        private void buttonCancel_Click( object sender, EventArgs e )
         {
             Close();
         }
@@ -301,7 +301,7 @@ namespace Posviewer
             this.pictureBoxPreview = new System.Windows.Forms.PictureBox();
             this.dataGridViewTemplates = new System.Windows.Forms.DataGridView();
             this.buttonOk = new System.Windows.Forms.Button();
-            this.buttonСancel = new System.Windows.Forms.Button();
+            this.buttonCancel = new System.Windows.Forms.Button();
             this.groupBoxReports.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxPreview)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridViewTemplates)).BeginInit();
@@ -357,22 +357,22 @@ namespace Posviewer
             this.buttonOk.UseVisualStyleBackColor = true;
             this.buttonOk.Click += new System.EventHandler( this.buttonOk_Click );
             // 
-            // buttonСancel
+            // buttonCancel
             // 
-            this.buttonСancel.Location = new System.Drawing.Point( 178, 244 );
-            this.buttonСancel.Name = "buttonСancel";
-            this.buttonСancel.Size = new System.Drawing.Size( 75, 23 );
-            this.buttonСancel.TabIndex = 2;
-            this.buttonСancel.Text = "Отмена";
-            this.buttonСancel.UseVisualStyleBackColor = true;
-            this.buttonСancel.Click += new System.EventHandler( this.buttonСancel_Click );
+            this.buttonCancel.Location = new System.Drawing.Point( 178, 244 );
+            this.buttonCancel.Name = "buttonCancel";
+            this.buttonCancel.Size = new System.Drawing.Size( 75, 23 );
+            this.buttonCancel.TabIndex = 2;
+            this.buttonCancel.Text = "Отмена";
+            this.buttonCancel.UseVisualStyleBackColor = true;
+            this.buttonCancel.Click += new System.EventHandler( this.buttonCancel_Click );
             // 
             // PrintForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF( 6F, 13F );
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size( 349, 277 );
-            this.Controls.Add( this.buttonСancel );
+            this.Controls.Add( this.buttonCancel );
             this.Controls.Add( this.buttonOk );
             this.Controls.Add( this.groupBoxReports );
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;

@@ -366,8 +366,8 @@ namespace Posviewer
         }
         private void SetRequiredData()
         {
-            createListViewColumn(_listViewViewer, 4);
-            createListViewColumn(_listViewMasterViewer, 4);
+            createListViewColumn(_listViewViewer, PosConstants.COUNT_COLUMN_LIST_VIEW_VIEWER);
+            createListViewColumn(_listViewMasterViewer, PosConstants.COUNT_COLUMN_LIST_VIEW_MASTER);
         }
         public void AddMasterTitle(RetrieveVirtualItemEventArgs e, string viewerId)
         {
@@ -1250,7 +1250,7 @@ namespace Posviewer
             {
                 Control c = sender as Control;
                 c.Capture = false;
-                Message m = Message.Create(Handle, 0x0112, (IntPtr)61458, IntPtr.Zero);
+                Message m = Message.Create(Handle, UnsafeNativeMethods.WM_SYSCOMMAND, (IntPtr)UnsafeNativeMethods.MOUSE_MOVE, IntPtr.Zero);
                 DefWndProc(ref m);
             }
         }

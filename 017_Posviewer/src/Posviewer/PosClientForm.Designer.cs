@@ -559,12 +559,12 @@ namespace Posviewer
             // 
             // _camMonitor
             // 
-            ((System.Windows.Forms.Control)this._camMonitor).BackColor = System.Drawing.Color.LightSteelBlue;
-            ((System.Windows.Forms.Control)this._camMonitor).Location = new System.Drawing.Point(185, 58);
-            ((System.Windows.Forms.Control)this._camMonitor).Name = "camMonitor";
+            this._camMonitor.BackColor = System.Drawing.Color.LightSteelBlue;
+            this._camMonitor.Location = new System.Drawing.Point(185, 58);
+            this._camMonitor.Name = "camMonitor";
             this._camMonitor.RestoreModeTimeout = 0U;
-            ((System.Windows.Forms.Control)this._camMonitor).Size = new System.Drawing.Size(273, 145);
-            ((System.Windows.Forms.Control)this._camMonitor).TabIndex = 1;
+            this._camMonitor.Size = new System.Drawing.Size(273, 145);
+            this._camMonitor.TabIndex = 1;
             this._camMonitor.OnCamListChange += new CamMonitorNativeLibrary._DCamMonitorEvents_OnCamListChangeEventHandler(this.camMonitor_OnCamListChange);
             this._camMonitor.DblClick += new CamMonitorNativeLibrary._DCamMonitorEvents_DblClickEventHandler(this.camMonitor_DblClick);
             this._camMonitor.OnVideoFrame += new CamMonitorNativeLibrary._DCamMonitorEvents_OnVideoFrameEventHandler(this.camMonitor_OnVideoFrame);

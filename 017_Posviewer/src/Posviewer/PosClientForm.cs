@@ -868,8 +868,7 @@ namespace Posviewer
             BeginInvoke((MethodInvoker)(() =>
             {
                 var posName = viewer.BaseParams.Name;
-                var posId = viewer.BaseParams.Id;
-                var id = posId;
+                var id = viewer.BaseParams.Id;
 
                 if (_resultSqlQueryDetail.ContainsKey(id))
                 {
@@ -1119,7 +1118,7 @@ namespace Posviewer
                 if (forceReconnect || !_camListReceived)
                 {
                     _camMonitor.Disconnect();
-                    ((Control)_camMonitor).Tag = null;
+                    _camMonitor.Tag = null;
                     reconnect = true;
                     _camMonitorBroken = true;
                 }
@@ -1130,7 +1129,7 @@ namespace Posviewer
                         if (_lastLiveVideoMode == null || _lastLiveVideoMode != liveVideo)
                         {
                             _camMonitor.Disconnect();
-                            ((Control)_camMonitor).Tag = null;
+                            _camMonitor.Tag = null;
                             reconnect = true;
                         }
                     }
@@ -1144,7 +1143,7 @@ namespace Posviewer
             else
             {
                 _camMonitor.Disconnect();
-                ((Control)_camMonitor).Tag = null;
+                _camMonitor.Tag = null;
                 reconnect = true;
             }
 
@@ -1271,12 +1270,12 @@ namespace Posviewer
                 _splitContainer1.Visible = !_fullScreen;
                 if (_fullScreen)
                 {
-                    ((Control)_camMonitor).Parent = this;
+                    _camMonitor.Parent = this;
                     alignCamMonitor(ClientRectangle, Padding);
                 }
                 else
                 {
-                    ((Control)_camMonitor).Parent = _cameraPanel;
+                    _camMonitor.Parent = _cameraPanel;
                     alignCamMonitor(_cameraPanel.ClientRectangle, _cameraPanel.Padding);
                 }
                 Refresh();
@@ -1295,7 +1294,7 @@ namespace Posviewer
                     Point leftBottom = new Point(0, 0x1B);
                     Point rightButton = new Point(74, 54);
 
-                    Rectangle rect = new Rectangle(leftBottom.X, leftBottom.Y, ((Control)_camMonitor).Width - rightButton.X, ((Control)_camMonitor).Height - rightButton.Y);
+                    Rectangle rect = new Rectangle(leftBottom.X, leftBottom.Y, _camMonitor.Width - rightButton.X, _camMonitor.Height - rightButton.Y);
 
                     if (rect.Contains(new Point(e.x, e.y)))
                     {
@@ -1339,7 +1338,7 @@ namespace Posviewer
             if (_camMonitor.IsConnected() > 0)
             {
                 _camMonitor.Disconnect();
-                ((Control)_camMonitor).Tag = null;
+                _camMonitor.Tag = null;
             }
         }
 
@@ -1399,7 +1398,7 @@ namespace Posviewer
                 result.Height = (int)Math.Round(width / AspectRatio);
                 result.Y = (int)Math.Round((rectangle.Height - result.Height) / 2d);
             }
-            ((Control)_camMonitor).Bounds = result;
+            _camMonitor.Bounds = result;
 
             Rectangle progRect = new Rectangle(
                 new Point((rectangle.Width - _panelProgress.Width) / 2, (rectangle.Height - _panelProgress.Height) / 2),
@@ -1720,7 +1719,6 @@ namespace Posviewer
         private void comboQueryReports_SelectedIndexChangedProcess()
         {
             int index = _comboQueryReports.SelectedIndex;
-            string query = _posQuerys[index.ToString()].QrQuery;
             Msg parameters = _posQuerys[index.ToString()].QrParams;
             int countParams = parameters.GetParamAsInt32("params");
             bool show = countParams > 0 ? true : false;
@@ -2090,7 +2088,7 @@ namespace Posviewer
         private int _lastActiveCamera = 0;
         private void showCam(string cameraId)
         {
-            var lastCamera = ((Control)_camMonitor).Tag as string;
+            var lastCamera = _camMonitor.Tag as string;
             this._camMonitor.DoReactMonitor("MONITOR||KEY_PRESSED|key<MODE_VIDEO>");
             _lastActiveCamera = Convert.ToInt32(cameraId);
             if (lastCamera != cameraId)
@@ -2105,7 +2103,7 @@ namespace Posviewer
                     this._camMonitor.DoReactMonitor(item);
                 }
             }
-            ((Control)_camMonitor).Tag = cameraId;
+            _camMonitor.Tag = cameraId;
         }
         private void goVideo(string cameraId, DateTime dateTime)
         {
@@ -2127,7 +2125,7 @@ namespace Posviewer
                 {
                     this._camMonitor.DoReactMonitor("MONITOR||KEY_PRESSED|key<STOP>");
 
-                    var lastCamera = ((Control)_camMonitor).Tag as string;
+                    var lastCamera = _camMonitor.Tag as string;
                     if (lastCamera != cameraId)
                     {
                         if (!Int32.TryParse(cameraId, out _lastActiveCamera))
@@ -2146,7 +2144,7 @@ namespace Posviewer
                     }
                     this._camMonitor.DoReactMonitor(strEvent);
                     PosMainForm.Logging.Debug(strEvent);
-                    ((Control)_camMonitor).Tag = cameraId;
+                    _camMonitor.Tag = cameraId;
                 }));
             }
         }
@@ -2157,7 +2155,7 @@ namespace Posviewer
 
             Action retry = _connectRetry;
             _connectRetry = null;
-            if (retry == null || _camListReceived || IsDisposed || ((Control)_camMonitor).IsDisposed)
+            if (retry == null || _camListReceived || IsDisposed || _camMonitor.IsDisposed)
             {
                 return;
             }

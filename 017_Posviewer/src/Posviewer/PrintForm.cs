@@ -92,7 +92,6 @@ namespace Posviewer
             if ( e.RowIndex >= 0 && e.ColumnIndex >= 0 )
             {
                 DataGridViewRow row = dataGridViewTemplates.Rows[e.RowIndex];
-                DataGridViewCell cell = dataGridViewTemplates.Rows[e.RowIndex].Cells[e.ColumnIndex];
                 if ( row.Tag != null )
                 {
                     ReportType type = (ReportType)row.Tag;
@@ -140,7 +139,6 @@ namespace Posviewer
 
             try
             {
-                string exportFolder = PosMainForm.ExportFolder;
                 // CreateDirectory does nothing if the folder already exists, so the export target
                 // is present before the frame is requested.
                 Directory.CreateDirectory( PosMainForm.ExportFolder );

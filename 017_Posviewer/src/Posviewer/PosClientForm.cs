@@ -366,8 +366,8 @@ namespace Posviewer
         }
         private void SetRequiredData()
         {
-            createListViewColumn(_listViewViewer, 4);
-            createListViewColumn(_listViewMasterViewer, 4);
+            createListViewColumn(_listViewViewer, PosConstants.COUNT_COLUMN_LIST_VIEW_VIEWER);
+            createListViewColumn(_listViewMasterViewer, PosConstants.COUNT_COLUMN_LIST_VIEW_MASTER);
         }
         public void AddMasterTitle(RetrieveVirtualItemEventArgs e, string viewerId)
         {
@@ -648,28 +648,28 @@ namespace Posviewer
             BeginInvoke((MethodInvoker)(() =>
             {
                 string id = (string)client.Tag;
-                foreach (ListViewItem item2 in _listViewViewer.Items)
+                foreach (ListViewItem item in _listViewViewer.Items)
                 {
-                    var viewer = (PosViewer)item2.Tag;
+                    var viewer = (PosViewer)item.Tag;
                     if (viewer.BaseParams.Id == id)
                     {
                         viewer.State = state;
-                        item2.SubItems[1].Text = stateDescription;
-                        item2.SubItems[1].Tag = state;
-                        item2.SubItems[1].Font = (state == PosState.Disconnected) ? new Font(item2.Font, FontStyle.Underline) : new Font(item2.Font, item2.Font.Style);
-                        item2.SubItems[1].ForeColor = System.Drawing.SystemColors.WindowText;
-                        item2.SubItems[2].Text = statusDescription;
-                        item2.SubItems[2].Tag = status;
-                        item2.SubItems[2].Font = (status == PosStatus.Error) ? new Font(item2.Font, FontStyle.Underline) : new Font(item2.Font, item2.Font.Style);
-                        item2.SubItems[2].ForeColor = status == PosStatus.Error || status == PosStatus.Canceled ? Color.Red : System.Drawing.SystemColors.WindowText;
+                        item.SubItems[1].Text = stateDescription;
+                        item.SubItems[1].Tag = state;
+                        item.SubItems[1].Font = (state == PosState.Disconnected) ? new Font(item.Font, FontStyle.Underline) : new Font(item.Font, item.Font.Style);
+                        item.SubItems[1].ForeColor = System.Drawing.SystemColors.WindowText;
+                        item.SubItems[2].Text = statusDescription;
+                        item.SubItems[2].Tag = status;
+                        item.SubItems[2].Font = (status == PosStatus.Error) ? new Font(item.Font, FontStyle.Underline) : new Font(item.Font, item.Font.Style);
+                        item.SubItems[2].ForeColor = status == PosStatus.Error || status == PosStatus.Canceled ? Color.Red : System.Drawing.SystemColors.WindowText;
                         if (viewer.State != PosState.Busy)
                         {
-                            item2.ImageIndex = (state == PosState.Disconnected) ? START_WAIT_INDEX - 2 : START_WAIT_INDEX - 1;
+                            item.ImageIndex = (state == PosState.Disconnected) ? START_WAIT_INDEX - 2 : START_WAIT_INDEX - 1;
                         }
                         else
                         {
                             viewer.BusyIndex = busyIndex;
-                            item2.ImageIndex = busyIndex;
+                            item.ImageIndex = busyIndex;
                         }
 
                         if (viewer.State != PosState.Busy)
@@ -679,11 +679,11 @@ namespace Posviewer
                                 lock (_countReceiptsDetail)
                                 {
                                     var dict = _resultOnlyDetail ? _countReceiptsDetail : _countReceipts;
-                                    item2.SubItems[3].Text = string.Format("{0}", dict.ContainsKey(viewer.BaseParams.Id) ? dict[viewer.BaseParams.Id].AllCount : 0);
+                                    item.SubItems[3].Text = string.Format("{0}", dict.ContainsKey(viewer.BaseParams.Id) ? dict[viewer.BaseParams.Id].AllCount : 0);
                                 }
                             }
                         }
-                        item2.Text = viewer.BaseParams.Name;
+                        item.Text = viewer.BaseParams.Name;
                         break;
                     }
                 }
@@ -863,13 +863,12 @@ namespace Posviewer
                 processingDetailResult(pos);
             }
         }
-        private void processingDetailResult(PosViewer viewerId)
+        private void processingDetailResult(PosViewer viewer)
         {
             BeginInvoke((MethodInvoker)(() =>
             {
-                var posName = viewerId.BaseParams.Name;
-                var posId = viewerId.BaseParams.Id;
-                var id = posId;
+                var posName = viewer.BaseParams.Name;
+                var id = viewer.BaseParams.Id;
 
                 if (_resultSqlQueryDetail.ContainsKey(id))
                 {
@@ -1119,7 +1118,7 @@ namespace Posviewer
                 if (forceReconnect || !_camListReceived)
                 {
                     _camMonitor.Disconnect();
-                    ((Control)_camMonitor).Tag = null;
+                    _camMonitor.Tag = null;
                     reconnect = true;
                     _camMonitorBroken = true;
                 }
@@ -1130,7 +1129,7 @@ namespace Posviewer
                         if (_lastLiveVideoMode == null || _lastLiveVideoMode != liveVideo)
                         {
                             _camMonitor.Disconnect();
-                            ((Control)_camMonitor).Tag = null;
+                            _camMonitor.Tag = null;
                             reconnect = true;
                         }
                     }
@@ -1144,7 +1143,7 @@ namespace Posviewer
             else
             {
                 _camMonitor.Disconnect();
-                ((Control)_camMonitor).Tag = null;
+                _camMonitor.Tag = null;
                 reconnect = true;
             }
 
@@ -1250,7 +1249,7 @@ namespace Posviewer
             {
                 Control c = sender as Control;
                 c.Capture = false;
-                Message m = Message.Create(Handle, 0x0112, (IntPtr)61458, IntPtr.Zero);
+                Message m = Message.Create(Handle, UnsafeNativeMethods.WM_SYSCOMMAND, (IntPtr)UnsafeNativeMethods.MOUSE_MOVE, IntPtr.Zero);
                 DefWndProc(ref m);
             }
         }
@@ -1271,12 +1270,12 @@ namespace Posviewer
                 _splitContainer1.Visible = !_fullScreen;
                 if (_fullScreen)
                 {
-                    ((Control)_camMonitor).Parent = this;
+                    _camMonitor.Parent = this;
                     alignCamMonitor(ClientRectangle, Padding);
                 }
                 else
                 {
-                    ((Control)_camMonitor).Parent = _cameraPanel;
+                    _camMonitor.Parent = _cameraPanel;
                     alignCamMonitor(_cameraPanel.ClientRectangle, _cameraPanel.Padding);
                 }
                 Refresh();
@@ -1295,7 +1294,7 @@ namespace Posviewer
                     Point leftBottom = new Point(0, 0x1B);
                     Point rightButton = new Point(74, 54);
 
-                    Rectangle rect = new Rectangle(leftBottom.X, leftBottom.Y, ((Control)_camMonitor).Width - rightButton.X, ((Control)_camMonitor).Height - rightButton.Y);
+                    Rectangle rect = new Rectangle(leftBottom.X, leftBottom.Y, _camMonitor.Width - rightButton.X, _camMonitor.Height - rightButton.Y);
 
                     if (rect.Contains(new Point(e.x, e.y)))
                     {
@@ -1339,7 +1338,7 @@ namespace Posviewer
             if (_camMonitor.IsConnected() > 0)
             {
                 _camMonitor.Disconnect();
-                ((Control)_camMonitor).Tag = null;
+                _camMonitor.Tag = null;
             }
         }
 
@@ -1399,7 +1398,7 @@ namespace Posviewer
                 result.Height = (int)Math.Round(width / AspectRatio);
                 result.Y = (int)Math.Round((rectangle.Height - result.Height) / 2d);
             }
-            ((Control)_camMonitor).Bounds = result;
+            _camMonitor.Bounds = result;
 
             Rectangle progRect = new Rectangle(
                 new Point((rectangle.Width - _panelProgress.Width) / 2, (rectangle.Height - _panelProgress.Height) / 2),
@@ -1720,7 +1719,6 @@ namespace Posviewer
         private void comboQueryReports_SelectedIndexChangedProcess()
         {
             int index = _comboQueryReports.SelectedIndex;
-            string query = _posQuerys[index.ToString()].QrQuery;
             Msg parameters = _posQuerys[index.ToString()].QrParams;
             int countParams = parameters.GetParamAsInt32("params");
             bool show = countParams > 0 ? true : false;
@@ -1965,7 +1963,7 @@ namespace Posviewer
             }
         }
 
-        private void dataGridViewQueryParam_RowPrePaint(object sender, DataGridViewRowPrePaintEventArgs e)
+        private void _dataGridViewDetail_RowPrePaint(object sender, DataGridViewRowPrePaintEventArgs e)
         {
             // Защита от выхода за пределы
             if (e.RowIndex >= 0 && e.RowIndex < _dataGridViewDetail.Rows.Count)
@@ -2090,7 +2088,7 @@ namespace Posviewer
         private int _lastActiveCamera = 0;
         private void showCam(string cameraId)
         {
-            var lastCamera = ((Control)_camMonitor).Tag as string;
+            var lastCamera = _camMonitor.Tag as string;
             this._camMonitor.DoReactMonitor("MONITOR||KEY_PRESSED|key<MODE_VIDEO>");
             _lastActiveCamera = Convert.ToInt32(cameraId);
             if (lastCamera != cameraId)
@@ -2105,7 +2103,7 @@ namespace Posviewer
                     this._camMonitor.DoReactMonitor(item);
                 }
             }
-            ((Control)_camMonitor).Tag = cameraId;
+            _camMonitor.Tag = cameraId;
         }
         private void goVideo(string cameraId, DateTime dateTime)
         {
@@ -2127,7 +2125,7 @@ namespace Posviewer
                 {
                     this._camMonitor.DoReactMonitor("MONITOR||KEY_PRESSED|key<STOP>");
 
-                    var lastCamera = ((Control)_camMonitor).Tag as string;
+                    var lastCamera = _camMonitor.Tag as string;
                     if (lastCamera != cameraId)
                     {
                         if (!Int32.TryParse(cameraId, out _lastActiveCamera))
@@ -2146,7 +2144,7 @@ namespace Posviewer
                     }
                     this._camMonitor.DoReactMonitor(strEvent);
                     PosMainForm.Logging.Debug(strEvent);
-                    ((Control)_camMonitor).Tag = cameraId;
+                    _camMonitor.Tag = cameraId;
                 }));
             }
         }
@@ -2157,7 +2155,7 @@ namespace Posviewer
 
             Action retry = _connectRetry;
             _connectRetry = null;
-            if (retry == null || _camListReceived || IsDisposed || ((Control)_camMonitor).IsDisposed)
+            if (retry == null || _camListReceived || IsDisposed || _camMonitor.IsDisposed)
             {
                 return;
             }
@@ -2243,21 +2241,21 @@ namespace Posviewer
                         var data = item.Tag as TagData;
                         if (item != null)
                         {
-                            var test = _comboQueryReports.SelectedIndex;
-                            var query = _posQuerys[test.ToString()];
+                            var queryIndex = _comboQueryReports.SelectedIndex;
+                            var query = _posQuerys[queryIndex.ToString()];
                             if (query.HasChild)
                             {
                                 var key = query.ChildQueryName;
-                                var hex = _posChildQuery[key];
+                                var sql = _posChildQuery[key];
 
                                 List<ReplaceData> replaces = new List<ReplaceData>() {
                                         new ReplaceData { param = "%objid%", value = SelectedViewer },
                                         new ReplaceData { param = "%value%", value = data.check_id }
                                     };
 
-                                hex = ReplaceSqlParam(hex, replaces.ToArray());
+                                sql = ReplaceSqlParam(sql, replaces.ToArray());
                                 Msg msg = new Msg("POSVIEWER", int.Parse(SelectedViewer), "GET_DETAIL_CHECK");
-                                msg.SetParam("sql", strToHex(hex));
+                                msg.SetParam("sql", strToHex(sql));
                                 SetSenderParamMsg(msg, SelectedViewer);
 
                                 _connections[SelectedViewer].SendReact(msg.ToString());
@@ -2343,11 +2341,11 @@ namespace Posviewer
             }
         }
 
-        private void selectViewer(PosViewer viewerId)
+        private void selectViewer(PosViewer viewer)
         {
-            if (viewerId != null)
+            if (viewer != null)
             {
-                SelectedViewer = viewerId.BaseParams.Id;
+                SelectedViewer = viewer.BaseParams.Id;
                 int count = 0;
 
                 if (!_resultOnlyDetail)
@@ -2369,7 +2367,7 @@ namespace Posviewer
                 }
                 else
                 {
-                    processingDetailResult(viewerId);
+                    processingDetailResult(viewer);
                     lock (_countReceiptsDetail)
                     {
                         count = _countReceiptsDetail.ContainsKey(SelectedViewer) ? _countReceiptsDetail[SelectedViewer].AllCount : 0;

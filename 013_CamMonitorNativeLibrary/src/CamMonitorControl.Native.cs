@@ -224,7 +224,7 @@ namespace CamMonitorNativeLibrary
                 _RestoreModeTimeoutGs.InitGetSetInProcs(_handle,
                     _nativeCamMonitor.Call_CamMonitor_get_RestoreModeTimeout,
                     _nativeCamMonitor.Call_CamMonitor_set_RestoreModeTimeout);
-                _CamMenuKeysOptionsGs.InitGetSetInProcs(_handle,
+                _KeysOptionsGs.InitGetSetInProcs(_handle,
                     _nativeCamMonitor.Call_CamMonitor_get_KeysOptions,
                     _nativeCamMonitor.Call_CamMonitor_set_KeysOptions);
                 _ContextMenuModeGs.InitGetSetInProcs(_handle,
@@ -267,15 +267,15 @@ namespace CamMonitorNativeLibrary
             _MainPanelOptionsGs.SetCashedValue();
             _CamMenuProcessingOptionsGs.SetCashedValue();
             _RestoreModeTimeoutGs.SetCashedValue();
-            _CamMenuKeysOptionsGs.SetCashedValue();
+            _KeysOptionsGs.SetCashedValue();
             _ContextMenuModeGs.SetCashedValue();
         }
 
         private void InitCamMonitorNative()
         {
             // The native side may return a color to use instead of the current BackColor.
-            Color? z = _nativeCamMonitor.ChangeColor(BackColor);
-            if (z.HasValue) BackColor = z.Value;
+            Color? color = _nativeCamMonitor.ChangeColor(BackColor);
+            if (color.HasValue) BackColor = color.Value;
             var settings = new NativeCamMonitorSettings()
             {
                 m_enableSettingsModal = _enableSettingsModalCashed
@@ -337,7 +337,7 @@ namespace CamMonitorNativeLibrary
             _MainPanelOptionsGs.Reset();
             _CamMenuProcessingOptionsGs.Reset();
             _RestoreModeTimeoutGs.Reset();
-            _CamMenuKeysOptionsGs.Reset();
+            _KeysOptionsGs.Reset();
             _ContextMenuModeGs.Reset();
 
             _needResetCallbacks = false;

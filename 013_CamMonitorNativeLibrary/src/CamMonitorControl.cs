@@ -30,7 +30,7 @@ namespace CamMonitorNativeLibrary
         private GetSetInProcs<int> _MainPanelOptionsGs = new GetSetInProcs<int>();
         private GetSetInProcs<int> _CamMenuProcessingOptionsGs = new GetSetInProcs<int>();
         private GetSetInProcs<UInt32> _RestoreModeTimeoutGs = new GetSetInProcs<UInt32>();
-        private GetSetInProcs<int> _CamMenuKeysOptionsGs = new GetSetInProcs<int>();
+        private GetSetInProcs<int> _KeysOptionsGs = new GetSetInProcs<int>();
         private GetSetInProcs<int> _ContextMenuModeGs = new GetSetInProcs<int>();
 
         public long LoadedVersion
@@ -90,8 +90,8 @@ namespace CamMonitorNativeLibrary
 
         public int KeysOptions
         {
-            set { _CamMenuKeysOptionsGs.SetValue(value); }
-            get { return _CamMenuKeysOptionsGs.GetValue(); }
+            set { _KeysOptionsGs.SetValue(value); }
+            get { return _KeysOptionsGs.GetValue(); }
         }
 
         public int ContextMenuMode
@@ -299,7 +299,7 @@ namespace CamMonitorNativeLibrary
             _nativeCamMonitor.Call_CamMonitor_SetSaveLoadConfigCallbacks(_handle, onSave, onLoad);
         }
 
-        private delegate int GetStringCallbacck(StringBuilder str, int size);
+        private delegate int GetStringCallback(StringBuilder str, int size);
 
         public void ShowContextMenu()
         {
@@ -311,7 +311,7 @@ namespace CamMonitorNativeLibrary
         /// needing 2500 makes the first call return 2500, the capacity grows to 2500 and a second
         /// call fills it; the loop stops once the returned size is no larger than the capacity.
         /// </summary>
-        private String GetString(GetStringCallbacck callback)
+        private String GetString(GetStringCallback callback)
         {
             StringBuilder builder = new StringBuilder(1000);
 

@@ -28,7 +28,7 @@ namespace CamMonitorNativeLibrary
 	    /// Compile-time constant. Because it is false, the branch in SetNopsToLastVersion is always
 	    /// taken, and turning the ANSI stubs off needs a rebuild, not a runtime setting.
 	    /// </summary>
-	    const bool EnabeAnsiEncodingSdkVersion = false;
+	    const bool EnableAnsiEncodingSdkVersion = false;
 
         /// <summary>
         /// Reads the version from the retained sdk object on every access instead of caching it. If
@@ -106,7 +106,7 @@ namespace CamMonitorNativeLibrary
         public ReadString_Func m_ReadString;
         public Get_ContextMenuMode_Func m_get_ContextMenuMode;
         public Set_ContextMenuMode_Func m_set_ContextMenuMode;
-        public Call_CamMonitor_ShowContextMenu m_ShowContextMenu;
+        public ShowContextMenu_Func m_ShowContextMenu;
         public CamMonitor_RegisterOnAddCamInfo_Func m_CamMonitor_RegisterOnAddCamInfo;
         public msg4c_CreateMessageW_Func m_msg4c_CreateMessageW;
         public msg4c_CreateMessageA_Func m_msg4c_CreateMessageA;
@@ -267,7 +267,7 @@ namespace CamMonitorNativeLibrary
             // constructor throw the same way as for the entries above.
             SetFuncFromPtr<Get_ContextMenuMode_Func>(out m_get_ContextMenuMode, this.sdk.m_get_ContextMenuMode);
             SetFuncFromPtr<Set_ContextMenuMode_Func>(out m_set_ContextMenuMode, this.sdk.m_set_ContextMenuMode);
-            SetFuncFromPtr<Call_CamMonitor_ShowContextMenu>(out m_ShowContextMenu, this.sdk.m_ShowContextMenu);
+            SetFuncFromPtr<ShowContextMenu_Func>(out m_ShowContextMenu, this.sdk.m_ShowContextMenu);
             SetFuncFromPtr<RegisterOnDestroyMonitorsObserver_Func>(out m_RegisterOnDestroyMonitorsObserver, this.sdk.m_RegisterOnDestroyMonitorsObserver);
             SetFuncFromPtr<UnregisterOnDestroyMonitorsObserver_Func>(out m_UnregisterOnDestroyMonitorsObserver, this.sdk.m_UnregisterOnDestroyMonitorsObserver);
             SetFuncFromPtr<HoldFrameForDispose_Func>(out m_HoldFrameForDispose, this.sdk.m_HoldFrameForDispose);
@@ -284,7 +284,7 @@ namespace CamMonitorNativeLibrary
         {
             // Because the constant is false, this test always succeeds and every stub below is
             // installed.
-            if (!EnabeAnsiEncodingSdkVersion)
+            if (!EnableAnsiEncodingSdkVersion)
             {
                 // A caller that reaches an ANSI getter gets an exception, not an untouched
                 // StringBuilder that would look like a successful empty read.
@@ -330,7 +330,7 @@ namespace CamMonitorNativeLibrary
                 {
                     throw new NotImplementedException();
                 };
-                m_msg4c_SetParamA = delegate (long msg, string ret, string size)
+                m_msg4c_SetParamA = delegate (long msg, string param, string value)
                 {
                     throw new NotImplementedException();
                 };

@@ -6,7 +6,7 @@ using System;
 namespace CamMonitorNativeLibrary
 {
     // Some delegates
-    public delegate void Call_CamMonitor_ShowContextMenu(Int64 camMonitor);
+    public delegate void ShowContextMenu_Func(Int64 camMonitor);
 
     /// <summary>
     /// Nonzero values are distinct bits that combine with OR, so WithVideoFrame |
